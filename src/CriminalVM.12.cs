@@ -1,0 +1,9 @@
+using TaleWorlds.Library;
+
+namespace Fourberie
+{
+
+public partial class CriminalVM : ViewModel
+{
+	}
+}
