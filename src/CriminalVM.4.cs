@@ -32,10 +32,7 @@ using static Fourberie.Main;
 using Homesteads.Models;
 using TaleWorlds.Core.ViewModelCollection;
 using TaleWorlds.Core.ViewModelCollection.Information;
-using static Fourberie.CrimeModel;
 using static Fourberie.FourberieBehavior;
-using static Fourberie.CrimeMenu;
-using FourberieSaveDefiner;
 using TaleWorlds.Engine;
 
 

@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using static Fourberie.FModelHelperSecurity;
 using TaleWorlds.Localization;
 using TaleWorlds.Library;
-using Fourberie.addons.Addons.Issues;
 
 namespace Fourberie
 {

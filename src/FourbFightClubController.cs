@@ -1,4 +1,3 @@
-using Fourberie.Models;
 using SandBox.Conversation;
 using System;
 using System.Collections.Generic;

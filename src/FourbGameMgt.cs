@@ -13,7 +13,6 @@ using TaleWorlds.Core.ViewModelCollection;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
-using FourberieRybalka;
 
 namespace Fourberie
 {

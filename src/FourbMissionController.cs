@@ -1,4 +1,3 @@
-using Homesteads.Missions.Behaviors;
 using SandBox;
 using System;
 using System.Collections.Generic;
@@ -31,7 +30,6 @@ using TaleWorlds.ScreenSystem;
 using TaleWorlds.CampaignSystem.Quests;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Party;
-using Fourberie.Quest;
 using SandBox.Objects.Usables;
 using SandBox.View.Map;
 using TaleWorlds.CampaignSystem.Encounters.SiegeEncounterProcess;

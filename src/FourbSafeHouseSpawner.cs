@@ -12,7 +12,6 @@ using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
 using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
-using static Fourberie.CrimeManager;
 
 namespace Fourberie
 {

@@ -14,7 +14,6 @@ using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.View;
 using TaleWorlds.MountAndBlade.View.MissionViews;
 using TaleWorlds.ScreenSystem;
-using static Fourberie.FBSafeHouse;
 
 namespace Fourberie
 {

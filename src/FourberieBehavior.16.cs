@@ -24,7 +24,6 @@ using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
 using SandBox.Conversation;
 using SandBox.Missions;
-using Homesteads.Managers;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
 

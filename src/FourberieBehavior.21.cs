@@ -16,10 +16,6 @@ using TaleWorlds.ObjectSystem;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.CampaignSystem.Overlay;
-using Homesteads.Fourberie.MissionLogics;
-using Fourberie.Dictat;
-using Homesteads.Fourberie;
-using Fourberie.Helpers;
 
 
 namespace Fourberie

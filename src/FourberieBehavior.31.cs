@@ -1,8 +1,5 @@
-using Fourberie.Helpers;
 using HarmonyLib;
 using Helpers;
-using Homestead.VMs;
-using Homesteads.Achievements;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -1,7 +1,3 @@
-using Homesteads.Achievements;
-using Homesteads.ManorHouseWork;
-using Homesteads.NotableHouseLifeEvents;
-using Homesteads.Workshops;
 using SandBox;
 using SandBox.Missions;
 using SandBox.Missions.AgentBehaviors;
@@ -37,7 +33,6 @@ using TaleWorlds.Core.ViewModelCollection.KillNotification;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
-using static Fourberie.CombatFeature;
 
 namespace Fourberie
 {

@@ -16,7 +16,6 @@ using TaleWorlds.MountAndBlade;
 using Helpers;
 using System.Xml.Serialization;
 using TaleWorlds.CampaignSystem.CharacterDevelopment;
-using Homestead;
 
 namespace Fourberie
 {

@@ -1,0 +1,14 @@
+// Stand-in for the game host: only what this project calls.
+using System;
+using System.Collections.Generic;
+
+namespace TaleWorlds.CampaignSystem.Issues
+{
+    public abstract class QuestBase
+    {
+    }
+
+    public abstract class IssueBase
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the game host: only what this project calls.
+using System;
+using System.Collections.Generic;
+
+namespace TaleWorlds.CampaignSystem.Settlements.Workshops
+{
+    public class Workshop
+    {
+    }
+}
