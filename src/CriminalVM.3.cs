@@ -175,7 +175,7 @@ namespace Fourberie
             {
                 // Slot 7's state keys are 7*100+N. 740 marks a scheme in progress, 741 a completed
                 // one, 710 a success detail, 720 failed and discovered, 730 failed but covered,
-                // 750 the bonus level. 7 holds the scheme type and 70 gates the scheme buttons.
+                // 750 the bonus level. 7 holds the scheme type and 74 gates the scheme buttons.
                 if (!FourberieBehavior._crimeValue.ContainsKey(7 * 100 + 40) && !FourberieBehavior._crimeValue.ContainsKey(7 * 100 + 41)) // Scheme not in progress
                 {// Display prep requirements
                     int GoldBribe = 0;
@@ -261,7 +261,7 @@ namespace Fourberie
                     // removed here; this branch is only reached when 740 is absent.
                     FourberieBehavior._crimeValue.Remove(7);
                     FourberieBehavior._stringHeroDico.Remove("victim"+7.ToString());
-                    FourberieBehavior._crimeValue.Remove(7*10);
+                    FourberieBehavior._crimeValue.Remove(7*10 + 4);
                     FourberieBehavior._crimeValue.Remove(7 * 100 + 41);
                     FourberieBehavior._crimeValue.Remove(7 * 100 + 10);
                     FourberieBehavior._crimeValue.Remove(7 * 100 + 20);
@@ -318,8 +318,8 @@ namespace Fourberie
             get
             {
                 int schtype;
-                // True while key 70 is absent; key 70 controls the slot 7 scheme buttons.
-                return !FourberieBehavior._crimeValue.TryGetValue(7 * 10, out schtype);
+                // True while key 74 is absent; key 74 controls the slot 7 scheme buttons.
+                return !FourberieBehavior._crimeValue.TryGetValue(7 * 10 + 4, out schtype);
             }
         }
         public bool blockSchem1b
@@ -328,8 +328,8 @@ namespace Fourberie
             {
                 Hero target;
                 int schtype;
-                // True only when a victim is chosen for slot 7 and key 70 is absent.
-                return FourberieBehavior._stringHeroDico.TryGetValue("victim" + 7.ToString(), out target) && !FourberieBehavior._crimeValue.TryGetValue(7 * 10, out schtype);
+                // True only when a victim is chosen for slot 7 and key 74 is absent.
+                return FourberieBehavior._stringHeroDico.TryGetValue("victim" + 7.ToString(), out target) && !FourberieBehavior._crimeValue.TryGetValue(7 * 10 + 4, out schtype);
             }
         }
 
@@ -339,9 +339,9 @@ namespace Fourberie
             get
             {
                 int schtype;
-                // Requires key 70 absent, a non-null _kingval, and a SchemeNet value of at least
+                // Requires key 74 absent, a non-null _kingval, and a SchemeNet value of at least
                 // 20.
-                return !FourberieBehavior._crimeValue.TryGetValue(7 * 10, out schtype) && ( FourberieBehavior._kingval!=null && FourberieBehavior.SchemeNet(FourberieBehavior._kingval)>=20);
+                return !FourberieBehavior._crimeValue.TryGetValue(7 * 10 + 4, out schtype) && ( FourberieBehavior._kingval!=null && FourberieBehavior.SchemeNet(FourberieBehavior._kingval)>=20);
             }
         }
 
@@ -536,7 +536,7 @@ namespace Fourberie
             if (FourberieBehavior._stringHeroDico.TryGetValue("victim" + i.ToString(), out target) && FourberieBehavior._crimeValue.TryGetValue(i, out schtype))
             {
                 // Same key layout as slot 7, offset by slot number i=8: 840 is in progress, 841
-                // completed, 810/820/830 outcome, 850 bonus, 8 the type, 80 the gate.
+                // completed, 810/820/830 outcome, 850 bonus, 8 the type, 84 the gate.
                 if (!FourberieBehavior._crimeValue.ContainsKey(i * 100 + 40) && !FourberieBehavior._crimeValue.ContainsKey(i * 100 + 41)) // Scheme not in progress
                 {// Display prep requirements
                     int GoldBribe = 0;
@@ -609,7 +609,7 @@ namespace Fourberie
                     // removed; this branch is only reached when 840 is absent.
                     FourberieBehavior._crimeValue.Remove(i);
                     FourberieBehavior._stringHeroDico.Remove("victim" + i.ToString());
-                    FourberieBehavior._crimeValue.Remove(i * 10);
+                    FourberieBehavior._crimeValue.Remove(i * 10 + 4);
                     FourberieBehavior._crimeValue.Remove(i * 100 + 41);
                     FourberieBehavior._crimeValue.Remove(i * 100 + 10);
                     FourberieBehavior._crimeValue.Remove(i * 100 + 20);
@@ -645,8 +645,8 @@ namespace Fourberie
             get
             {
                 int schtype;
-                // True while key 80 is absent; mirrors blockSchem1 for slot 8.
-                return !FourberieBehavior._crimeValue.TryGetValue(8 * 10, out schtype);
+                // True while key 84 is absent; mirrors blockSchem1 for slot 8.
+                return !FourberieBehavior._crimeValue.TryGetValue(8 * 10 + 4, out schtype);
             }
         }
         public bool blockSchem2b
@@ -655,7 +655,7 @@ namespace Fourberie
             {
                 Hero target;
                 int schtype;
-                return FourberieBehavior._stringHeroDico.TryGetValue("victim" + 8.ToString(), out target) && !FourberieBehavior._crimeValue.TryGetValue(8 * 10, out schtype);
+                return FourberieBehavior._stringHeroDico.TryGetValue("victim" + 8.ToString(), out target) && !FourberieBehavior._crimeValue.TryGetValue(8 * 10 + 4, out schtype);
             }
         }
 
@@ -665,9 +665,9 @@ namespace Fourberie
             get
             {
                 int schtype;
-                // Mirrors blockSee1 for slot 8: key 80 absent, a non-null _kingval, and a
+                // Mirrors blockSee1 for slot 8: key 84 absent, a non-null _kingval, and a
                 // SchemeNet value of at least 20.
-                return !FourberieBehavior._crimeValue.TryGetValue(8 * 10, out schtype) && (FourberieBehavior._kingval != null && FourberieBehavior.SchemeNet(FourberieBehavior._kingval) >= 20);
+                return !FourberieBehavior._crimeValue.TryGetValue(8 * 10 + 4, out schtype) && (FourberieBehavior._kingval != null && FourberieBehavior.SchemeNet(FourberieBehavior._kingval) >= 20);
             }
         }
 

@@ -329,7 +329,7 @@ namespace Fourberie
 
             // Only kingdoms where SchemeNet returns more than zero are selectable; exactly one
             // must be picked before Continue fires the callback.
-            MBInformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(text1, text56, tami, isExitShown: true, minRequiredSelectionCount: 1, maxAllowedSelectionCount: 1, affirmativeText: text55, negativeButtonText: null, affirmativeAction: delegate (List<InquiryElement> args)
+            MBInformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(text1, text56, tami, isExitShown: true, minSelectableOptionCount: 1, maxSelectableOptionCount: 1, affirmativeText: text55, negativeText: null, affirmativeAction: delegate (List<InquiryElement> args)
             {
 
                 if (args != null && args.Any())

@@ -324,6 +324,29 @@ namespace Fourberie
         }
 
         /// <summary>
+        /// Fills the escape camp with the captor's troops: guards, hostile to the player, on the
+        /// patrol points, then resting troops, neutral sub agents, on the common points. Both
+        /// groups are capped by the healthy troops listed, and by the free points of their tag.
+        /// </summary>
+        private void EscLocationCharactersAreReadyToSpawn(Dictionary<string, int> unusedUsablePointCount)
+        {
+            if (Settlement.CurrentSettlement != null && CampaignMission.Current.Location != null && CampaignMission.Current.Location.StringId == "fo_escapecamp")
+            {
+                PrepareGuardsToSpawn(_partyTempEscape);
+                int troops = 0;
+                foreach ((CharacterObject, int) item in FourbSafeHouseBehavior._listTroopsToSpawn)
+                {
+                    troops += item.Item2;
+                }
+                unusedUsablePointCount.TryGetValue("sp_guard_patrol", out int patrolPoints);
+                int guards = System.Math.Min(troops, patrolPoints);
+                FourbEscapeSpawner.AddEscapeCharacters(LocationCharacter.CharacterRelations.Enemy, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors), "sp_guard_patrol", "_guard", guards, _escapePhase);
+                unusedUsablePointCount.TryGetValue("npc_common", out int commonPoints);
+                FourbEscapeSpawner.AddEscapeCharacters(LocationCharacter.CharacterRelations.Neutral, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), "npc_common", "_warrior_in_tavern", System.Math.Min(troops - guards, commonPoints), _escapePhase);
+            }
+        }
+
+        /// <summary>
         /// Fills the shared spawn list with the healthy non-hero troops of the party or of its
         /// whole army, and returns how many of them are above tier 5.
         /// </summary>

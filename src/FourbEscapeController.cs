@@ -668,7 +668,7 @@ namespace Fourberie
 
                             // Runs before guards are collected, so the list reflects the adjusted
                             // guard count.
-                            ArrangeGuardCount();
+                            FourbInfiltrationController.ArrangeGuardCount( 2, _missionLocation );
 
                             FourbMissionController._missionGuardAgents.Clear();
 

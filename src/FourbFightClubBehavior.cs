@@ -9,6 +9,7 @@ using SandBox.Conversation;
 using SandBox.View.Map;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
+using TaleWorlds.CampaignSystem.AgentOrigins;
 using TaleWorlds.CampaignSystem.CampaignBehaviors;
 using TaleWorlds.CampaignSystem.CharacterDevelopment;
 using TaleWorlds.CampaignSystem.Conversation;
@@ -221,6 +222,56 @@ namespace Fourberie
 			{
 				FourbFightClubBehavior.PitFightFameLoss(950, 100, 10, null);
 			}
+		}
+
+		/// <summary>
+		/// Fills the pit before its mission starts. The pit Location is shared by every town, so it
+		/// is emptied first. The crowd, half of it women, takes the free common points. On a fight
+		/// night the night's guest watches, a gang trial brings the trial's gang leader to the
+		/// opponent side, and a patronage trial brings the town owner as the patron.
+		/// </summary>
+		private void PitLocationCharactersAreReadyToSpawn(Dictionary<string, int> unusedUsablePointCount)
+		{
+			Settlement settlement = Settlement.CurrentSettlement;
+			if (settlement != null && CampaignMission.Current.Location != null && CampaignMission.Current.Location.StringId == "fo_pitFight")
+			{
+				_pitFight.RemoveAllCharacters();
+				int spectators;
+				if (unusedUsablePointCount.TryGetValue("npc_common", out spectators) && spectators > 0)
+				{
+					FourbFightClubSpawner.FourbCreateNPC(settlement.Culture, true, LocationCharacter.CharacterRelations.Neutral, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), "npc_common", spectators / 2, _pitFight);
+					FourbFightClubSpawner.FourbCreateNPC(settlement.Culture, false, LocationCharacter.CharacterRelations.Neutral, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), "npc_common", spectators - spectators / 2, _pitFight);
+				}
+				bool isFightNow = false;
+				GetPitFightDay(ref isFightNow);
+				Hero guest;
+				if (isFightNow && FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out guest) && guest != null && !guest.IsHumanPlayerCharacter)
+				{
+					_pitFight.AddCharacter(PitHeroCharacter(guest, "fb_pit_guest", LocationCharacter.CharacterRelations.Neutral, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors)));
+				}
+				Hero trialGl;
+				if (FourbFightClubController._isGangTrial && FourberieBehavior._stringHeroDico.TryGetValue("trialGl", out trialGl))
+				{
+					string sideB = _isPlayerSideA ? "b" : "a";
+					_pitFight.AddCharacter(PitHeroCharacter(trialGl, "fb_fighter_" + sideB + "_1", LocationCharacter.CharacterRelations.Enemy, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors)));
+				}
+				Hero owner = settlement.Owner;
+				if (FourbFightClubController._isPatronTrial && owner != null && !owner.IsHumanPlayerCharacter)
+				{
+					// The controller finds the patron's agent by this character to open the trial
+					// conversation.
+					FourbFightClubController._patronChara = owner.CharacterObject;
+					_pitFight.AddCharacter(PitHeroCharacter(owner, "fb_pit_patron", LocationCharacter.CharacterRelations.Neutral, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors)));
+				}
+			}
+		}
+
+		private static LocationCharacter PitHeroCharacter(Hero hero, string spawnTag, LocationCharacter.CharacterRelations relation, LocationCharacter.AddBehaviorsDelegate addBehaviorsDelegate)
+		{
+			CharacterObject characterObject = hero.CharacterObject;
+			Monster monster = FaceGen.GetMonsterWithSuffix(characterObject.Race, "_settlement");
+			AgentData agentData = new AgentData(new SimpleAgentOrigin(characterObject, -1, null, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(true);
+			return new LocationCharacter(agentData, addBehaviorsDelegate, spawnTag, true, relation, null, true, false, null, false, false, true);
 		}
 
 		/// <summary>

@@ -1328,6 +1328,35 @@ namespace Fourberie
         }
 
         /// <summary>
+        /// Spawns a pit fighter of the culture and tier at once in the running mission.
+        /// </summary>
+        private void SpawnNewOppo(string culture, int tier, string spawnTag, LocationCharacter.CharacterRelations relation)
+        {
+            FourbFightClubSpawner.FourbSpawnFighter(FourbFightClubSpawner.FourbGetFighter(culture, tier), spawnTag, relation);
+        }
+
+        /// <summary>
+        /// Allies are the companions picked for the player's own stable, in the order picked, each
+        /// in the fighter gear of the tier. Once none is left, or when none was picked, a pit
+        /// fighter takes the place.
+        /// </summary>
+        private void SpawnNewFriend(string culture, int tier, string spawnTag, LocationCharacter.CharacterRelations relation)
+        {
+            CharacterObject fighterChara = FourbFightClubSpawner.FourbGetFighter(culture, tier);
+            if (_agentChara.Any())
+            {
+                CharacterObject companionChara = _agentChara[0];
+                _agentChara.RemoveAt(0);
+                Agent companion = FourbFightClubSpawner.FourbSpawnFighter(companionChara, spawnTag, relation);
+                companion.UpdateSpawnEquipmentAndRefreshVisuals(fighterChara.GetFirstEquipment(false));
+            }
+            else
+            {
+                FourbFightClubSpawner.FourbSpawnFighter(fighterChara, spawnTag, relation);
+            }
+        }
+
+        /// <summary>
         /// RandomInt(1, 9) picks one of act_cheering_high_01 to 08. The action is forced on channel
         /// 0 and paired with a yell.
         /// </summary>

@@ -1,5 +1,6 @@
 using Helpers;
 using SandBox;
+using SandBox.Missions.MissionLogics;
 using System;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.AgentOrigins;
@@ -7,6 +8,8 @@ using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
+using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
 
 namespace Fourberie
 {
@@ -44,6 +47,32 @@ namespace Fourberie
                 LocationCharacter tvChar = new LocationCharacter(agentData, addBehaviorsDelegate, spawnTag, true, relation, actionSet, true, false, null, false, false, true);
                 location.AddCharacter(tvChar);
             }
+        }
+
+        /// <summary>
+        /// Fighter ids have the form fb_fighter{tier}_{culture}, for example fb_fighter3_sturgia. A
+        /// culture without its own fighters falls back to the empire ones.
+        /// </summary>
+        public static CharacterObject FourbGetFighter(string culture, int tier)
+        {
+            CharacterObject characterObject = MBObjectManager.Instance.GetObject<CharacterObject>("fb_fighter" + tier + "_" + culture);
+            if (characterObject == null)
+            {
+                characterObject = MBObjectManager.Instance.GetObject<CharacterObject>("fb_fighter" + tier + "_empire");
+            }
+            return characterObject;
+        }
+
+        /// <summary>
+        /// Spawns the character at once in the running mission, at the point with the spawn tag.
+        /// The relation decides its side, as for any location character.
+        /// </summary>
+        public static Agent FourbSpawnFighter(CharacterObject characterObject, string spawnTag, LocationCharacter.CharacterRelations relation)
+        {
+            Monster monster = FaceGen.GetMonsterWithSuffix(characterObject.Race, "_settlement");
+            AgentData agentData = new AgentData(new SimpleAgentOrigin(characterObject, -1, null, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(true);
+            LocationCharacter fighter = new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors), spawnTag, true, relation, null, false, false, null, false, false, true);
+            return Mission.Current.GetMissionBehavior<MissionAgentHandler>().SpawnLocationCharacter(fighter);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Fourberie
             {
                 FourberieBehavior.AbortScheme(7); //mariage only
                 FourberieBehavior.AbortScheme(8); //serrebite only
-                FourberieBehavior.ContractAborted(breakRelationship:false); //all contract aborted
+                FourberieBehavior.ContractAborted(false, 0); //all contract aborted
                 FourberieBehavior._crimeValue.Remove(97);  //FourbYouthfulRetirementMessageSent
                 FourberieBehavior._crimeValue.Remove(101); //FourbRybalkaPitFighterCounter
                 FourberieBehavior._crimeValue.Remove(102); //FourbRybalkaStableBonus

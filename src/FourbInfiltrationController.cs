@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
+using TaleWorlds.CampaignSystem.AgentOrigins;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Settlements;
@@ -16,6 +17,7 @@ using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.Objects;
+using TaleWorlds.ObjectSystem;
 
 namespace Fourberie
 {
@@ -974,6 +976,26 @@ namespace Fourberie
         }
         private void AfterMathsAggroMission(bool isPlayerSideWon)
         {
+        }
+
+        /// <summary>
+        /// Tops the prison up to guardCount guards, the settlement culture's "guard_" troop,
+        /// spawned at once at the patrol points, so that a key holder can always be picked. Guards
+        /// and prison guards already in the mission count towards it; none are ever removed.
+        /// </summary>
+        public static void ArrangeGuardCount(int guardCount, Location location)
+        {
+            int currentCount = Mission.Current.Agents.Count(x => x.IsHuman && x.IsActive() && !x.IsHero && x.Character is CharacterObject _chara && (_chara.Occupation == Occupation.Guard || _chara.Occupation == Occupation.PrisonGuard));
+            CharacterObject _guard = MBObjectManager.Instance.GetObject<CharacterObject>("guard_" + Settlement.CurrentSettlement.Culture.StringId);
+            MissionAgentHandler _missionAgentHandler = Mission.Current.GetMissionBehavior<MissionAgentHandler>();
+            for (int i = currentCount; i < guardCount; i++)
+            {
+                Monster monster = FaceGen.GetMonsterWithSuffix(_guard.Race, "_settlement");
+                AgentData agentData = new AgentData(new SimpleAgentOrigin(_guard, -1, null, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(true);
+                LocationCharacter locationCharacter = new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors), "sp_guard_patrol", true, LocationCharacter.CharacterRelations.Neutral, ActionSetCode.GenerateActionSetNameWithSuffix(monster, _guard.IsFemale, "_guard"), false, false, null, false, false, true);
+                location.AddCharacter(locationCharacter);
+                _missionAgentHandler.SpawnLocationCharacter(locationCharacter);
+            }
         }
 
         private bool GetSpawnFrameFromUsableMachine(UsableMachine usableMachine, out MatrixFrame frame)

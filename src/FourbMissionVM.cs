@@ -16,7 +16,7 @@ namespace Fourberie
         public FourbMissionVM(Mission mission)
         {
             int num;
-			if (FourberieBehavior._crimvalue.TryGetValue(550, out num))
+			if (FourberieBehavior._crimeValue.TryGetValue(550, out num))
 			{
                 this._mission = mission;
                 this.MainHealth = (int)Agent.Main.BaseHealthLimit;

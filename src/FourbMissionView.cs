@@ -38,8 +38,8 @@ namespace Fourberie
         public override void OnAgentHit(Agent affectedAgent, Agent affectorAgent, in MissionWeapon affectorWeapon, in Blow blow, in AttackCollisionData attackCollisionData)
         {
             int num;
-            // Key 551 in _crimvalue marks an active duel; without it hits leave the HUD untouched.
-            if (FourberieBehavior._crimvalue.TryGetValue(551, out num))
+            // Key 551 in _crimeValue marks an active duel; without it hits leave the HUD untouched.
+            if (FourberieBehavior._crimeValue.TryGetValue(551, out num))
             {
                 base.OnAgentHit(affectedAgent, affectorAgent, affectorWeapon, blow, attackCollisionData);
                 // Health shown is reduced by 200, so an agent at 260 health reads as 60.
@@ -62,7 +62,7 @@ namespace Fourberie
             if (dataSource != null)
             {
                 int num;
-                if (FourberieBehavior._crimvalue.TryGetValue(551, out num))
+                if (FourberieBehavior._crimeValue.TryGetValue(551, out num))
                 {
                     FourbMissionView._mainHealth = (int)Agent.Main.Health - 200;
                     FourbMissionView._oppoHealth = (int)FourberieBehavior._asstarget.Health - 200;

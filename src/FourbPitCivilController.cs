@@ -151,6 +151,14 @@ namespace Fourberie
             }
         }
 
+        /// <summary>
+        /// Spawns a pit fighter of the culture and tier at once, as the fight club does.
+        /// </summary>
+        private void SpawnNewOppo(string culture, int tier, string spawnTag, LocationCharacter.CharacterRelations relation)
+        {
+            FourbFightClubSpawner.FourbSpawnFighter(FourbFightClubSpawner.FourbGetFighter(culture, tier), spawnTag, relation);
+        }
+
         public override void OnMissionTick(float dt)
         {
             base.OnMissionTick(dt);

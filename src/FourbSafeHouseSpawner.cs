@@ -139,5 +139,170 @@ namespace Fourberie
             AgentData agentData = new AgentData(new SimpleAgentOrigin(characterObject, -1, null, default(UniqueTroopDescriptor))).Monster(monsterWithSuffix.Item2);
             return new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors), "fb_agent_duel", true, relation, monsterWithSuffix.Item1, true, false, null, false, true, false);
         }
+        /// <summary>
+        /// One emissary for each supported bandit culture: a man-at-arms of that culture, level 26
+        /// when there is one. The "_unarmed_guard" action set is what the emissary dialog looks for.
+        /// </summary>
+        public static void AddEmissariesToSafehouse(Location location, string spawntag)
+        {
+            foreach (string cult in FourberieBehavior._supportedBandits.Keys)
+            {
+                CharacterObject emissary = CharacterObject.All.FirstOrDefault(t => !t.IsHero && t.Occupation == Occupation.ManAtArms && t.Level == 26 && t.Culture.StringId == cult);
+                if (emissary == null)
+                {
+                    emissary = CharacterObject.All.FirstOrDefault(t => !t.IsHero && t.Occupation == Occupation.ManAtArms && t.Culture.StringId == cult);
+                }
+                // A culture without any man-at-arms sends nobody.
+                if (emissary != null)
+                {
+                    Monster monster = FaceGen.GetMonsterWithSuffix(emissary.Race, "_settlement");
+                    AgentData agentData = new AgentData(new SimpleAgentOrigin(emissary, -1, null, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(noHorses: true);
+                    location.AddCharacter(new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), spawntag, true, LocationCharacter.CharacterRelations.Neutral, ActionSetCode.GenerateActionSetNameWithSuffix(monster, emissary.IsFemale, "_unarmed_guard"), true, false, null, false, false, true));
+                }
+            }
+        }
+
+        public static void AddIntendantToSafehouse(Location location, string spawntag)
+        {
+            CharacterObject intendant = MBObjectManager.Instance.GetObject<CharacterObject>("fb_intendant");
+            Monster monster = FaceGen.GetMonsterWithSuffix(intendant.Race, "_settlement");
+            AgentData agentData = new AgentData(new SimpleAgentOrigin(intendant, -1, null, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(noHorses: true);
+            location.AddCharacter(new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), spawntag, true, LocationCharacter.CharacterRelations.Neutral, null, true, false, null, false, false, true));
+        }
+
+        /// <summary>
+        /// The trader is any character whose id contains "fb_crooked", as the trader dialogs match
+        /// it.
+        /// </summary>
+        public static LocationCharacter CreateCrookedTrader(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            List<CharacterObject> traders = CharacterObject.All.Where(t => t.StringId.Contains("fb_crooked")).ToList();
+            CharacterObject trader = traders[MBRandom.RandomInt(traders.Count)];
+            Monster monster = FaceGen.GetMonsterWithSuffix(trader.Race, "_settlement");
+            AgentData agentData = new AgentData(new SimpleAgentOrigin(trader, -1, null, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(noHorses: true);
+            return new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), "fb_crooked", true, relation, null, true, false, null, false, false, true);
+        }
+
+        /////////////////////////LADs////////////////////////
+        public static LocationCharacter CreateGuarding(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateTroop(TakeLadsFromTroopList(), relation, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors), "fb_lads_guarding", "_guard");
+        }
+
+        /// <summary>
+        /// The safe house patrols with its lads. A town centre at night patrols with the garrison
+        /// guards that FourberieBehavior lists just before adding them.
+        /// </summary>
+        public static LocationCharacter CreatePatrollingGuard(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            AgentData agentData = CampaignMission.Current.Location.StringId == "fo_safehouse" ? TakeLadsFromTroopList() : TakeGuardsFromGarrisonList(culture);
+            return CreateTroop(agentData, relation, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors), "sp_guard_patrol", "_guard");
+        }
+
+        public static LocationCharacter CreateLadsRelax(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateTroop(TakeLadsFromTroopList(), relation, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), "fb_lads", "_warrior_in_tavern");
+        }
+
+        public static LocationCharacter CreateWoundedLads(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateTroop(TakeLadsFromTroopList(), relation, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), "fb_lads_wounded", "_warrior_in_tavern");
+        }
+
+        public static LocationCharacter CreateBanditry(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateTroop(TakeLadsFromTroopList(), relation, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), "fb_lads_banditry", "_warrior_in_tavern");
+        }
+
+        private static LocationCharacter CreateTroop(AgentData agentData, LocationCharacter.CharacterRelations relation, LocationCharacter.AddBehaviorsDelegate addBehaviorsDelegate, string spawnTag, string actionSet)
+        {
+            return new LocationCharacter(agentData, addBehaviorsDelegate, spawnTag, true, relation, ActionSetCode.GenerateActionSetNameWithSuffix(agentData.AgentMonster, agentData.AgentIsFemale, actionSet), false, false, null, false, false, true);
+        }
+
+        /// <summary>
+        /// Draws one guard weighted by level from the garrison list, using up one from its count.
+        /// When the list is empty, the culture's basic troop is used.
+        /// </summary>
+        private static AgentData TakeGuardsFromGarrisonList(CultureObject culture)
+        {
+            CharacterObject rndm;
+            if (FourberieBehavior._garrisonTroops.Count > 0)
+            {
+                List<((CharacterObject, int), float)> m = new List<((CharacterObject, int), float)>();
+                foreach ((CharacterObject, int) item in FourberieBehavior._garrisonTroops)
+                {
+                    m.Add(((item.Item1, item.Item2), (float)item.Item1.Level));
+                }
+
+                var (sujet, index) = MBRandom.ChooseWeighted(m, out int randomindex);
+                rndm = sujet;
+                if (index <= 1)
+                {
+                    FourberieBehavior._garrisonTroops.RemoveAt(randomindex);
+                }
+                else
+                {
+                    FourberieBehavior._garrisonTroops[randomindex] = (sujet, index - 1);
+                }
+            }
+            else
+            {
+                rndm = culture.BasicTroop;
+            }
+            Monster monster = FaceGen.GetMonsterWithSuffix(rndm.Race, "_settlement");
+            Banner banner = Settlement.CurrentSettlement.MapFaction.Banner;
+
+            return new AgentData(new SimpleAgentOrigin(rndm, -1, banner, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(noHorses: true);
+        }
+
+        /////////////////////////SLAVEs////////////////////////
+        public static LocationCharacter CreateSlaveServing(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateSlave(MBRandom.RandomInt(0, 2) == 0, relation, "fb_slave_serving");
+        }
+
+        public static LocationCharacter CreateVillageManCarryingStuff(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateSlave(false, relation, "fb_slave_carry");
+        }
+
+        public static LocationCharacter CreateSlaveWorker(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateSlave(MBRandom.RandomInt(0, 2) == 0, relation, "fb_slave_worker");
+        }
+
+        public static LocationCharacter CreateTavernWench(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateSlave(true, relation, "sp_tavern_wench");
+        }
+
+        public static LocationCharacter CreateDancer(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateSlave(true, relation, "npc_dancer");
+        }
+
+        public static LocationCharacter CreateMusician(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateSlave(MBRandom.RandomInt(0, 2) == 0, relation, "musician");
+        }
+
+        public static LocationCharacter CreateSlaveWorkerNight(CultureObject culture, LocationCharacter.CharacterRelations relation)
+        {
+            return CreateSlave(MBRandom.RandomInt(0, 2) == 0, relation, "fb_nightslave");
+        }
+
+        /// <summary>
+        /// Slaves are the beggars of the safe house settlement's own culture, which is how the slave
+        /// dialog and FourbSafeHouseController.AfterStart recognise them, so the nearby village's
+        /// culture passed by the caller is not used for them.
+        /// </summary>
+        private static LocationCharacter CreateSlave(bool isWoman, LocationCharacter.CharacterRelations relation, string spawnTag)
+        {
+            CultureObject culture = Settlement.CurrentSettlement.Culture;
+            CharacterObject slave = isWoman ? culture.FemaleBeggar : culture.Beggar;
+            Monster monster = FaceGen.GetMonsterWithSuffix(slave.Race, "_settlement_slow");
+            AgentData agentData = new AgentData(new SimpleAgentOrigin(slave, -1, null, default(UniqueTroopDescriptor))).Monster(monster).NoHorses(noHorses: true);
+            return new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddFixedCharacterBehaviors), spawnTag, true, relation, null, true, false, null, false, false, true);
+        }
     }
 }

@@ -203,14 +203,14 @@ namespace Fourberie
 				SchemeRoomVM();
 			}, false, 1, false, null);
 
-			campaignGameSystemStarter.AddGameMenu("town_disguisealert", "{DISGUISE_ALERT}", new OnInitDelegate(this.fb_menu_disguisealert_on_init), GameOverlays.MenuOverlayType.None, (GameMenu.MenuFlags)0, null);
-			campaignGameSystemStarter.AddGameMenuOption("town_disguisealert", "town_disguisealert_leave", "{=FoCom09}Leave", new GameMenuOption.OnConditionDelegate(this.BackCondition), delegate (MenuCallbackArgs _)
+			campaignGameSystemStarter.AddGameMenu("town_disguisealert", "{DISGUISE_ALERT}", new OnInitDelegate(fb_menu_disguisealert_on_init), GameOverlays.MenuOverlayType.None, (GameMenu.MenuFlags)0, null);
+			campaignGameSystemStarter.AddGameMenuOption("town_disguisealert", "town_disguisealert_leave", "{=FoCom09}Leave", new GameMenuOption.OnConditionDelegate(BackCondition), delegate (MenuCallbackArgs _)
 			{
 				PlayerEncounter.LeaveSettlement();
 				PlayerEncounter.Finish(true);
 			}, false, -1, false, null);
 
-			campaignGameSystemStarter.AddGameMenu("town_fourberie", "{INFO}{NWL}{INTRO}", new OnInitDelegate(this.fb_menu_main_on_init), GameOverlays.MenuOverlayType.SettlementWithBoth, (GameMenu.MenuFlags)0, null);
+			campaignGameSystemStarter.AddGameMenu("town_fourberie", "{INFO}{NWL}{INTRO}", new OnInitDelegate(fb_menu_main_on_init), GameOverlays.MenuOverlayType.SettlementWithBoth, (GameMenu.MenuFlags)0, null);
 			campaignGameSystemStarter.AddGameMenuOption("town", "town_visitfourberie", "{=FoMa01}Fourberie", new GameMenuOption.OnConditionDelegate(this.MainMenuFourbCond), delegate (MenuCallbackArgs _)
 			{
 				GameMenu.SwitchToMenu("town_fourberie");
@@ -228,7 +228,7 @@ namespace Fourberie
 				SchemeRoomVM();
 			}, false, 1, false, null);
 
-			campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_fortune", "{=FoMa03}Reveal your good fortune", new GameMenuOption.OnConditionDelegate(this.ButtonFortune_cond), delegate (MenuCallbackArgs _)
+			campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_fortune", "{=FoMa03}Reveal your good fortune", new GameMenuOption.OnConditionDelegate(ButtonFortune_cond), delegate (MenuCallbackArgs _)
 			{
 				// Example: prosperity 3000 and security 40 give 700 + 300 + 200 = 1200, or 600
 				// when halved at the criminal base.
@@ -321,7 +321,7 @@ namespace Fourberie
 			campaignGameSystemStarter.AddGameMenu("town_asstrapsucc", "{=FoDiagm83}You are severely wounded, in agony...", delegate (MenuCallbackArgs args)
 			{
 			}, GameOverlays.MenuOverlayType.SettlementWithParties, (GameMenu.MenuFlags)0, null);
-			campaignGameSystemStarter.AddGameMenuOption("town_asstrapsucc", "town_fb_backass", "{=FoCom58}Continue", new GameMenuOption.OnConditionDelegate(this.BackCondition), delegate (MenuCallbackArgs _)
+			campaignGameSystemStarter.AddGameMenuOption("town_asstrapsucc", "town_fb_backass", "{=FoCom58}Continue", new GameMenuOption.OnConditionDelegate(BackCondition), delegate (MenuCallbackArgs _)
 			{
 				
 				// Key 512 is cleared before either outcome, so the trap result is not applied
@@ -343,7 +343,7 @@ namespace Fourberie
 			campaignGameSystemStarter.AddGameMenu("town_assasuccess", "{=FoDiagm94}Your target is dead and the town is on high alert. All the guards are looking for the assassin...", delegate (MenuCallbackArgs args)
 			{
 			}, GameOverlays.MenuOverlayType.None, (GameMenu.MenuFlags)0, null);
-			campaignGameSystemStarter.AddGameMenuOption("town_assasuccess", "town_fb_backass", "{=FoCom40}Now it's really time to leave this place.", new GameMenuOption.OnConditionDelegate(this.BackCondition), delegate (MenuCallbackArgs _)
+			campaignGameSystemStarter.AddGameMenuOption("town_assasuccess", "town_fb_backass", "{=FoCom40}Now it's really time to leave this place.", new GameMenuOption.OnConditionDelegate(BackCondition), delegate (MenuCallbackArgs _)
 			{
 				// Key 1150 is cleared before leaving the town.
 				_crimeValue.Remove(1150);
@@ -393,6 +393,11 @@ namespace Fourberie
 				mainHero.Heal((int)num2, false);
 				Hero.MainHero.AddSkillXp(DefaultSkills.Medicine, 50f);
 			}
+		}
+
+		public static bool IsDivisible(int x, int n)
+		{
+			return x % n == 0;
 		}
 	}
 }

@@ -199,7 +199,7 @@ namespace Fourberie
                 });
 
             //////// Success Menu
-            campaignGameSystemStarter.AddGameMenu("town_tributesuccess", "{TRIBUTE_SUCCESS}", new OnInitDelegate(fb_menu_tributesuccess_on_init), GameOverlays.MenuOverlayType.SettlementWithBoth, GameMenu.MenuFlags.none, null); ;
+            campaignGameSystemStarter.AddGameMenu("town_tributesuccess", "{TRIBUTE_SUCCESS}", new OnInitDelegate(fb_menu_tributesuccess_on_init), GameOverlays.MenuOverlayType.SettlementWithBoth, GameMenu.MenuFlags.None, null); ;
             campaignGameSystemStarter.AddGameMenuOption("town_tributesuccess", "town_fb_back", "{=FoCom21}Nice", BackCondition,
 
             delegate (MenuCallbackArgs _)

@@ -305,7 +305,7 @@ namespace Fourberie
                 "town_domiattack",
                 "town_fb_end",
                 "{=FoCom12}Stop and leave",
-                this.BackCondition,
+                BackCondition,
                 delegate (MenuCallbackArgs args)
                 {
                     // Leaving clears the same markers the siege path clears, so the next trial

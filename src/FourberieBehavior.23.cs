@@ -364,5 +364,145 @@ namespace Fourberie
             }, false, -1);
         }
 
+        private bool ActionSabotage_cond(MenuCallbackArgs args)
+        {
+            Settlement setCur = Settlement.CurrentSettlement;
+            // The camp is set up against other factions only, never against the player's own.
+            if (setCur.MapFaction == Hero.MainHero.MapFaction)
+            {
+                return false;
+            }
+            args.optionLeaveType = GameMenuOption.LeaveType.Submenu;
+            return true;
+        }
+
+        /// <summary>
+        /// Saboteurs sent from a village work on the town or castle it is bound to, so targ is
+        /// moved there. Returns the hours the sabotage takes and sets the saboteurs it costs, both
+        /// growing with the wall level: at level 2, food stocks take 4 saboteurs and 10 hours,
+        /// the wall 8 and 20, the water 5 and 12. From a village the walk adds 4 hours.
+        /// </summary>
+        private static float SabotageCostTime(int type, ref int cost, ref Settlement targ)
+        {
+            float duration = 0f;
+            if (targ.IsVillage)
+            {
+                targ = targ.Village.Bound;
+                duration = 4f;
+            }
+            int wallLevel = targ.Town.GetWallLevel();
+            switch (type)
+            {
+                case 1:
+                    cost = 2 + wallLevel;
+                    duration += 6f + 2f * wallLevel;
+                    break;
+                case 2:
+                    cost = 4 + 2 * wallLevel;
+                    duration += 12f + 4f * wallLevel;
+                    break;
+                default:
+                    cost = 3 + wallLevel;
+                    duration += 8f + 2f * wallLevel;
+                    break;
+            }
+            return duration;
+        }
+
+        /// <summary>
+        /// Shared part of the three saboteur options: the tooltip gives the saboteurs and hours
+        /// of the scheme. Returns the settlement the saboteurs work on.
+        /// </summary>
+        private static Settlement SabotageTooltip(MenuCallbackArgs args, int type)
+        {
+            int cost = 0;
+            Settlement targ = Settlement.CurrentSettlement;
+            float duration = SabotageCostTime(type, ref cost, ref targ);
+            args.Tooltip = new TextObject("{=FoSabo16}Needs {COST} saboteur(s) and {HOURS} hour(s) against {SABTARG}.").SetTextVariable("COST", cost).SetTextVariable("HOURS", duration.ToString("0.0")).SetTextVariable("SABTARG", targ.ToString());
+            args.optionLeaveType = GameMenuOption.LeaveType.HostileAction;
+            return targ;
+        }
+
+        private static bool SabotageFoodstock_cond(MenuCallbackArgs args)
+        {
+            Settlement targ = SabotageTooltip(args, 1);
+            bool isDisabled = false, isEnabled = true;
+            TextObject disabledText = new TextObject("OK");
+            if (targ.Town.FoodStocks <= 0f)
+            {
+                isDisabled = true;
+                isEnabled = false;
+                disabledText = new TextObject("{=FoSabo17}The food stocks of {SABTARG} are already empty.").SetTextVariable("SABTARG", targ.ToString());
+            }
+            return MenuHelper.SetOptionProperties(args, isEnabled, isDisabled, disabledText);
+        }
+
+        private static bool SabotageSap_cond(MenuCallbackArgs args)
+        {
+            Settlement targ = SabotageTooltip(args, 2);
+            bool isDisabled = false, isEnabled = true;
+            TextObject disabledText = new TextObject("OK");
+            // The sabotage brings down a standing wall section, so one must be left.
+            if (!targ.SettlementWallSectionHitPointsRatioList.Any(health => health > 0f))
+            {
+                isDisabled = true;
+                isEnabled = false;
+                disabledText = new TextObject("{=FoSabo18}The walls of {SABTARG} are already breached.").SetTextVariable("SABTARG", targ.ToString());
+            }
+            return MenuHelper.SetOptionProperties(args, isEnabled, isDisabled, disabledText);
+        }
+
+        private bool SabotagePoison_cond(MenuCallbackArgs args)
+        {
+            SabotageTooltip(args, 3);
+            bool isDisabled = false, isEnabled = true;
+            TextObject disabledText = new TextObject("OK");
+            // _tempoproc holds the last poisoning; the water stays guarded for 7 days after it.
+            double tPoison = Math.Round(_tempoproc.ElapsedDaysUntilNow, 1);
+            if (tPoison < 7)
+            {
+                isDisabled = true;
+                isEnabled = false;
+                disabledText = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).").SetTextVariable("WAITCHCK", (7 - tPoison).ToString("0.0"));
+            }
+            return MenuHelper.SetOptionProperties(args, isEnabled, isDisabled, disabledText);
+        }
+
+        private static bool ActionSaboRaid_cond(MenuCallbackArgs args)
+        {
+            Settlement setCur = Settlement.CurrentSettlement;
+            // Raiders only raid villages.
+            if (!setCur.IsVillage)
+            {
+                return false;
+            }
+            args.optionLeaveType = GameMenuOption.LeaveType.Pillage;
+            int suppval = SendRaidersRef(setCur, out _, out _, out _);
+            args.Tooltip = new TextObject("{=FoSabo19}A nearby bandit faction with a strength above {STR} can raid this village.").SetTextVariable("STR", suppval);
+            bool isDisabled = false, isEnabled = true;
+            TextObject disabledText = new TextObject("OK");
+            if (setCur.Village.VillageState == Village.VillageStates.Looted || setCur.Village.VillageState == Village.VillageStates.BeingRaided)
+            {
+                isDisabled = true;
+                isEnabled = false;
+                disabledText = new TextObject("{=FoSabo20}This village has already been raided.");
+            }
+            return MenuHelper.SetOptionProperties(args, isEnabled, isDisabled, disabledText);
+        }
+
+        /// <summary>
+        /// Sizes a raid on targ from its militia: min tier 2 and max tier 3 bandits (one per 5 and
+        /// per 10 militia, at least 4 and 2), the militia halved as the raiders draw it out
+        /// (newmili), and the strength the bandit faction must have and spends: 500 plus 50 per
+        /// raider. For example, 60 militia give 12 and 6 bandits, 30 militia left and 1450.
+        /// </summary>
+        private static int SendRaidersRef(Settlement targ, out int min, out int max, out float newmili)
+        {
+            min = Math.Max(4, (int)targ.Militia / 5);
+            max = Math.Max(2, (int)targ.Militia / 10);
+            newmili = targ.Militia / 2f;
+            return 500 + (min + max + 1) * 50;
+        }
+
     }
 }

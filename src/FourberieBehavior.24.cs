@@ -10,6 +10,7 @@ using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
+using MathF = TaleWorlds.Library.MathF;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
@@ -196,7 +197,7 @@ namespace Fourberie
                                             // accepted.
                                             _crimeValue.Add(202, 0);
                                             CampaignMapConversation.OpenConversation(new ConversationCharacterData(CharacterObject.PlayerCharacter, null, noHorse: false, noWeapon: false, noArmor: false, noBanner: false), new ConversationCharacterData(giver.MapFaction.Culture.EliteBasicTroop, null));
-                                        }), true);
+                                        }, null), true);
                                     }
                                 }
                             }
@@ -419,7 +420,7 @@ namespace Fourberie
                     {
                         // The XP passed in is capped at 30 per day.
                         Ladsxp(_crimebprty, Math.Min(monq, 30));
-                        FourbBanditBehavior.BanditsDiploLogic(_crimebase.Culture.StringId, _crimebase.Culture.Name.ToString(), xxx);
+                        FourbBanditBehavior.BanditsDiploLogic(_crimebase.Culture.StringId, _crimebase.Culture.Name.ToString(), xxx, false, 0, false, false);
                         // Prisoners are released only when aosho is above 1, and the count
                         // released ranges from 0 to aosho - 1.
                         if(aosho > 1)

@@ -21,7 +21,7 @@ using Vec2 = TaleWorlds.Library.Vec2;
 using Random = System.Random;
 using System.Security.Cryptography;
 using TaleWorlds.ObjectSystem;
-using static TaleWorlds.Library.CommandLineFunctionality;
+using TaleWorlds.Library.CommandLineFunctionality;
 using System.Runtime.CompilerServices;
 using TaleWorlds.CampaignSystem.Settlements.Buildings;
 using TaleWorlds.CampaignSystem.Conversation;

@@ -616,5 +616,161 @@ namespace Fourberie
             }
         }
 
+        /// <summary>
+        /// Leave options of the module's menus; other behaviours use it too.
+        /// </summary>
+        public static bool BackCondition(MenuCallbackArgs args)
+        {
+            args.optionLeaveType = GameMenuOption.LeaveType.Leave;
+            return true;
+        }
+        private bool AttackCondition(MenuCallbackArgs args)
+        {
+            args.optionLeaveType = GameMenuOption.LeaveType.HostileAction;
+            return true;
+        }
+        private bool ActionInsu_cond(MenuCallbackArgs args)
+        {
+            Settlement setCur = Settlement.CurrentSettlement;
+            // check gangleader exist
+            if (_gangLeader == null)
+            {
+                return false;
+            }
+            else if (setCur.Owner != null && setCur.Owner.IsHumanPlayerCharacter)
+            {
+                return false;
+            }
+            else if (_territoryList.Contains(setCur.StringId) || _assignedGl.ContainsKey(setCur.StringId))
+            {
+                return false;
+            }
+            else
+            {
+                args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
+                _townInsuScamTiming.TryGetValue(setCur.StringId, out var insuLast);
+
+                // Insurance scam needs relation 18+ and a 14-day cooldown.
+                BanditryMenuCond(insuLast, setCur, 18, 14, out var shouldBeDisabled, out var heroCanDoIt, out var resultDisable);
+
+                // A scam still running (key 91) overrides whatever BanditryMenuCond decided; the
+                // caravan needs a merchant or artisan of this town as its owner.
+                if (_crimeValue.ContainsKey(91))
+                {
+                    shouldBeDisabled = true;
+                    heroCanDoIt = false;
+                    resultDisable = new TextObject("{=FoInsu09}The caravan of your last insurance scam is still on the road.");
+                }
+                else if (!setCur.Notables.Any(x => x.IsMerchant || x.IsArtisan))
+                {
+                    shouldBeDisabled = true;
+                    heroCanDoIt = false;
+                    resultDisable = new TextObject("{=FoInsu10}No merchant of this town owns a caravan.");
+                }
+                return MenuHelper.SetOptionProperties(args, heroCanDoIt, shouldBeDisabled, resultDisable);
+            }
+        }
+        private bool ActionCarambush_cond(MenuCallbackArgs args)
+        {
+            Settlement setCur = Settlement.CurrentSettlement;
+            // check gangleader exist
+            if (_gangLeader == null)
+            {
+                return false;
+            }
+            else if (setCur.Owner != null && setCur.Owner.IsHumanPlayerCharacter)
+            {
+                return false;
+            }
+            // As for the tribute, a territory shows the heist only once a gang leader is assigned
+            // there; the backup is then free.
+            else if (_territoryList.Contains(setCur.StringId) && !_assignedGl.ContainsKey(setCur.StringId))
+            {
+                return false;
+            }
+            else
+            {
+                args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
+                _townCarambushTiming.TryGetValue(setCur.StringId, out var heistLast);
+
+                // The heist needs relation 22+ and an 18-day cooldown, counted from the fight.
+                BanditryMenuCond(heistLast, setCur, 22, 18, out var shouldBeDisabled, out var heroCanDoIt, out var resultDisable);
+
+                return MenuHelper.SetOptionProperties(args, heroCanDoIt, shouldBeDisabled, resultDisable);
+            }
+        }
+        private bool ActionDomi_cond(MenuCallbackArgs args)
+        {
+            Settlement setCur = Settlement.CurrentSettlement;
+            // check gangleader exist
+            if (_gangLeader == null)
+            {
+                return false;
+            }
+            else if (setCur.Owner != null && setCur.Owner.IsHumanPlayerCharacter)
+            {
+                return false;
+            }
+            else if (_territoryList.Contains(setCur.StringId) || _assignedGl.ContainsKey(setCur.StringId))
+            {
+                return false;
+            }
+            else
+            {
+                args.optionLeaveType = GameMenuOption.LeaveType.HostileAction;
+                // Only a partnership stores a time here, so a new trial in the same town waits 10
+                // days after the last one.
+                _townDomiTiming.TryGetValue(setCur.StringId, out var domiLast);
+
+                BanditryMenuCond(domiLast, setCur, 0, 10, out var shouldBeDisabled, out var heroCanDoIt, out var resultDisable);
+
+                // Below relation 40 the gang leader only takes the duel once no alley of the town
+                // is held by a gang (the forcing path of the option).
+                if (!shouldBeDisabled && _gangLeader.GetRelationWithPlayer() < 40f && setCur.Alleys.Any(x => x.State == Alley.AreaState.OccupiedByGangster))
+                {
+                    shouldBeDisabled = true;
+                    heroCanDoIt = false;
+                    resultDisable = new TextObject("{=FoGaTr11}{GANGLEAD} will not accept your challenge. You need a relation of {LIMITREL}+, or take back every alley held by the gangs of this town.").SetTextVariable("GANGLEAD", _gangLeader.Name.ToString()).SetTextVariable("LIMITREL", 40);
+                }
+                return MenuHelper.SetOptionProperties(args, heroCanDoIt, shouldBeDisabled, resultDisable);
+            }
+        }
+        private bool ActionPlot(MenuCallbackArgs args)
+        {
+            Settlement setCur = Settlement.CurrentSettlement;
+            // A ruler does not plot against his own town.
+            if (setCur.Owner != null && setCur.Owner.IsHumanPlayerCharacter)
+            {
+                return false;
+            }
+            // Same cost as the option: prosperity times 4.5 against a faction at war with the
+            // player, times 8.5 otherwise.
+            float cost = setCur.Town.Prosperity * 4.5f;
+            if (!setCur.OwnerClan.MapFaction.IsAtWarWith(Hero.MainHero.Clan.MapFaction))
+            {
+                cost = setCur.Town.Prosperity * 8.5f;
+            }
+            args.Tooltip = new TextObject("{=FoDiagm105}Will cost you {COST}{GOLD_ICON}.").SetTextVariable("COST", (int)cost);
+            args.optionLeaveType = GameMenuOption.LeaveType.HostileAction;
+            bool disabledPlot = false;
+            bool enabledPlot = true;
+            TextObject plotText = new TextObject("OK");
+            // Gold is checked by the option itself; the riot after a success needs a fit hero
+            // outside any army.
+            if (Hero.MainHero.IsWounded)
+            {
+                disabledPlot = true;
+                enabledPlot = false;
+                plotText = new TextObject("{=FoCom66}You are wounded.");
+            }
+            else if (Hero.MainHero.PartyBelongedTo != null && Hero.MainHero.PartyBelongedTo.Army != null)
+            {
+                disabledPlot = true;
+                enabledPlot = false;
+                plotText = new TextObject("{=FoCom65}Not available while in an army.");
+            }
+            return MenuHelper.SetOptionProperties(args, enabledPlot, disabledPlot, plotText);
+        }
+
     }
 }

@@ -84,6 +84,11 @@ namespace Fourberie
         public static TextObject newl = new TextObject("\n");
         public static List<MobileParty> _banditsFollowers = new List<MobileParty>();
         /// <summary>
+        /// The main party's troops set aside while a banditry fight uses only the chosen ones
+        /// (TroopCutCopy, TroopCopyBack).
+        /// </summary>
+        public static List<TroopRosterElement> _playerTroopsF = new List<TroopRosterElement>();
+        /// <summary>
         /// Values are Hero objects, so this map holds references that stay reachable for as long as
         /// the static dictionary keeps them.
         /// </summary>

@@ -216,7 +216,7 @@ namespace Fourberie
 
                     }
                 }
-            }, 10, fb_newgoodfellayes_cond, null);
+            }, 10, TakeOverTownClickableCondition, null);
             campaignGameStarter.AddPlayerLine("goodfella_newplayer_4", "goodfella_newstart_f5", "close_window", "{=FoDiaFl12}Actually, let think about it...", null, null, 100, null, null);
 
 
@@ -421,7 +421,7 @@ namespace Fourberie
                 // The strongest gang leader in town is stored as the target, next to the weak
                 // leader who asked for help.
                 _stringHeroDico.Add("highPowerGl", GangLeaderPowerInSettlement(Settlement.CurrentSettlement));
-            }, 100, fb_gangsupport_cond2);
+            }, 100, LeaveTownResetClickableCondition);
             campaignGameStarter.AddPlayerLine("gang_player_sup3", "gang_talk_sup_F", "lord_pretalk", "{=FoDiaFl12}Actually, let think about it...", null, null, 100);
 
             campaignGameStarter.AddPlayerLine("gang_player_bash", "hero_main_options", "gang_talk_bash_F", "{=FoDiagm03}Let me be clear; either you learn who's in charge here, or I teach you just why people fear me...", new ConversationSentence.OnConditionDelegate(fb_gangbash_cond), null, 110);
@@ -458,7 +458,7 @@ namespace Fourberie
             // encounter starts after the conversation.
             campaignGameStarter.AddPlayerLine("gang_player_bash2", "gang_talk_bashBasic_F", "close_window", "{=NzMX0s21}I am ready.", null, delegate { _crimeValue.Remove(99); _crimeValue.Add(99, 1); _crimeValue.Remove(104); _crimeValue.Add(104, 10); Campaign.Current.ConversationManager.ConversationEndOneShot += FstartEncounterGlobal; }, 10);
 
-            campaignGameStarter.AddPlayerLine("gang_player_rival1", "hero_main_options", "gang_rival_ask_F", "{=Fov123x60}I was wondering if you need some help clearing out rival alleys.", new ConversationSentence.OnConditionDelegate(fb_gangrival_cond), null, 100, new ConversationSentence.OnClickableConditionDelegate(fb_gangrival_hint_cond));
+            campaignGameStarter.AddPlayerLine("gang_player_rival1", "hero_main_options", "gang_rival_ask_F", "{=Fov123x60}I was wondering if you need some help clearing out rival alleys.", new ConversationSentence.OnConditionDelegate(fb_gangrival_cond), null, 100, new ConversationSentence.OnClickableConditionDelegate(RelentlessPressureClickableCondition));
             campaignGameStarter.AddDialogLine("gang_lead_rival1", "gang_rival_ask_F", "gang_rival_ask_F2", "{=Fov123x61}Well, I could order my men to take care of this, but that would cause unnecessary complications with the town guard...", null, null);
             campaignGameStarter.AddPlayerLine("gang_player_rival2", "gang_rival_ask_F2", "gang_rival_ask_F3", "{=Fov123x62}That's why I'm offering you my services. Nobody will ever know that we spoke.", null, null, 10);
             campaignGameStarter.AddDialogLine("gang_lead_rival2", "gang_rival_ask_F3", "gang_rival_ask_F4", "{=Fov123x63}Heh, I like your way of thinking. We have a deal then, but if I find out you've betrayed me, I'll have your head![rb:very_positive][rf:trivial_hi]", null, null);

@@ -134,7 +134,7 @@ namespace Fourberie
                             {
                                 // At most five patrolling guards are added, even when more common
                                 // NPCs are requested.
-                                locationF.AddLocationCharacters(FourbSpawner.CreatePatrollingGuard, tempSettlementF.Culture, LocationCharacter.CharacterRelations.Neutral, Math.Min(value, 5));
+                                locationF.AddLocationCharacters(FourbSafeHouseSpawner.CreatePatrollingGuard, tempSettlementF.Culture, LocationCharacter.CharacterRelations.Neutral, Math.Min(value, 5));
                             }
                         }
                     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Localization;
 using TaleWorlds.SaveSystem;
@@ -33,6 +34,14 @@ namespace Fourberie
             ConstructContainerDefinition(typeof(Dictionary<CultureObject, int>));
             ConstructContainerDefinition(typeof(Dictionary<Hero, Settlement>));
             ConstructContainerDefinition(typeof(Dictionary<Settlement, Hero>));
+            ConstructContainerDefinition(typeof(Dictionary<int, int>));
+            ConstructContainerDefinition(typeof(Dictionary<int, CampaignTime>));
+            ConstructContainerDefinition(typeof(Dictionary<string, int>));
+            ConstructContainerDefinition(typeof(Dictionary<string, string>));
+            ConstructContainerDefinition(typeof(Dictionary<string, Hero>));
+            ConstructContainerDefinition(typeof(Dictionary<string, CampaignTime>));
+            ConstructContainerDefinition(typeof(List<string>));
+            ConstructContainerDefinition(typeof(List<MobileParty>));
 		}
 
 	}

@@ -1,10 +1,8 @@
 // Stand-in for the game host: only what this project calls.
-using System;
-using System.Collections.Generic;
-
 namespace TaleWorlds.CampaignSystem.GameState
 {
-    public class MapState
+    // The state the host is in while the player is on the campaign map.
+    public class MapState : TaleWorlds.Core.GameState
     {
     }
 }

@@ -1,10 +1,13 @@
 // Stand-in for the game host: only what this project calls.
-using System;
-using System.Collections.Generic;
-
 namespace TaleWorlds.CampaignSystem.Overlay
 {
     public static class GameOverlays
     {
+        public enum MenuOverlayType
+        {
+            None,
+            SettlementWithParties,
+            SettlementWithBoth
+        }
     }
 }

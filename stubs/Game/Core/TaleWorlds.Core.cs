@@ -4,151 +4,61 @@ using System.Collections.Generic;
 
 namespace TaleWorlds.Core
 {
-    public class AgentData
-    {
-    }
-
     public enum AgentState
     {
-    }
-
-    public class BasicCharacterObject
-    {
+        None,
+        Active,
+        Routed,
+        Unconscious,
+        Killed
     }
 
     public enum BattleSideEnum
     {
-    }
-
-    public class CharacterCode
-    {
+        None = -1,
+        Defender = 0,
+        Attacker = 1
     }
 
     public enum DamageTypes
     {
-    }
-
-    public class Equipment
-    {
-    }
-
-    public class FaceGen
-    {
-    }
-
-    public class Game
-    {
-    }
-
-    public abstract class GameModel
-    {
-    }
-
-    public interface IDataStore
-    {
-    }
-
-    public interface IGameStarter
-    {
-    }
-
-    public interface IMission
-    {
-    }
-
-    public class ImageIdentifier
-    {
-    }
-
-    public class ImageIdentifierVM
-    {
-    }
-
-    public class InstrumentData
-    {
-    }
-
-    public class ItemObject
-    {
-    }
-
-    public struct ItemRosterElement
-    {
-    }
-
-    public struct KillingBlow
-    {
-    }
-
-    public enum MissionMode
-    {
-    }
-
-    public class SettlementMusicData
-    {
-    }
-
-    public class SiegeEngineType
-    {
-    }
-
-    public class WeaponComponentData
-    {
-    }
-
-    public class ActionSetCode
-    {
-    }
-
-    public class Banner
-    {
+        Invalid = -1,
+        Cut,
+        Pierce,
+        Blunt
     }
 
     public enum BoneBodyPartType
     {
+        None = -1,
+        Head,
+        Abdomen
     }
 
-    public class DefaultItems
+    public enum MissionMode
     {
-    }
-
-    public class DefaultSkills
-    {
-    }
-
-    public struct EquipmentElement
-    {
-    }
-
-    public enum EquipmentIndex
-    {
-    }
-
-    public class GameStateManager
-    {
-    }
-
-    public static class GameTexts
-    {
-    }
-
-    public static class MBInformationManager
-    {
-    }
-
-    public static class MBRandom
-    {
-    }
-
-    public class Monster
-    {
-    }
-
-    public class SkillObject
-    {
+        StartUp,
+        Conversation,
+        Battle,
+        Stealth
     }
 
     public enum TerrainType
+    {
+        Plain,
+        Desert,
+        Dune,
+        Forest,
+        Mountain,
+        Canyon
+    }
+
+    public enum WeaponClass
+    {
+        Undefined
+    }
+
+    public struct KillingBlow
     {
     }
 
@@ -156,7 +66,36 @@ namespace TaleWorlds.Core
     {
     }
 
-    public enum WeaponClass
+    public class SiegeEngineType
+    {
+    }
+
+    public class Banner
+    {
+        public Banner(string code)
+        {
+            Code = code;
+        }
+
+        public string Code { get; }
+    }
+
+    public class ImageIdentifier
+    {
+        public ImageIdentifier(CharacterCode characterCode)
+        {
+            Id = characterCode.Code;
+        }
+
+        public ImageIdentifier(Banner banner)
+        {
+            Id = banner.Code;
+        }
+
+        public string Id { get; }
+    }
+
+    public interface IMission
     {
     }
 }

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 namespace TaleWorlds.MountAndBlade.View
 {
+    // Marks a mission view that every opened mission gets.
+    [AttributeUsage(AttributeTargets.Class)]
     public class DefaultViewAttribute : Attribute
     {
     }

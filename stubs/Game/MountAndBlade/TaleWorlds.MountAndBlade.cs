@@ -1,78 +1,532 @@
 // Stand-in for the game host: only what this project calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using SandBox.GameComponents;
+using TaleWorlds.Core;
+using TaleWorlds.Engine;
+using TaleWorlds.Library;
+using TaleWorlds.ScreenSystem;
 
 namespace TaleWorlds.MountAndBlade
 {
-    public class Agent
+    // A mission on a placeholder scene: behaviours, teams, agents and mission objects are plain state.
+    public class Mission : IMission
     {
+        private readonly List<MissionBehavior> _behaviors = new List<MissionBehavior>();
+
+        private readonly List<Agent> _agents = new List<Agent>();
+
+        private readonly List<Agent> _allAgents = new List<Agent>();
+
+        public Mission(string sceneName, string sceneLevels = "")
+        {
+            SceneName = sceneName;
+            SceneLevels = sceneLevels;
+            Scene = new Scene(sceneName);
+            AttackerTeam = AddTeam(BattleSideEnum.Attacker);
+            DefenderTeam = AddTeam(BattleSideEnum.Defender);
+            SpectatorTeam = AddTeam(BattleSideEnum.None);
+            PlayerTeam = AttackerTeam;
+        }
+
+        public static Mission Current { get; private set; }
+
+        public string SceneName { get; }
+
+        public string SceneLevels { get; }
+
+        public Scene Scene { get; }
+
+        public MissionMode Mode { get; private set; } = MissionMode.StartUp;
+
+        public bool IsFieldBattle { get; set; }
+
+        public bool IsSiegeBattle { get; set; }
+
+        public bool IsInventoryAccessible { get; set; } = true;
+
+        public bool IsPartyWindowAccessible { get; set; } = true;
+
+        public bool IsStarted { get; private set; }
+
+        // The screen the mission is shown on; it leaves the screen stack when the mission ends.
+        public ScreenBase Screen { get; set; }
+
+        public bool MissionEnded { get; private set; }
+
+        // Seconds of mission time, advanced by Tick.
+        public float CurrentTime { get; private set; }
+
+        // The damage model that hits go through (the host's default unless a module registers its own).
+        public SandboxAgentApplyDamageModel DamageModel { get; set; } = new SandboxAgentApplyDamageModel();
+
+        public List<MissionBehavior> MissionBehaviors => _behaviors;
+
+        public List<Agent> Agents => _agents;
+
+        public List<Agent> AllAgents => _allAgents;
+
+        public Agent MainAgent { get; set; }
+
+        public List<Team> Teams { get; } = new List<Team>();
+
+        public Team AttackerTeam { get; }
+
+        public Team DefenderTeam { get; }
+
+        public Team SpectatorTeam { get; }
+
+        public Team PlayerTeam { get; set; }
+
+        public Team PlayerEnemyTeam => PlayerTeam == AttackerTeam ? DefenderTeam : AttackerTeam;
+
+        public List<MissionObject> MissionObjects { get; } = new List<MissionObject>();
+
+        public List<MissionObject> ActiveMissionObjects => MissionObjects.Where(o => !o.IsDisabled).ToList();
+
+        private Team AddTeam(BattleSideEnum side)
+        {
+            Team team = new Team(this, side);
+            Teams.Add(team);
+            return team;
+        }
+
+        public void AddMissionBehavior(MissionBehavior behavior)
+        {
+            behavior.Mission = this;
+            _behaviors.Add(behavior);
+            if (IsStarted)
+            {
+                behavior.OnBehaviorInitialize();
+                behavior.AfterStart();
+            }
+        }
+
+        public T GetMissionBehavior<T>() where T : class
+        {
+            return _behaviors.OfType<T>().FirstOrDefault();
+        }
+
+        public void AddMissionObject(MissionObject missionObject)
+        {
+            missionObject.Mission = this;
+            MissionObjects.Add(missionObject);
+        }
+
+        // Makes this the current mission and starts its behaviours.
+        public void Start()
+        {
+            Current = this;
+            IsStarted = true;
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnBehaviorInitialize();
+            }
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnMissionScreenInitializeInternal();
+            }
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.AfterStart();
+            }
+        }
+
+        public void Tick(float dt)
+        {
+            CurrentTime += dt;
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnMissionTick(dt);
+            }
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnMissionScreenTickInternal(dt);
+            }
+        }
+
+        public void SetMissionMode(MissionMode newMode, bool atStart)
+        {
+            MissionMode oldMode = Mode;
+            Mode = newMode;
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnMissionModeChange(oldMode, atStart);
+            }
+        }
+
+        public Agent SpawnAgent(BasicCharacterObject character, Team team, Vec3 position, bool isMainAgent = false)
+        {
+            Agent agent = new Agent(this, _allAgents.Count, character, position);
+            _allAgents.Add(agent);
+            _agents.Add(agent);
+            if (isMainAgent)
+            {
+                MainAgent = agent;
+            }
+            agent.SetTeam(team, false);
+            return agent;
+        }
+
+        public Agent FindAgentWithIndex(int index)
+        {
+            return index >= 0 && index < _allAgents.Count ? _allAgents[index] : null;
+        }
+
+        public MBList<Agent> GetNearbyAgents(Vec2 center, float radius, MBList<Agent> agents)
+        {
+            agents.Clear();
+            agents.AddRange(_agents.Where(a => a.Position.AsVec2.Distance(center) <= radius));
+            return agents;
+        }
+
+        // Applies one hit: the damage model sets the damage, behaviours hear the hit, and a blow
+        // that empties the victim's health kills it.
+        public Blow HitAgent(Agent victim, Agent attacker, float baseDamage, BoneBodyPartType bodyPart = BoneBodyPartType.None, DamageTypes damageType = DamageTypes.Blunt)
+        {
+            MissionWeapon weapon = attacker != null ? attacker.WieldedWeapon : default(MissionWeapon);
+            AttackInformation attackInformation = new AttackInformation(attacker, victim);
+            AttackCollisionData collisionData = new AttackCollisionData(bodyPart);
+            float damage = DamageModel != null ? DamageModel.CalculateDamage(in attackInformation, in collisionData, in weapon, baseDamage) : baseDamage;
+            Blow blow = new Blow(attacker != null ? attacker.Index : -1);
+            blow.DamageType = damageType;
+            blow.BaseMagnitude = baseDamage;
+            blow.InflictedDamage = (int)damage;
+            blow.VictimBodyPart = bodyPart;
+            blow.GlobalPosition = victim.Position;
+            if (DamageModel != null && attacker != null)
+            {
+                blow.IsKnockedDown = DamageModel.DecideAgentKnockedDownByBlow(attacker, victim, in collisionData, weapon.CurrentUsageItem, in blow);
+            }
+            victim.Health -= blow.InflictedDamage;
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnAgentHit(victim, attacker, in weapon, in blow, in collisionData);
+            }
+            if (victim.Health <= 0f && victim.IsActive())
+            {
+                KillAgent(victim, attacker, AgentState.Killed, blow);
+            }
+            return blow;
+        }
+
+        public void KillAgent(Agent victim, Agent attacker, AgentState state, Blow blow)
+        {
+            victim.Health = 0f;
+            RemoveAgent(victim, state);
+            if (attacker != null && state == AgentState.Killed)
+            {
+                attacker.KillCount++;
+            }
+            KillingBlow killingBlow = default(KillingBlow);
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnEarlyAgentRemoved(victim, attacker, state, killingBlow);
+            }
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnAgentRemoved(victim, attacker, state, killingBlow);
+            }
+        }
+
+        internal void RemoveAgent(Agent agent, AgentState state)
+        {
+            agent.State = state;
+            agent.StopUsingGameObject(false);
+            _agents.Remove(agent);
+            agent.Team?.ActiveAgents.Remove(agent);
+            if (MainAgent == agent)
+            {
+                MainAgent = null;
+            }
+        }
+
+        internal void OnAgentTeamChanged(Team prevTeam, Team newTeam, Agent agent)
+        {
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnAgentTeamChanged(prevTeam, newTeam, agent);
+            }
+        }
+
+        public void ClearCorpses(bool isMissionReset)
+        {
+            _allAgents.RemoveAll(a => !a.IsActive() && a.State != AgentState.Routed);
+        }
+
+        // Asks every behaviour whether the player may leave; the first refusal wins.
+        public bool CanPlayerLeave(out InquiryData inquiry)
+        {
+            inquiry = null;
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                InquiryData data = behavior.OnEndMissionRequest(out bool canLeave);
+                if (!canLeave)
+                {
+                    inquiry = data;
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public void EndMission()
+        {
+            if (MissionEnded)
+            {
+                return;
+            }
+            MissionEnded = true;
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnEndMissionInternal();
+            }
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnMissionScreenFinalizeInternal();
+            }
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                behavior.OnRemoveBehavior();
+            }
+            if (Screen != null && ScreenManager.TopScreen == Screen)
+            {
+                ScreenManager.PopScreen();
+            }
+            if (Current == this)
+            {
+                Current = null;
+            }
+        }
     }
 
-    public struct AttackCollisionData
+    public abstract class MissionBehavior
     {
+        public Mission Mission { get; internal set; }
+
+        public virtual void OnBehaviorInitialize()
+        {
+        }
+
+        public virtual void AfterStart()
+        {
+        }
+
+        public virtual void OnMissionTick(float dt)
+        {
+        }
+
+        public virtual void OnAgentHit(Agent affectedAgent, Agent affectorAgent, in MissionWeapon affectorWeapon, in Blow blow, in AttackCollisionData attackCollisionData)
+        {
+        }
+
+        public virtual void OnEarlyAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+        }
+
+        public virtual void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+        }
+
+        public virtual void OnAgentTeamChanged(Team prevTeam, Team newTeam, Agent agent)
+        {
+        }
+
+        public virtual void OnMissionModeChange(MissionMode oldMissionMode, bool atStart)
+        {
+        }
+
+        public virtual InquiryData OnEndMissionRequest(out bool canPlayerLeave)
+        {
+            canPlayerLeave = true;
+            return null;
+        }
+
+        public virtual void OnEndMissionInternal()
+        {
+        }
+
+        public virtual void OnRemoveBehavior()
+        {
+        }
+
+        // Screen hooks: only mission views answer them.
+        internal virtual void OnMissionScreenInitializeInternal()
+        {
+        }
+
+        internal virtual void OnMissionScreenTickInternal(float dt)
+        {
+        }
+
+        internal virtual void OnMissionScreenFinalizeInternal()
+        {
+        }
     }
 
-    public struct AttackInformation
-    {
-    }
-
-    public class BasicMissionTimer
-    {
-    }
-
-    public struct Blow
-    {
-    }
-
-    public interface IAgent
-    {
-    }
-
-    public abstract class MBSubModuleBase
-    {
-    }
-
-    public class Mission
-    {
-    }
-
-    public abstract class MissionLogic
-    {
-    }
-
-    public struct MissionWeapon
+    public abstract class MissionLogic : MissionBehavior
     {
     }
 
     public class Team
     {
+        public Team(Mission mission, BattleSideEnum side)
+        {
+            Mission = mission;
+            Side = side;
+        }
+
+        public Mission Mission { get; }
+
+        public BattleSideEnum Side { get; }
+
+        public List<Agent> ActiveAgents { get; } = new List<Agent>();
+
+        public bool IsPlayerTeam => Mission.PlayerTeam == this;
+
+        public bool IsEnemyOf(Team other)
+        {
+            return other != null && other != this && Side != BattleSideEnum.None && other.Side != BattleSideEnum.None && Side != other.Side;
+        }
+
+        public bool IsFriendOf(Team other)
+        {
+            return other != null && (other == this || (Side != BattleSideEnum.None && Side == other.Side));
+        }
     }
 
-    public class UsableMachine
+    // Counts mission time from its creation or last reset.
+    public class BasicMissionTimer
     {
+        private float _startTime;
+
+        public BasicMissionTimer()
+        {
+            Reset();
+        }
+
+        public float ElapsedTime => (Mission.Current != null ? Mission.Current.CurrentTime : 0f) - _startTime;
+
+        public void Reset()
+        {
+            _startTime = Mission.Current != null ? Mission.Current.CurrentTime : 0f;
+        }
     }
 
-    public class ActionIndexCache
+    public abstract class MBSubModuleBase
     {
+        // The sub-modules the host has loaded, in load order.
+        public static List<MBSubModuleBase> LoadedSubModules { get; } = new List<MBSubModuleBase>();
+
+        protected virtual void OnSubModuleLoad()
+        {
+        }
+
+        protected virtual void OnGameStart(Game game, IGameStarter gameStarterObject)
+        {
+        }
+
+        protected virtual void OnApplicationTick(float dt)
+        {
+        }
+
+        public virtual void OnMissionBehaviorInitialize(Mission mission)
+        {
+        }
     }
 
-    public class AgentNavigator
+    // A scene object the mission knows about; its entity is a placeholder.
+    public abstract class MissionObject
     {
+        public Mission Mission { get; internal set; }
+
+        public GameEntity GameEntity { get; set; }
+
+        public bool IsDisabled { get; set; }
     }
 
-    public class CampaignAgentComponent
+    public static class MissionObjectExtensions
     {
+        public static IEnumerable<T> FindAllWithType<T>(this IEnumerable<MissionObject> missionObjects) where T : MissionObject
+        {
+            return missionObjects.OfType<T>();
+        }
     }
 
-    public static class MBMusicManager
+    public class StandingPoint : MissionObject
     {
+        public Agent UserAgent { get; internal set; }
+
+        public bool HasUser => UserAgent != null;
+
+        public bool HasAIUser => UserAgent != null && UserAgent.IsAIControlled;
+
+        public bool IsDeactivated { get; set; }
     }
 
-    public static class MissionCombatMechanicsHelper
+    public class UsableMachine : MissionObject
     {
+        public List<StandingPoint> StandingPoints { get; } = new List<StandingPoint>();
+
+        public bool IsDestroyed { get; set; }
+
+        public bool IsStandingPointAvailableForAgent(Agent agent)
+        {
+            return StandingPoints.Any(p => !p.IsDisabled && !p.IsDeactivated && (p.UserAgent == null || p.UserAgent == agent));
+        }
     }
 
-    public class StandingPoint
+    public class MusicTheme
     {
+        public MusicTheme(string cultureCode, bool isDark, bool isWarMode)
+        {
+            CultureCode = cultureCode;
+            IsDark = isDark;
+            IsWarMode = isWarMode;
+        }
+
+        public string CultureCode { get; }
+
+        public bool IsDark { get; }
+
+        public bool IsWarMode { get; }
+    }
+
+    // The music state: whether the campaign drives it and which theme plays. Nothing is heard.
+    public class MBMusicManager
+    {
+        public static MBMusicManager Current { get; } = new MBMusicManager();
+
+        public bool IsCampaignMode { get; private set; } = true;
+
+        public bool IsCampaignMusicHandlerActive { get; private set; } = true;
+
+        public MusicTheme CurrentTheme { get; private set; }
+
+        public void DeactivateCampaignMode()
+        {
+            IsCampaignMode = false;
+        }
+
+        public void OnCampaignMusicHandlerFinalize()
+        {
+            IsCampaignMusicHandlerActive = false;
+        }
+
+        public MusicTheme GetCampaignMusicTheme(string cultureCode, bool isDark, bool isWarMode)
+        {
+            return new MusicTheme(cultureCode, isDark, isWarMode);
+        }
+
+        public void ForceStopThemeWithFadeOut()
+        {
+            CurrentTheme = null;
+        }
+
+        public void StartThemeWithConstantIntensity(MusicTheme theme, bool queueEndSegment = false)
+        {
+            CurrentTheme = theme;
+        }
     }
 }
