@@ -206,8 +206,9 @@ namespace TaleWorlds.CampaignSystem.Actions
     {
         public static void Apply(PartyBase capturerParty, Hero prisonerCharacter)
         {
+            // The player's own party stays as it is while the player is held.
             MobileParty oldParty = prisonerCharacter.PartyBelongedTo;
-            if (oldParty != null)
+            if (oldParty != null && prisonerCharacter != Hero.MainHero)
             {
                 oldParty.MemberRoster.RemoveTroop(prisonerCharacter.CharacterObject);
             }

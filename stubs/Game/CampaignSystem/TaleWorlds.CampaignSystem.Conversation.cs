@@ -119,8 +119,6 @@ namespace TaleWorlds.CampaignSystem.Conversation
         public const string StartToken = "start";
         public const string CloseToken = "close_window";
 
-        private const int MaxNpcSteps = 50;
-
         private readonly List<ConversationSentence> _sentences = new List<ConversationSentence>();
         private readonly List<ConversationOption> _playerOptions = new List<ConversationOption>();
 
@@ -205,18 +203,22 @@ namespace TaleWorlds.CampaignSystem.Conversation
             IsConversationActive = false;
             _playerOptions.Clear();
             CurrentToken = null;
-            OneToOneConversationCharacter = null;
-            OneToOneConversationAgent = null;
-            ConversationParty = null;
             Action onEnd = ConversationEndOneShot;
             ConversationEndOneShot = null;
             onEnd?.Invoke();
+            if (!IsConversationActive)
+            {
+                OneToOneConversationCharacter = null;
+                OneToOneConversationAgent = null;
+                ConversationParty = null;
+            }
         }
 
         // After a player line the NPC answers; after an NPC line the player's lines come first.
         private void ContinueWithNpc(string token)
         {
-            for (int step = 0; step < MaxNpcSteps; step++)
+            HashSet<ConversationSentence> said = new HashSet<ConversationSentence>();
+            while (true)
             {
                 CurrentToken = token;
                 if (token == CloseToken)
@@ -225,7 +227,7 @@ namespace TaleWorlds.CampaignSystem.Conversation
                     return;
                 }
                 ConversationSentence npcLine = Ordered(token, false).FirstOrDefault(s => s.OnCondition == null || s.OnCondition());
-                if (npcLine == null)
+                if (npcLine == null || said.Contains(npcLine))
                 {
                     if (!OfferPlayerOptions(token))
                     {
@@ -233,6 +235,7 @@ namespace TaleWorlds.CampaignSystem.Conversation
                     }
                     return;
                 }
+                said.Add(npcLine);
                 CurrentSentence = npcLine;
                 CurrentSentenceText = npcLine.Text.ToString();
                 npcLine.OnConsequence?.Invoke();
@@ -247,7 +250,6 @@ namespace TaleWorlds.CampaignSystem.Conversation
                     return;
                 }
             }
-            EndConversation();
         }
 
         private bool OfferPlayerOptions(string token)

@@ -92,13 +92,13 @@ namespace TaleWorlds.CampaignSystem
 
         public StanceLink GetStanceLink(IFaction faction1, IFaction faction2)
         {
-            (IFaction, IFaction) key = faction1.GetHashCode() <= faction2.GetHashCode() ? (faction1, faction2) : (faction2, faction1);
-            if (!_links.TryGetValue(key, out StanceLink link))
+            if (_links.TryGetValue((faction1, faction2), out StanceLink link) || _links.TryGetValue((faction2, faction1), out link))
             {
-                StanceType initial = faction1 != faction2 && (faction1.IsBanditFaction || faction2.IsBanditFaction) ? StanceType.War : StanceType.Neutral;
-                link = new StanceLink(initial, key.Item1, key.Item2);
-                _links.Add(key, link);
+                return link;
             }
+            StanceType initial = faction1 != faction2 && (faction1.IsBanditFaction || faction2.IsBanditFaction) ? StanceType.War : StanceType.Neutral;
+            link = new StanceLink(initial, faction1, faction2);
+            _links.Add((faction1, faction2), link);
             return link;
         }
 
@@ -274,7 +274,7 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsAtWarWith(IFaction other)
         {
-            return other != null && FactionManager.IsAtWarAgainstFaction(this, other.MapFaction);
+            return other != null && (FactionManager.IsAtWarAgainstFaction(this, other) || FactionManager.IsAtWarAgainstFaction(this, other.MapFaction));
         }
 
         public StanceLink GetStanceWith(IFaction other)

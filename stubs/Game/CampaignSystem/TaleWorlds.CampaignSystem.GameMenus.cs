@@ -85,7 +85,21 @@ namespace TaleWorlds.CampaignSystem.GameMenus
 
         public float Progress { get; private set; }
 
-        public IReadOnlyList<GameMenuOption> MenuOptions => _menuOptions;
+        // A host menu's own way out stays below the options modules add.
+        public GameMenuOption ClosingOption { get; internal set; }
+
+        public IReadOnlyList<GameMenuOption> MenuOptions
+        {
+            get
+            {
+                List<GameMenuOption> options = new List<GameMenuOption>(_menuOptions);
+                if (ClosingOption != null)
+                {
+                    options.Add(ClosingOption);
+                }
+                return options;
+            }
+        }
 
         public void AddOption(GameMenuOption option, int index)
         {
@@ -456,12 +470,24 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             AddHostMenu("prisoner_wait", "You are a prisoner.", null, false);
             AddHostMenu("menu_captivity_castle_taken_prisoner", "You have been taken prisoner.", null, false);
             AddHostMenu("settlement_player_unconscious", "You are unconscious.", null, true);
+            AddHostSubmenuOption("town", "town_backstreet", "Go to the back streets");
+            AddHostSubmenuOption("town", "town_keep", "Go to the keep");
+            AddHostSubmenuOption("village", "village_hostile_action", "Take a hostile action");
+        }
+
+        private void AddHostSubmenuOption(string menuId, string submenuId, string text)
+        {
+            AddGameMenuOption(menuId, submenuId, text, args =>
+            {
+                args.optionLeaveType = GameMenuOption.LeaveType.Submenu;
+                return true;
+            }, args => SwitchToMenu(submenuId));
         }
 
         private void AddHostMenu(string menuId, string text, string parentMenuId, bool leavesSettlement)
         {
-            AddGameMenu(menuId, text, null);
-            AddGameMenuOption(menuId, "leave", parentMenuId == null ? "Leave" : "Back", args =>
+            GameMenu menu = AddGameMenu(menuId, text, null);
+            menu.ClosingOption = new GameMenuOption("leave", new TextObject(parentMenuId == null ? "Leave" : "Back"), args =>
             {
                 args.optionLeaveType = GameMenuOption.LeaveType.Leave;
                 return true;
@@ -478,7 +504,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
                 }
                 PlayerEncounter.Finish();
                 ExitMenu();
-            }, true);
+            }, true, false, null);
         }
     }
 }

@@ -1,34 +1,231 @@
 // Stand-in for the game host: only what this project calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.Core;
+using TaleWorlds.Library;
+using TaleWorlds.Localization;
 
 namespace TaleWorlds.CampaignSystem.MapEvents
 {
-    public class ForceSuppliesEventComponent
+    public enum MapEventState
     {
+        Wait,
+        WaitingRemoval
     }
 
-    public class ForceVolunteersEventComponent
-    {
-    }
-
+    // A battle (or raid) on the map between the parties of two sides.
     public class MapEvent
     {
-    }
+        public enum BattleTypes
+        {
+            FieldBattle,
+            Raid,
+            Hideout,
+            Siege,
+            SallyOut,
+            SiegeOutside,
+            IsForcingVolunteers,
+            IsForcingSupplies
+        }
 
-    public class RaidEventComponent
-    {
-    }
+        public MapEvent(BattleTypes battleType, Vec2 position, Settlement mapEventSettlement)
+        {
+            EventType = battleType;
+            Position = position;
+            MapEventSettlement = mapEventSettlement;
+            AttackerSide = new MapEventSide(this, BattleSideEnum.Attacker);
+            DefenderSide = new MapEventSide(this, BattleSideEnum.Defender);
+            WinningSide = BattleSideEnum.None;
+        }
 
-    public class MapEventParty
-    {
+        // Starts a battle: each party joins its side.
+        public static MapEvent StartBattle(PartyBase attackerParty, PartyBase defenderParty, BattleTypes battleType, Settlement mapEventSettlement = null)
+        {
+            MapEvent mapEvent = new MapEvent(battleType, defenderParty.Position2D, mapEventSettlement ?? defenderParty.Settlement);
+            if (attackerParty.MobileParty != null)
+            {
+                attackerParty.MobileParty.MapEventSide = mapEvent.AttackerSide;
+            }
+            if (defenderParty.MobileParty != null)
+            {
+                defenderParty.MobileParty.MapEventSide = mapEvent.DefenderSide;
+            }
+            CampaignEventDispatcher.Instance.OnMapEventStarted(mapEvent, attackerParty, defenderParty);
+            return mapEvent;
+        }
+
+        public static MapEvent PlayerMapEvent => MobileParty.MainParty?.MapEvent;
+
+        public BattleTypes EventType { get; }
+
+        public Vec2 Position { get; }
+
+        public Settlement MapEventSettlement { get; }
+
+        public MapEventComponent Component { get; set; }
+
+        public MapEventState State { get; private set; }
+
+        public MapEventSide AttackerSide { get; }
+
+        public MapEventSide DefenderSide { get; }
+
+        public BattleSideEnum WinningSide { get; private set; }
+
+        public BattleSideEnum DefeatedSide => WinningSide == BattleSideEnum.None ? BattleSideEnum.None : GetOtherSide(WinningSide);
+
+        public bool HasWinner => WinningSide != BattleSideEnum.None;
+
+        public MapEventSide Winner => HasWinner ? GetMapEventSide(WinningSide) : null;
+
+        public List<TextObject> BattleResultExplainers { get; private set; }
+
+        public bool IsFieldBattle => EventType == BattleTypes.FieldBattle;
+
+        public bool IsRaid => EventType == BattleTypes.Raid;
+
+        public bool IsHideoutBattle => EventType == BattleTypes.Hideout;
+
+        public bool IsSiegeAssault => EventType == BattleTypes.Siege;
+
+        public bool IsSallyOut => EventType == BattleTypes.SallyOut;
+
+        public bool IsSiegeOutside => EventType == BattleTypes.SiegeOutside;
+
+        public BattleSideEnum PlayerSide => AttackerSide.IsMainPartyAmongParties() ? BattleSideEnum.Attacker : (DefenderSide.IsMainPartyAmongParties() ? BattleSideEnum.Defender : BattleSideEnum.None);
+
+        public bool IsPlayerMapEvent => PlayerSide != BattleSideEnum.None;
+
+        public IEnumerable<PartyBase> InvolvedParties => AttackerSide.Parties.Concat(DefenderSide.Parties).Select(p => p.Party);
+
+        public MapEventSide GetMapEventSide(BattleSideEnum side)
+        {
+            return side == BattleSideEnum.Attacker ? AttackerSide : (side == BattleSideEnum.Defender ? DefenderSide : null);
+        }
+
+        public PartyBase GetLeaderParty(BattleSideEnum side)
+        {
+            return GetMapEventSide(side)?.LeaderParty;
+        }
+
+        // The battle is decided for one side.
+        public void SetWinner(BattleSideEnum side)
+        {
+            WinningSide = side;
+            BattleResultExplainers = new List<TextObject>();
+        }
+
+        // The battle is over: its parties leave it and it waits to be removed.
+        public void FinalizeEvent()
+        {
+            if (State == MapEventState.WaitingRemoval)
+            {
+                return;
+            }
+            State = MapEventState.WaitingRemoval;
+            foreach (PartyBase party in InvolvedParties.ToList())
+            {
+                if (party.MobileParty != null)
+                {
+                    party.MobileParty.MapEventSide = null;
+                }
+            }
+            CampaignEventDispatcher.Instance.OnMapEventEnded(this);
+        }
+
+        private static BattleSideEnum GetOtherSide(BattleSideEnum side)
+        {
+            return side == BattleSideEnum.Attacker ? BattleSideEnum.Defender : BattleSideEnum.Attacker;
+        }
     }
 
     public class MapEventSide
     {
+        public MapEventSide(MapEvent mapEvent, BattleSideEnum missionSide)
+        {
+            MapEvent = mapEvent;
+            MissionSide = missionSide;
+        }
+
+        public MapEvent MapEvent { get; }
+
+        public BattleSideEnum MissionSide { get; }
+
+        public List<MapEventParty> Parties { get; } = new List<MapEventParty>();
+
+        public PartyBase LeaderParty => Parties.FirstOrDefault()?.Party;
+
+        public int TroopCount => Parties.Sum(p => p.Party.NumberOfHealthyMembers);
+
+        public bool IsMainPartyAmongParties()
+        {
+            return PartyBase.MainParty != null && Parties.Any(p => p.Party == PartyBase.MainParty);
+        }
+
+        internal void AddParty(PartyBase party)
+        {
+            if (!Parties.Any(p => p.Party == party))
+            {
+                Parties.Add(new MapEventParty(party));
+            }
+        }
+
+        internal void RemoveParty(PartyBase party)
+        {
+            Parties.RemoveAll(p => p.Party == party);
+        }
     }
 
-    public enum MapEventState
+    public class MapEventParty
     {
+        public MapEventParty(PartyBase party)
+        {
+            Party = party;
+        }
+
+        public PartyBase Party { get; }
+
+        public int ContributionToBattle { get; set; }
+    }
+
+    // What a map event is about besides the fight (a raid, forced volunteers or supplies).
+    public abstract class MapEventComponent
+    {
+        protected MapEventComponent(MapEvent mapEvent)
+        {
+            MapEvent = mapEvent;
+            mapEvent.Component = this;
+        }
+
+        public MapEvent MapEvent { get; }
+
+        public Settlement MapEventSettlement => MapEvent.MapEventSettlement;
+    }
+
+    public class RaidEventComponent : MapEventComponent
+    {
+        public RaidEventComponent(MapEvent mapEvent)
+            : base(mapEvent)
+        {
+        }
+    }
+
+    public class ForceVolunteersEventComponent : MapEventComponent
+    {
+        public ForceVolunteersEventComponent(MapEvent mapEvent)
+            : base(mapEvent)
+        {
+        }
+    }
+
+    public class ForceSuppliesEventComponent : MapEventComponent
+    {
+        public ForceSuppliesEventComponent(MapEvent mapEvent)
+            : base(mapEvent)
+        {
+        }
     }
 }

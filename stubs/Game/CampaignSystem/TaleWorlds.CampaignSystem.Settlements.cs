@@ -15,7 +15,7 @@ using TaleWorlds.ObjectSystem;
 
 namespace TaleWorlds.CampaignSystem.Settlements
 {
-    public class Settlement : MBObjectBase
+    public class Settlement : MBObjectBase, IMapPoint
     {
         private Clan _ownerClan;
 

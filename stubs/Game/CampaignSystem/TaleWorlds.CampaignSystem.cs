@@ -31,11 +31,11 @@ namespace TaleWorlds.CampaignSystem
     {
         public Campaign(CampaignGameMode gameMode)
         {
+            Current = this;
             GameMode = gameMode;
             Models = new GameModels();
             GameMenuManager = new GameMenuManager();
             ConversationManager = new ConversationManager();
-            Current = this;
         }
 
         public static Campaign Current { get; private set; }
@@ -44,8 +44,6 @@ namespace TaleWorlds.CampaignSystem
         public static float CurrentTime => (float)CampaignTime.Now.ToHours;
 
         public CampaignGameMode GameMode { get; }
-
-        public CampaignTime CampaignStartTime { get; set; } = CampaignTime.Zero;
 
         internal double HoursNow { get; set; }
 
@@ -254,13 +252,7 @@ namespace TaleWorlds.CampaignSystem
 
         public static CampaignTime Zero => new CampaignTime(0);
 
-        public static CampaignTime Never => new CampaignTime(double.MaxValue);
-
         public static CampaignTime Now => new CampaignTime(Campaign.Current == null ? 0 : Campaign.Current.HoursNow);
-
-        public static CampaignTime Hours(float hours) => new CampaignTime(hours);
-
-        public static CampaignTime Days(float days) => new CampaignTime(days * (double)HoursInDay);
 
         public static CampaignTime HoursFromNow(float hours) => new CampaignTime(Now._hours + hours);
 
@@ -272,17 +264,11 @@ namespace TaleWorlds.CampaignSystem
 
         public double ToDays => _hours / HoursInDay;
 
-        public double ToWeeks => ToDays / DaysInWeek;
-
         public float ElapsedHoursUntilNow => (float)(Now._hours - _hours);
 
         public float ElapsedDaysUntilNow => (float)((Now._hours - _hours) / HoursInDay);
 
         public float ElapsedWeeksUntilNow => ElapsedDaysUntilNow / DaysInWeek;
-
-        public bool IsPast => _hours < Now._hours;
-
-        public bool IsFuture => _hours > Now._hours;
 
         public float CurrentHourInDay => (float)(_hours % HoursInDay);
 
@@ -323,20 +309,21 @@ namespace TaleWorlds.CampaignSystem
         public static CampaignTime operator -(CampaignTime a, CampaignTime b) => new CampaignTime(a._hours - b._hours);
     }
 
-    // A number with the lines that explain it (base value, then each addition).
+    // A number with the lines that explain it (base value, then each addition), within optional limits.
     public struct ExplainedNumber
     {
         private List<(string Name, float Value)> _lines;
-        private float _limitMin;
-        private float _limitMax;
+        private float _sum;
+        private float? _limitMin;
+        private float? _limitMax;
 
         public ExplainedNumber(float baseNumber = 0f, bool includeDescriptions = false, TextObject baseText = null)
         {
             BaseNumber = baseNumber;
             IncludeDescriptions = includeDescriptions;
             _sum = 0f;
-            _limitMin = float.MinValue;
-            _limitMax = float.MaxValue;
+            _limitMin = null;
+            _limitMax = null;
             _lines = null;
             if (includeDescriptions)
             {
@@ -348,17 +335,26 @@ namespace TaleWorlds.CampaignSystem
             }
         }
 
-        private float _sum;
-
         public float BaseNumber { get; }
 
         public bool IncludeDescriptions { get; }
 
-        public float ResultNumber => Math.Min(Math.Max(BaseNumber + _sum, _limitMin), _limitMax);
-
-        public float LimitMinValue => _limitMin;
-
-        public float LimitMaxValue => _limitMax;
+        public float ResultNumber
+        {
+            get
+            {
+                float result = BaseNumber + _sum;
+                if (_limitMin.HasValue && result < _limitMin.Value)
+                {
+                    result = _limitMin.Value;
+                }
+                if (_limitMax.HasValue && result > _limitMax.Value)
+                {
+                    result = _limitMax.Value;
+                }
+                return result;
+            }
+        }
 
         public void Add(float value, TextObject description = null, TextObject variable = null)
         {

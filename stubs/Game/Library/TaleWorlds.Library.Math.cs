@@ -16,10 +16,6 @@ namespace TaleWorlds.Library
 
         public static Vec2 Zero => new Vec2(0f, 0f);
 
-        public float X => x;
-
-        public float Y => y;
-
         public float Length => (float)Math.Sqrt(x * x + y * y);
 
         public float LengthSquared => x * x + y * y;
@@ -79,12 +75,6 @@ namespace TaleWorlds.Library
 
         // Marks "no position": every coordinate is NaN.
         public static Vec3 Invalid => new Vec3(float.NaN, float.NaN, float.NaN);
-
-        public float X => x;
-
-        public float Y => y;
-
-        public float Z => z;
 
         public bool IsValid => !float.IsNaN(x) && !float.IsNaN(y) && !float.IsNaN(z);
 

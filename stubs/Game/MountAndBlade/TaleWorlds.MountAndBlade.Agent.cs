@@ -54,14 +54,7 @@ namespace TaleWorlds.MountAndBlade
             Character = character;
             Position = position;
             LookDirection = new Vec3(0f, 1f, 0f);
-            if (character != null)
-            {
-                Age = character.Age;
-                if (character.FirstBattleEquipment != null)
-                {
-                    UpdateSpawnEquipmentAndRefreshVisuals(character.FirstBattleEquipment);
-                }
-            }
+            Age = character != null ? character.Age : 0f;
         }
 
         public static Agent Main => Mission.Current?.MainAgent;

@@ -19,6 +19,8 @@ namespace TaleWorlds.MountAndBlade
 
         private readonly List<Agent> _allAgents = new List<Agent>();
 
+        private int _nextAgentIndex;
+
         public Mission(string sceneName, string sceneLevels = "")
         {
             SceneName = sceneName;
@@ -156,9 +158,15 @@ namespace TaleWorlds.MountAndBlade
             }
         }
 
-        public Agent SpawnAgent(BasicCharacterObject character, Team team, Vec3 position, bool isMainAgent = false)
+        // The agent carries the given equipment, or the character's first battle equipment.
+        public Agent SpawnAgent(BasicCharacterObject character, Team team, Vec3 position, bool isMainAgent = false, Equipment spawnEquipment = null)
         {
-            Agent agent = new Agent(this, _allAgents.Count, character, position);
+            Agent agent = new Agent(this, _nextAgentIndex++, character, position);
+            Equipment equipment = spawnEquipment ?? character?.FirstBattleEquipment;
+            if (equipment != null)
+            {
+                agent.UpdateSpawnEquipmentAndRefreshVisuals(equipment);
+            }
             _allAgents.Add(agent);
             _agents.Add(agent);
             if (isMainAgent)
@@ -171,7 +179,7 @@ namespace TaleWorlds.MountAndBlade
 
         public Agent FindAgentWithIndex(int index)
         {
-            return index >= 0 && index < _allAgents.Count ? _allAgents[index] : null;
+            return _allAgents.FirstOrDefault(a => a.Index == index);
         }
 
         public MBList<Agent> GetNearbyAgents(Vec2 center, float radius, MBList<Agent> agents)
@@ -252,7 +260,7 @@ namespace TaleWorlds.MountAndBlade
 
         public void ClearCorpses(bool isMissionReset)
         {
-            _allAgents.RemoveAll(a => !a.IsActive() && a.State != AgentState.Routed);
+            _allAgents.RemoveAll(a => a.State == AgentState.Killed || a.State == AgentState.Unconscious);
         }
 
         // Asks every behaviour whether the player may leave; the first refusal wins.

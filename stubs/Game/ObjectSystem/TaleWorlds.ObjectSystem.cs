@@ -45,14 +45,6 @@ namespace TaleWorlds.ObjectSystem
             return obj;
         }
 
-        public void UnregisterObject(MBObjectBase obj)
-        {
-            if (_registries.TryGetValue(obj.GetType(), out Dictionary<string, MBObjectBase> registry))
-            {
-                registry.Remove(obj.StringId);
-            }
-        }
-
         public T GetObject<T>(string stringId) where T : MBObjectBase
         {
             if (stringId != null && _registries.TryGetValue(typeof(T), out Dictionary<string, MBObjectBase> registry) && registry.TryGetValue(stringId, out MBObjectBase obj))

@@ -2,6 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SandBox.Conversation;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
@@ -77,9 +80,101 @@ namespace SandBox.Missions.MissionLogics
         }
     }
 
-    // The sandbox's agent housekeeping: usable points by tag, teleports and sending agents to their targets.
+    // The sandbox's agent housekeeping: it spawns the player and the location's characters,
+    // finds usable points by tag, teleports agents and sends them to their targets.
     public class MissionAgentHandler : MissionLogic
     {
+        public MissionAgentHandler(Location location = null, string playerSpawnTag = null, CharacterObject talkToCharacter = null)
+        {
+            Location = location;
+            PlayerSpawnTag = playerSpawnTag;
+            TalkToCharacter = talkToCharacter;
+        }
+
+        public Location Location { get; }
+
+        public string PlayerSpawnTag { get; }
+
+        public CharacterObject TalkToCharacter { get; }
+
+        // The player comes first; the campaign then fills the location, and its characters spawn.
+        public override void AfterStart()
+        {
+            Hero mainHero = Hero.MainHero;
+            if (mainHero != null)
+            {
+                SpawnCharacter(mainHero.CharacterObject, Mission.PlayerTeam, PlayerSpawnTag, true, mainHero.CivilianEquipment, null);
+            }
+            if (Campaign.Current != null)
+            {
+                CampaignEventDispatcher.Instance.OnLocationCharactersAreReadyToSpawn(GetUnusedUsablePointCount());
+            }
+            if (Location != null)
+            {
+                foreach (LocationCharacter locationCharacter in Location.GetCharacterList().ToList())
+                {
+                    if (!locationCharacter.IsHidden)
+                    {
+                        SpawnLocationCharacter(locationCharacter);
+                    }
+                }
+            }
+            Agent talkTo = TalkToCharacter != null ? Mission.Agents.FirstOrDefault(a => a.Character == TalkToCharacter) : null;
+            if (talkTo != null)
+            {
+                ConversationMission.StartConversationWithAgent(talkTo);
+            }
+        }
+
+        // Friends join the player's team, enemies the enemy team; neutral characters have no team.
+        public Agent SpawnLocationCharacter(LocationCharacter locationCharacter)
+        {
+            Team team = locationCharacter.CharacterRelation == LocationCharacter.CharacterRelations.Friendly ? Mission.PlayerTeam : locationCharacter.CharacterRelation == LocationCharacter.CharacterRelations.Enemy ? Mission.PlayerEnemyTeam : null;
+            BasicCharacterObject character = locationCharacter.Character;
+            Equipment equipment = locationCharacter.UseCivilianEquipment ? character?.FirstCivilianEquipment : character?.FirstBattleEquipment;
+            Agent agent = SpawnCharacter(character, team, locationCharacter.SpawnTag, false, equipment, locationCharacter.ActionSetCode);
+            agent.Age = locationCharacter.AgentData.AgentAge;
+            CampaignAgentComponent component = new CampaignAgentComponent(agent);
+            agent.AddComponent(component);
+            component.CreateAgentNavigator();
+            locationCharacter.AddBehaviors?.Invoke(agent);
+            return agent;
+        }
+
+        private Agent SpawnCharacter(BasicCharacterObject character, Team team, string spawnTag, bool isMainAgent, Equipment equipment, string actionSetCode)
+        {
+            Vec3 position = string.IsNullOrEmpty(spawnTag) ? Vec3.Zero : Mission.Scene.FindEntityWithTag(spawnTag).GlobalPosition;
+            Agent agent = Mission.SpawnAgent(character, team, position, isMainAgent, equipment);
+            agent.ActionSet = new MBActionSet(actionSetCode);
+            Hero hero = (character as CharacterObject)?.HeroObject;
+            if (hero != null)
+            {
+                agent.BaseHealthLimit = hero.MaxHitPoints;
+                agent.HealthLimit = hero.MaxHitPoints;
+                agent.Health = hero.HitPoints;
+            }
+            return agent;
+        }
+
+        // Free standing points of the scene's usable machines, by tag.
+        private Dictionary<string, int> GetUnusedUsablePointCount()
+        {
+            Dictionary<string, int> counts = new Dictionary<string, int>();
+            foreach (UsableMachine machine in Mission.MissionObjects.FindAllWithType<UsableMachine>())
+            {
+                if (machine.GameEntity == null)
+                {
+                    continue;
+                }
+                foreach (string tag in machine.GameEntity.Tags)
+                {
+                    counts.TryGetValue(tag, out int count);
+                    counts[tag] = count + machine.StandingPoints.Count(p => !p.HasUser);
+                }
+            }
+            return counts;
+        }
+
         public List<UsableMachine> GetAllUsablePointsWithTag(string tag)
         {
             return Mission.MissionObjects.FindAllWithType<UsableMachine>().Where(m => m.GameEntity != null && m.GameEntity.HasTag(tag)).ToList();

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using SandBox.GameComponents;
 using SandBox.Missions.MissionLogics;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
@@ -28,13 +29,18 @@ namespace SandBox
         }
 
         // Creates the mission with the sandbox's logics, lets every loaded module add its
-        // behaviours, adds the default views and starts it. Agents are spawned by the host afterwards.
+        // behaviours, adds the default views and starts it; the agent handler spawns the agents.
         public static Mission OpenMission(string scene, string sceneLevels, Location location, CharacterObject talkToChar, string playerSpawnTag)
         {
             Mission mission = new Mission(scene, sceneLevels);
+            SandboxAgentApplyDamageModel damageModel = Campaign.Current?.Models.GetModel<SandboxAgentApplyDamageModel>();
+            if (damageModel != null)
+            {
+                mission.DamageModel = damageModel;
+            }
             CampaignMissionData campaignMission = new CampaignMissionData(scene, location);
             mission.AddMissionBehavior(new CampaignMissionLogic(campaignMission));
-            mission.AddMissionBehavior(new MissionAgentHandler());
+            mission.AddMissionBehavior(new MissionAgentHandler(location, playerSpawnTag, talkToChar));
             mission.AddMissionBehavior(new MissionFightHandler());
             foreach (MBSubModuleBase subModule in MBSubModuleBase.LoadedSubModules)
             {
@@ -74,7 +80,10 @@ namespace SandBox
 
         public override void AfterStart()
         {
-            CampaignEventDispatcher.Instance.OnAfterMissionStarted(Mission);
+            if (Campaign.Current != null)
+            {
+                CampaignEventDispatcher.Instance.OnAfterMissionStarted(Mission);
+            }
         }
 
         public override void OnEndMissionInternal()
@@ -87,7 +96,10 @@ namespace SandBox
                     hero.HitPoints = Math.Max(1, (int)agent.Health);
                 }
             }
-            CampaignEventDispatcher.Instance.OnMissionEnded(Mission);
+            if (Campaign.Current != null)
+            {
+                CampaignEventDispatcher.Instance.OnMissionEnded(Mission);
+            }
             if (TaleWorlds.CampaignSystem.CampaignMission.Current == CampaignMission)
             {
                 TaleWorlds.CampaignSystem.CampaignMission.Current = null;
