@@ -249,7 +249,7 @@ namespace Fourberie
             TaleWorlds.MountAndBlade.Agent? agent = ConversationMission.OneToOneConversationAgent;
             // Agents without a navigator or alley yield null and the condition fails.
             AgentNavigator? _curagent = agent != null ? agent.GetComponent<CampaignAgentComponent>().AgentNavigator : null;
-            if (_curagent?.MemberOfAlley is not null && _curagent.MemberOfAlley.State == Alley.AreaState.OccupiedByGangLeader)
+            if (_curagent?.MemberOfAlley is not null && _curagent.MemberOfAlley.State == Alley.AreaState.OccupiedByGangster)
             {
                 // Only towns with a leader recorded in _assignedGl start this dialogue; the stored
                 // string is matched against living heroes, so a dead leader also fails.

@@ -12,18 +12,12 @@ namespace TaleWorlds.CampaignSystem.AgentOrigins
         public SimpleAgentOrigin(BasicCharacterObject character, int rank = -1, Banner banner = null, UniqueTroopDescriptor uniqueNo = default(UniqueTroopDescriptor))
         {
             Troop = character;
-            Rank = rank;
             Banner = banner;
-            UniqueNo = uniqueNo;
         }
 
         public BasicCharacterObject Troop { get; }
 
-        public int Rank { get; }
-
         public Banner Banner { get; }
-
-        public UniqueTroopDescriptor UniqueNo { get; }
     }
 
     // Where an agent comes from: a troop of a party.
@@ -33,19 +27,10 @@ namespace TaleWorlds.CampaignSystem.AgentOrigins
         {
             Party = party;
             Troop = character;
-            Rank = rank;
-            UniqueNo = uniqueNo;
-            AlwaysWounded = alwaysWounded;
         }
 
         public PartyBase Party { get; }
 
         public BasicCharacterObject Troop { get; }
-
-        public int Rank { get; }
-
-        public UniqueTroopDescriptor UniqueNo { get; }
-
-        public bool AlwaysWounded { get; }
     }
 }

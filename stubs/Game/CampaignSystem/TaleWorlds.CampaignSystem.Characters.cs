@@ -127,9 +127,23 @@ namespace TaleWorlds.CampaignSystem
 
         public PartyBase PartyBelongedToAsPrisoner => CharacterObject == null ? null : MobileParty.All.Select(p => p.Party).Concat(Settlement.All.Select(s => s.Party)).FirstOrDefault(p => p != null && p.PrisonRoster.Contains(CharacterObject));
 
+        // In a party: where the party is; held: where the captor is; else where the hero stays.
         public Settlement CurrentSettlement
         {
-            get => PartyBelongedTo != null ? PartyBelongedTo.CurrentSettlement : _stayingInSettlement;
+            get
+            {
+                MobileParty party = PartyBelongedTo;
+                if (party != null)
+                {
+                    return party.CurrentSettlement;
+                }
+                PartyBase prison = PartyBelongedToAsPrisoner;
+                if (prison != null)
+                {
+                    return prison.IsSettlement ? prison.Settlement : prison.MobileParty.CurrentSettlement;
+                }
+                return _stayingInSettlement;
+            }
             set => _stayingInSettlement = value;
         }
 
@@ -345,7 +359,10 @@ namespace TaleWorlds.CampaignSystem
 
     public class CharacterObject : BasicCharacterObject
     {
+        public const int UpgradeXpPerTier = 100;
+
         private Hero _heroObject;
+        private Occupation _occupation;
 
         public CharacterObject()
         {
@@ -394,10 +411,6 @@ namespace TaleWorlds.CampaignSystem
             set => base.IsPlayerCharacter = value;
         }
 
-        public CultureObject Culture { get; set; }
-
-        private Occupation _occupation;
-
         public Occupation Occupation
         {
             get => _heroObject != null ? _heroObject.Occupation : _occupation;
@@ -415,8 +428,6 @@ namespace TaleWorlds.CampaignSystem
             return UpgradeXpPerTier * (target.Tier + 1);
         }
 
-        public const int UpgradeXpPerTier = 100;
-
         // Troop tier from level: 1-5 is tier 0, 6-10 tier 1, ..., 26-30 tier 5.
         public int Tier => IsHero ? 0 : Math.Min(Math.Max((Level - 1) / 5, 0), 7);
 
@@ -428,18 +439,13 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsNotTransferableInHideouts { get; set; }
 
-        private readonly Dictionary<SkillObject, int> _skills = new Dictionary<SkillObject, int>();
-
-        public int GetSkillValue(SkillObject skill)
+        // A hero's skills are the hero's own.
+        public override int GetSkillValue(SkillObject skill)
         {
-            if (_heroObject != null)
-            {
-                return _heroObject.GetSkillValue(skill);
-            }
-            return _skills.TryGetValue(skill, out int value) ? value : 0;
+            return _heroObject != null ? _heroObject.GetSkillValue(skill) : base.GetSkillValue(skill);
         }
 
-        public void SetSkillValue(SkillObject skill, int value)
+        public override void SetSkillValue(SkillObject skill, int value)
         {
             if (_heroObject != null)
             {
@@ -447,7 +453,7 @@ namespace TaleWorlds.CampaignSystem
             }
             else
             {
-                _skills[skill] = value;
+                base.SetSkillValue(skill, value);
             }
         }
 

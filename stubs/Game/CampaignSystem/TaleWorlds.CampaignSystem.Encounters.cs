@@ -144,6 +144,10 @@ namespace TaleWorlds.CampaignSystem.Encounters
             {
                 Current.FinalizeBattle();
             }
+            else if (MobileParty.MainParty != null)
+            {
+                MobileParty.MainParty.MapEventSide = null;
+            }
             Current.EncounterState = PlayerEncounterState.End;
             Current = null;
         }

@@ -21,13 +21,6 @@ namespace TaleWorlds.CampaignSystem
             Listeners.Add(new KeyValuePair<object, TAction>(owner, action));
         }
 
-        public void ClearListeners(object owner)
-        {
-            Listeners.RemoveAll(l => l.Key == owner);
-        }
-
-        public int ListenerCount => Listeners.Count;
-
         protected List<TAction> Snapshot()
         {
             return Listeners.ConvertAll(l => l.Value);

@@ -297,6 +297,10 @@ namespace TaleWorlds.CampaignSystem
             Name = name;
             Parties.Add(leaderParty);
             leaderParty.Army = this;
+            if (kingdom != null)
+            {
+                kingdom.Armies.Add(this);
+            }
         }
 
         public TextObject Name { get; set; }

@@ -103,6 +103,8 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public Vec2 Position2D { get; set; }
 
+        public Vec2 GetPosition2D => Position2D;
+
         public PathFaceRecord CurrentNavigationFace { get; set; }
 
         public bool IsActive { get; private set; }
@@ -129,6 +131,14 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public float Speed { get; set; } = 5f;
 
+        public float SeeingRange { get; set; } = 10f;
+
+        public float HealingRateForHeroes { get; set; } = 10f;
+
+        public float RecentEventsMorale { get; set; }
+
+        public float Morale => Math.Max(0f, Math.Min(100f, 50f + RecentEventsMorale));
+
         public int PartyTradeGold { get; set; }
 
         public CampaignTime IgnoredUntil { get; private set; }
@@ -148,6 +158,8 @@ namespace TaleWorlds.CampaignSystem.Party
         public Army Army { get; set; }
 
         public MobileParty AttachedTo { get; set; }
+
+        public List<MobileParty> AttachedParties => _all.Where(p => p.AttachedTo == this).ToList();
 
         public SiegeEvent SiegeEvent { get; set; }
 
@@ -232,7 +244,7 @@ namespace TaleWorlds.CampaignSystem.Party
             return MainParty == null ? float.MaxValue : Position2D.Distance(MainParty.Position2D);
         }
 
-        public void InitializeMobilePartyAroundPosition(TroopRoster memberRoster, TroopRoster prisonRoster, Vec2 position, float spawnRadius, float minSpawnRadius = 0f)
+        public void InitializeMobilePartyAroundPosition(TroopRoster memberRoster, TroopRoster prisonRoster, Vec2 position, float spawnRadius = 0f, float minSpawnRadius = 0f)
         {
             MemberRoster.Add(memberRoster);
             PrisonRoster.Add(prisonRoster);
@@ -270,6 +282,8 @@ namespace TaleWorlds.CampaignSystem.Party
         {
             _perkRoles[perkRole] = hero;
         }
+
+        public Hero EffectiveEngineer => GetEffectiveRoleHolder(SkillEffect.PerkRole.Engineer);
 
         public Hero GetEffectiveRoleHolder(SkillEffect.PerkRole perkRole)
         {
@@ -408,6 +422,8 @@ namespace TaleWorlds.CampaignSystem.Party
         public int PartySizeLimit { get; set; } = 100;
 
         public int NumberOfHealthyMembers => MemberRoster.TotalHealthyCount;
+
+        public bool IsStarving => IsMobile && ItemRoster.TotalFood <= 0 && MobileParty.FoodChange < 0f;
 
         public TextObject Name => IsMobile ? MobileParty.Name : Settlement.Name;
 
@@ -620,8 +636,6 @@ namespace TaleWorlds.CampaignSystem.Party
     public static class PartyScreenManager
     {
         public static PartyScreenLogic PartyScreenLogic { get; private set; }
-
-        public static bool IsPartyScreenOpen => PartyScreenLogic != null;
 
         public static void OpenScreenWithCondition(IsTroopTransferableDelegate isTroopTransferable, PartyPresentationDoneButtonConditionDelegate doneButtonCondition, PartyPresentationDoneButtonDelegate onDoneClicked, Action onCancelClicked, PartyScreenLogic.TransferState memberTransferState, PartyScreenLogic.TransferState prisonerTransferState, TextObject leftPartyName, int limit, bool afterAutoTransfer = false, bool showValuesDifferences = false, PartyScreenMode partyScreenMode = PartyScreenMode.Normal, TroopRoster memberRosterLeft = null, TroopRoster prisonerRosterLeft = null)
         {

@@ -115,6 +115,16 @@ namespace TaleWorlds.CampaignSystem.Roster
             SetElementXp(index, _elements[index].Xp + xpAmount);
         }
 
+        public int AddXpToTroop(int xpAmount, CharacterObject character)
+        {
+            int index = FindIndexOfTroop(character);
+            if (index >= 0)
+            {
+                AddXpToTroopAtIndex(xpAmount, index);
+            }
+            return index;
+        }
+
         public int AddToCounts(CharacterObject character, int count, bool insertAtFront = false, int woundedCount = 0, int xpChange = 0, bool removeDepleted = true, int index = -1)
         {
             if (character == null)
@@ -160,11 +170,44 @@ namespace TaleWorlds.CampaignSystem.Roster
             }
         }
 
-        public void Add(IEnumerable<TroopRosterElement> elements)
+        public void Add(TroopRosterElement element)
         {
-            foreach (TroopRosterElement element in elements)
+            AddToCounts(element.Character, element.Number, false, element.WoundedNumber, element.Xp);
+        }
+
+        public void RemoveIf(Predicate<TroopRosterElement> match)
+        {
+            _elements.RemoveAll(match);
+        }
+
+        // Regular troops die one by one, each picked at random.
+        public void KillNumberOfNonHeroTroopsRandomly(int numberOfMen)
+        {
+            for (int i = 0; i < numberOfMen; i++)
             {
-                AddToCounts(element.Character, element.Number, false, element.WoundedNumber, element.Xp);
+                List<int> indices = Enumerable.Range(0, _elements.Count).Where(j => !_elements[j].Character.IsHero).ToList();
+                if (indices.Count == 0)
+                {
+                    return;
+                }
+                int index = indices[MBRandom.RandomInt(indices.Count)];
+                TroopRosterElement element = _elements[index];
+                bool healthy = MBRandom.RandomInt(element.Number) >= element.WoundedNumber;
+                AddToCountsAtIndex(index, -1, healthy ? 0 : -1);
+            }
+        }
+
+        // Healthy regular troops are wounded one by one, each picked at random.
+        public void WoundNumberOfTroopsRandomly(int numberOfMen)
+        {
+            for (int i = 0; i < numberOfMen; i++)
+            {
+                List<int> indices = Enumerable.Range(0, _elements.Count).Where(j => !_elements[j].Character.IsHero && _elements[j].Number > _elements[j].WoundedNumber).ToList();
+                if (indices.Count == 0)
+                {
+                    return;
+                }
+                AddToCountsAtIndex(indices[MBRandom.RandomInt(indices.Count)], 0, 1);
             }
         }
 
@@ -191,6 +234,11 @@ namespace TaleWorlds.CampaignSystem.Roster
         }
 
         public void Clear()
+        {
+            _elements.Clear();
+        }
+
+        public void Reset()
         {
             _elements.Clear();
         }
@@ -274,7 +322,7 @@ namespace TaleWorlds.CampaignSystem.Roster
 
         public int TotalFood => _elements.Where(e => e.EquipmentElement.Item != null && e.EquipmentElement.Item.IsFood).Sum(e => e.Amount);
 
-        public int FindIndexOfItem(ItemObject item)
+        private int FindIndexOfItem(ItemObject item)
         {
             return _elements.FindIndex(e => e.EquipmentElement.Item == item);
         }
@@ -329,6 +377,14 @@ namespace TaleWorlds.CampaignSystem.Roster
         public ItemRosterElement GetElementCopyAtIndex(int index)
         {
             return _elements[index];
+        }
+
+        public void Add(IEnumerable<ItemRosterElement> elements)
+        {
+            foreach (ItemRosterElement element in elements)
+            {
+                AddToCounts(element.EquipmentElement, element.Amount);
+            }
         }
 
         public void Clear()

@@ -20,8 +20,6 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
         {
             StringId = stringId;
             Name = name;
-            DoorName = doorName;
-            IsIndoor = isInside;
             _sceneNames = sceneNames ?? new string[0];
             OwnerComplex = ownerComplex;
         }
@@ -29,10 +27,6 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
         public string StringId { get; }
 
         public TextObject Name { get; }
-
-        public TextObject DoorName { get; }
-
-        public bool IsIndoor { get; }
 
         public LocationComplex OwnerComplex { get; private set; }
 
@@ -72,11 +66,6 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
             }
         }
 
-        public void RemoveCharacter(LocationCharacter locationCharacter)
-        {
-            _characters.Remove(locationCharacter);
-        }
-
         public void RemoveAllCharacters()
         {
             _characters.Clear();
@@ -99,11 +88,9 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
             AgentData = agentData;
             AddBehaviors = addBehaviors;
             SpawnTag = spawnTag;
-            FixedLocation = fixedLocation;
             CharacterRelation = characterRelation;
             ActionSetCode = actionSetCode;
             UseCivilianEquipment = useCivilianEquipment;
-            SpecialItem = specialItem;
             IsHidden = isHidden;
         }
 
@@ -115,15 +102,11 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
 
         public string SpawnTag { get; }
 
-        public bool FixedLocation { get; }
-
         public CharacterRelations CharacterRelation { get; }
 
         public string ActionSetCode { get; }
 
         public bool UseCivilianEquipment { get; }
-
-        public ItemObject SpecialItem { get; }
 
         public bool IsHidden { get; set; }
     }
@@ -143,11 +126,6 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
         }
 
         public static LocationComplex Current => Settlement.CurrentSettlement?.LocationComplex;
-
-        public IEnumerable<Location> GetListOfLocations()
-        {
-            return _locations.Values;
-        }
 
         public Location GetLocationWithId(string id)
         {

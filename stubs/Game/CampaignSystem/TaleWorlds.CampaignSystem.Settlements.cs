@@ -115,6 +115,21 @@ namespace TaleWorlds.CampaignSystem.Settlements
 
         public bool InRebelliousState => Town != null && Town.InRebelliousState;
 
+        public bool IsUnderRaid => IsVillage && Village.VillageState == Village.VillageStates.BeingRaided;
+
+        public List<Village> BoundVillages => All.Where(s => s.IsVillage && s.Village.Bound == this).Select(s => s.Village).ToList();
+
+        public TextObject EncyclopediaLinkWithName => Name;
+
+        public float MaxWallHitPoints { get; set; }
+
+        public List<float> SettlementWallSectionHitPointsRatioList { get; } = new List<float>();
+
+        public void SetWallSectionHitPointsRatioAtIndex(int index, float hitPointsRatio)
+        {
+            SettlementWallSectionHitPointsRatioList[index] = Math.Max(0f, Math.Min(1f, hitPointsRatio));
+        }
+
         public float GetTrackDistanceToMainAgent()
         {
             return MobileParty.MainParty == null ? float.MaxValue : Position2D.Distance(MobileParty.MainParty.Position2D);
@@ -159,6 +174,8 @@ namespace TaleWorlds.CampaignSystem.Settlements
 
         public bool IsCastle { get; }
 
+        public bool IsTown => !IsCastle;
+
         public Clan OwnerClan
         {
             get => Settlement.OwnerClan;
@@ -182,8 +199,6 @@ namespace TaleWorlds.CampaignSystem.Settlements
         public int WallLevel { get; set; } = 1;
 
         public bool InRebelliousState { get; set; }
-
-        public Hero Governor { get; set; }
 
         public MobileParty GarrisonParty { get; set; }
 
@@ -249,7 +264,7 @@ namespace TaleWorlds.CampaignSystem.Settlements
         {
             Empty,
             OccupiedByPlayer,
-            OccupiedByGangLeader
+            OccupiedByGangster
         }
 
         public Alley(Settlement settlement, TextObject name)
@@ -264,7 +279,7 @@ namespace TaleWorlds.CampaignSystem.Settlements
 
         public Hero Owner { get; private set; }
 
-        public AreaState State => Owner == null ? AreaState.Empty : (Owner == Hero.MainHero ? AreaState.OccupiedByPlayer : AreaState.OccupiedByGangLeader);
+        public AreaState State => Owner == null ? AreaState.Empty : (Owner == Hero.MainHero ? AreaState.OccupiedByPlayer : AreaState.OccupiedByGangster);
 
         public void SetOwner(Hero newOwner)
         {

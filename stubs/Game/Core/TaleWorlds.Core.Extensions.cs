@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace TaleWorlds.Core
 {
-    // Random picks from collections; an empty pick gives the default value.
+    // Collection helpers: random picks (an empty pick gives the default value) and emptiness.
     public static class Extensions
     {
         public static T GetRandomElement<T>(this IReadOnlyList<T> list)
@@ -21,6 +21,11 @@ namespace TaleWorlds.Core
         public static T GetRandomElementInefficiently<T>(this IEnumerable<T> enumerable)
         {
             return enumerable.ToList().GetRandomElement();
+        }
+
+        public static bool IsEmpty<T>(this IEnumerable<T> enumerable)
+        {
+            return !enumerable.Any();
         }
     }
 }
