@@ -42,7 +42,7 @@ namespace TaleWorlds.Engine.GauntletUI
     }
 
     // A loaded prefab bound to its view model: a reader shows the properties it binds and
-    // calls the commands it names.
+    // calls the commands it names. A binding the view model lacks fails the load.
     public class GauntletMovie : IGauntletMovie
     {
         public GauntletMovie(string movieName, ViewModel dataSource, XDocument prefab)
@@ -50,7 +50,33 @@ namespace TaleWorlds.Engine.GauntletUI
             MovieName = movieName;
             DataSource = dataSource;
             Prefab = prefab;
+            Type type = dataSource.GetType();
+            foreach (XAttribute attribute in prefab.Descendants().Attributes())
+            {
+                string value = attribute.Value;
+                if (attribute.Name.LocalName.StartsWith("Command."))
+                {
+                    if (type.GetMethod(value, Type.EmptyTypes) == null)
+                    {
+                        throw new InvalidOperationException(movieName + " calls " + value + ", which " + type.Name + " lacks.");
+                    }
+                    Commands.Add(value);
+                }
+                else if (value.StartsWith("@") || value.StartsWith("{"))
+                {
+                    string name = value.Trim('@', '{', '}');
+                    if (type.GetProperty(name) == null)
+                    {
+                        throw new InvalidOperationException(movieName + " binds " + name + ", which " + type.Name + " lacks.");
+                    }
+                    BoundProperties.Add(name);
+                }
+            }
         }
+
+        public List<string> BoundProperties { get; } = new List<string>();
+
+        public List<string> Commands { get; } = new List<string>();
 
         public string MovieName { get; }
 
