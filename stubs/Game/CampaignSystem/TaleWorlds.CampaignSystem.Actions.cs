@@ -99,6 +99,12 @@ namespace TaleWorlds.CampaignSystem.Actions
             Apply(victim, killer, KillCharacterActionDetail.Murdered, showNotification);
         }
 
+        // The host's own path: a hero whose agent fell in a mission and did not survive.
+        internal static void ApplyByBattle(Hero victim, Hero killer = null, bool showNotification = true)
+        {
+            Apply(victim, killer, KillCharacterActionDetail.DiedInBattle, showNotification);
+        }
+
         // The hero dies: leaves its party or prison, and listeners of HeroKilledEvent are told.
         private static void Apply(Hero victim, Hero killer, KillCharacterActionDetail detail, bool showNotification)
         {

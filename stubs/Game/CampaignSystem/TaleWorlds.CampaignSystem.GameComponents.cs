@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SandBox.GameComponents;
 using TaleWorlds.CampaignSystem.ComponentInterfaces;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Party.PartyComponents;
@@ -41,7 +42,8 @@ namespace TaleWorlds.CampaignSystem.GameComponents
                 new DefaultSettlementAccessModel(),
                 new DefaultSettlementLoyaltyModel(),
                 new DefaultSettlementSecurityModel(),
-                new DefaultWorkshopModel()
+                new DefaultWorkshopModel(),
+                new SandboxAgentApplyDamageModel()
             };
         }
     }

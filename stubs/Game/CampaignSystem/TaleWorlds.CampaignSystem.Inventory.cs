@@ -24,6 +24,11 @@ namespace TaleWorlds.CampaignSystem.Inventory
 
         private static List<(ItemRosterElement, int)> _sold;
 
+        // Items the player gives away on a receive-items screen: discarded when the screen closes.
+        private static ItemRoster _discarded;
+
+        private static bool _isReceiving;
+
         public static bool IsOpen => LeftRoster != null;
 
         public static ItemRoster LeftRoster { get; private set; }
@@ -44,6 +49,7 @@ namespace TaleWorlds.CampaignSystem.Inventory
         public static void OpenScreenAsReceiveItems(ItemRoster items, TextObject leftRosterName, DoneLogicExtrasDelegate doneLogicDelegate = null)
         {
             Open(items, leftRosterName, null, doneLogicDelegate);
+            _isReceiving = true;
         }
 
         public static void OpenScreenAsTrade(ItemRoster leftRoster, SettlementComponent settlementComponent, InventoryCategoryType merchantItemType = InventoryCategoryType.None, DoneLogicExtrasDelegate doneLogicExtrasDelegate = null)
@@ -59,6 +65,8 @@ namespace TaleWorlds.CampaignSystem.Inventory
             DoneLogicExtras = doneLogicExtras;
             _purchased = new List<(ItemRosterElement, int)>();
             _sold = new List<(ItemRosterElement, int)>();
+            _discarded = new ItemRoster();
+            _isReceiving = false;
         }
 
         // Moves items between the two sides; when trading, the buyer pays the item's value.
@@ -93,15 +101,24 @@ namespace TaleWorlds.CampaignSystem.Inventory
             from.AddToCounts(item, -moved);
             to.AddToCounts(item, moved);
             (toMainParty ? _purchased : _sold).Add((new ItemRosterElement(new EquipmentElement(item), moved), price));
+            if (_isReceiving)
+            {
+                _discarded.AddToCounts(item, toMainParty ? -Math.Min(moved, _discarded.GetItemNumber(item)) : moved);
+            }
             return moved;
         }
 
-        // Closes the screen: the exchange is reported and the done callback runs.
+        // Closes the screen: discarded items give the discard model's xp to the main party's
+        // regular troops, the exchange is reported and the done callback runs.
         public static void Done()
         {
             if (!IsOpen)
             {
                 return;
+            }
+            if (_discarded.Count > 0)
+            {
+                GiveDiscardXp(Campaign.Current.Models.ItemDiscardModel.GetXpBonusForDiscardingItems(_discarded));
             }
             DoneLogicExtrasDelegate doneLogicExtras = DoneLogicExtras;
             List<(ItemRosterElement, int)> purchased = _purchased;
@@ -113,6 +130,28 @@ namespace TaleWorlds.CampaignSystem.Inventory
             DoneLogicExtras = null;
             CampaignEventDispatcher.Instance.OnPlayerInventoryExchange(purchased, sold, isTrading);
             doneLogicExtras?.Invoke();
+        }
+
+        // The xp is shared evenly between the stacks of regular troops.
+        private static void GiveDiscardXp(int xp)
+        {
+            TroopRoster roster = MobileParty.MainParty?.MemberRoster;
+            if (xp <= 0 || roster == null || roster.TotalRegulars == 0)
+            {
+                return;
+            }
+            List<int> stacks = new List<int>();
+            for (int index = 0; index < roster.Count; index++)
+            {
+                if (!roster.GetCharacterAtIndex(index).IsHero)
+                {
+                    stacks.Add(index);
+                }
+            }
+            foreach (int index in stacks)
+            {
+                roster.AddToCountsAtIndex(index, 0, 0, xp / stacks.Count);
+            }
         }
     }
 }

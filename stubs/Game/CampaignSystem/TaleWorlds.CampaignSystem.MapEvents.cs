@@ -16,7 +16,8 @@ namespace TaleWorlds.CampaignSystem.MapEvents
         WaitingRemoval
     }
 
-    // A battle (or raid) on the map between the parties of two sides.
+    // A battle (or raid, or forcing a village) on the map between the parties of two sides.
+    // It waits until a winner is set, then FinalizeEvent ends it and its parties leave it.
     public class MapEvent
     {
         public enum BattleTypes
@@ -31,6 +32,8 @@ namespace TaleWorlds.CampaignSystem.MapEvents
             IsForcingSupplies
         }
 
+        private static readonly List<MapEvent> _all = new List<MapEvent>();
+
         public MapEvent(BattleTypes battleType, Vec2 position, Settlement mapEventSettlement)
         {
             EventType = battleType;
@@ -39,25 +42,41 @@ namespace TaleWorlds.CampaignSystem.MapEvents
             AttackerSide = new MapEventSide(this, BattleSideEnum.Attacker);
             DefenderSide = new MapEventSide(this, BattleSideEnum.Defender);
             WinningSide = BattleSideEnum.None;
+            State = MapEventState.Wait;
         }
 
-        // Starts a battle: each party joins its side.
+        // The map events under way.
+        public static IReadOnlyList<MapEvent> All => _all;
+
+        public static MapEvent PlayerMapEvent => MobileParty.MainParty?.MapEvent;
+
+        // Starts a map event: each party joins its side. A raid or a forcing gets its component,
+        // and a raided village is marked as being raided.
         public static MapEvent StartBattle(PartyBase attackerParty, PartyBase defenderParty, BattleTypes battleType, Settlement mapEventSettlement = null)
         {
             MapEvent mapEvent = new MapEvent(battleType, defenderParty.Position2D, mapEventSettlement ?? defenderParty.Settlement);
-            if (attackerParty.MobileParty != null)
+            switch (battleType)
             {
-                attackerParty.MobileParty.MapEventSide = mapEvent.AttackerSide;
+                case BattleTypes.Raid:
+                    new RaidEventComponent(mapEvent);
+                    if (mapEvent.MapEventSettlement?.Village != null)
+                    {
+                        mapEvent.MapEventSettlement.Village.VillageState = Village.VillageStates.BeingRaided;
+                    }
+                    break;
+                case BattleTypes.IsForcingVolunteers:
+                    new ForceVolunteersEventComponent(mapEvent);
+                    break;
+                case BattleTypes.IsForcingSupplies:
+                    new ForceSuppliesEventComponent(mapEvent);
+                    break;
             }
-            if (defenderParty.MobileParty != null)
-            {
-                defenderParty.MobileParty.MapEventSide = mapEvent.DefenderSide;
-            }
+            mapEvent.Join(attackerParty, mapEvent.AttackerSide);
+            mapEvent.Join(defenderParty, mapEvent.DefenderSide);
+            _all.Add(mapEvent);
             CampaignEventDispatcher.Instance.OnMapEventStarted(mapEvent, attackerParty, defenderParty);
             return mapEvent;
         }
-
-        public static MapEvent PlayerMapEvent => MobileParty.MainParty?.MapEvent;
 
         public BattleTypes EventType { get; }
 
@@ -81,6 +100,7 @@ namespace TaleWorlds.CampaignSystem.MapEvents
 
         public MapEventSide Winner => HasWinner ? GetMapEventSide(WinningSide) : null;
 
+        // Null until the battle has a result.
         public List<TextObject> BattleResultExplainers { get; private set; }
 
         public bool IsFieldBattle => EventType == BattleTypes.FieldBattle;
@@ -111,14 +131,30 @@ namespace TaleWorlds.CampaignSystem.MapEvents
             return GetMapEventSide(side)?.LeaderParty;
         }
 
-        // The battle is decided for one side.
+        // The battle is decided for one side; each party's contribution is the men it had standing.
         public void SetWinner(BattleSideEnum side)
         {
             WinningSide = side;
             BattleResultExplainers = new List<TextObject>();
+            foreach (MapEventParty party in AttackerSide.Parties.Concat(DefenderSide.Parties))
+            {
+                if (party.ContributionToBattle == 0)
+                {
+                    party.ContributionToBattle = party.Party.NumberOfHealthyMembers;
+                }
+            }
         }
 
-        // The battle is over: its parties leave it and it waits to be removed.
+        // A battle fought without the player: the side with more men standing wins (the defender
+        // on a tie), and the event ends.
+        public void SimulateBattle()
+        {
+            SetWinner(AttackerSide.TroopCount > DefenderSide.TroopCount ? BattleSideEnum.Attacker : BattleSideEnum.Defender);
+            FinalizeEvent();
+        }
+
+        // The event is over: a raided village is looted (or spared), the completion events and
+        // MapEventEnded are raised while the parties are still on their sides, then they leave.
         public void FinalizeEvent()
         {
             if (State == MapEventState.WaitingRemoval)
@@ -126,14 +162,49 @@ namespace TaleWorlds.CampaignSystem.MapEvents
                 return;
             }
             State = MapEventState.WaitingRemoval;
-            foreach (PartyBase party in InvolvedParties.ToList())
+            if (IsRaid && MapEventSettlement?.Village != null)
             {
-                if (party.MobileParty != null)
+                MapEventSettlement.Village.VillageState = WinningSide == BattleSideEnum.Attacker ? Village.VillageStates.Looted : Village.VillageStates.Normal;
+            }
+            if (HasWinner)
+            {
+                if (Component is RaidEventComponent raid)
                 {
-                    party.MobileParty.MapEventSide = null;
+                    CampaignEventDispatcher.Instance.OnRaidCompleted(WinningSide, raid);
+                }
+                else if (Component is ForceVolunteersEventComponent volunteers)
+                {
+                    CampaignEventDispatcher.Instance.OnForceVolunteersCompleted(WinningSide, volunteers);
+                }
+                else if (Component is ForceSuppliesEventComponent supplies)
+                {
+                    CampaignEventDispatcher.Instance.OnForceSuppliesCompleted(WinningSide, supplies);
                 }
             }
             CampaignEventDispatcher.Instance.OnMapEventEnded(this);
+            foreach (PartyBase party in InvolvedParties.ToList())
+            {
+                if (party.MobileParty != null && party.MobileParty.MapEventSide?.MapEvent == this)
+                {
+                    party.MobileParty.MapEventSide = null;
+                }
+                AttackerSide.RemoveParty(party);
+                DefenderSide.RemoveParty(party);
+            }
+            _all.Remove(this);
+        }
+
+        // A mobile party joins through its own side link; a settlement's party is listed directly.
+        private void Join(PartyBase party, MapEventSide side)
+        {
+            if (party.MobileParty != null)
+            {
+                party.MobileParty.MapEventSide = side;
+            }
+            else
+            {
+                side.AddParty(party);
+            }
         }
 
         private static BattleSideEnum GetOtherSide(BattleSideEnum side)

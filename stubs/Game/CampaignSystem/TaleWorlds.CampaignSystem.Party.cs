@@ -133,7 +133,8 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public float SeeingRange { get; set; } = 10f;
 
-        public float HealingRateForHeroes { get; set; } = 10f;
+        // The hit points a day that the party's heroes heal, as the healing model gives them.
+        public float HealingRateForHeroes => Campaign.Current.Models.PartyHealingModel.GetDailyHealingHpForHeroes(this).ResultNumber;
 
         public float RecentEventsMorale { get; set; }
 
@@ -195,6 +196,9 @@ namespace TaleWorlds.CampaignSystem.Party
         public int TotalWage => MemberRoster.GetTroopRoster().Where(e => !e.Character.IsHero).Sum(e => e.Number * (2 + 2 * e.Character.Tier));
 
         public int TotalFoodAtInventory => ItemRoster.TotalFood;
+
+        // The part of a food unit eaten but not yet taken from the roster (the daily update carries it).
+        internal float UneatenFood { get; set; }
 
         public float FoodChange
         {

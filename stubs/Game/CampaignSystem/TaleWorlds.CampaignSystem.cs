@@ -71,6 +71,9 @@ namespace TaleWorlds.CampaignSystem
 
         public Hero MainHero { get; set; }
 
+        // The starter made for this campaign: it holds the behaviours whose SyncData a save runs.
+        public CampaignGameStarter CampaignGameStarter { get; internal set; }
+
         public HeroTraitDeveloper PlayerTraitDeveloper => MainHero == null ? null : MainHero.TraitDeveloper;
 
         public bool IsMainHeroDisguised { get; set; }
@@ -85,7 +88,8 @@ namespace TaleWorlds.CampaignSystem
 
         public List<Settlement> Settlements => Settlement.All.ToList();
 
-        // Moves the clock by one hour and fires the hourly, daily and weekly ticks the host fires.
+        // Moves the clock by one hour and fires the hourly, daily and weekly ticks the host fires;
+        // once a day the models' results are applied to the world.
         public void PassOneHour()
         {
             HoursNow += 1;
@@ -105,6 +109,7 @@ namespace TaleWorlds.CampaignSystem
                 {
                     CampaignEventDispatcher.Instance.OnDailyTickSettlement(settlement);
                 }
+                DailyUpdates.Apply();
                 if ((int)HoursNow % (CampaignTime.HoursInDay * CampaignTime.DaysInWeek) == 0)
                 {
                     CampaignEventDispatcher.Instance.OnWeeklyTick();
@@ -190,6 +195,10 @@ namespace TaleWorlds.CampaignSystem
             GameMenuManager = gameMenuManager;
             ConversationManager = conversationManager;
             _models = models;
+            if (Campaign.Current != null)
+            {
+                Campaign.Current.CampaignGameStarter = this;
+            }
         }
 
         public GameMenuManager GameMenuManager { get; }

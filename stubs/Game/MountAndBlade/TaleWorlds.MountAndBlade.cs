@@ -63,6 +63,12 @@ namespace TaleWorlds.MountAndBlade
         // The damage model that hits go through (the host's default unless a module registers its own).
         public SandboxAgentApplyDamageModel DamageModel { get; set; } = new SandboxAgentApplyDamageModel();
 
+        // Asked when an agent falls: true when it survives, knocked out (the campaign sets it).
+        internal Func<Agent, Blow, bool> SurvivesFall { get; set; }
+
+        // Run once the mission has ended and left the screen (the campaign opens the next location).
+        internal Action AfterEnd { get; set; }
+
         public List<MissionBehavior> MissionBehaviors => _behaviors;
 
         public List<Agent> Agents => _agents;
@@ -190,7 +196,7 @@ namespace TaleWorlds.MountAndBlade
         }
 
         // Applies one hit: the damage model sets the damage, behaviours hear the hit, and a blow
-        // that empties the victim's health kills it.
+        // that empties the victim's health kills it or, when it survives the fall, knocks it out.
         public Blow HitAgent(Agent victim, Agent attacker, float baseDamage, BoneBodyPartType bodyPart = BoneBodyPartType.None, DamageTypes damageType = DamageTypes.Blunt)
         {
             MissionWeapon weapon = attacker != null ? attacker.WieldedWeapon : default(MissionWeapon);
@@ -214,7 +220,8 @@ namespace TaleWorlds.MountAndBlade
             }
             if (victim.Health <= 0f && victim.IsActive())
             {
-                KillAgent(victim, attacker, AgentState.Killed, blow);
+                bool survives = SurvivesFall != null && SurvivesFall(victim, blow);
+                KillAgent(victim, attacker, survives ? AgentState.Unconscious : AgentState.Killed, blow);
             }
             return blow;
         }
@@ -306,6 +313,7 @@ namespace TaleWorlds.MountAndBlade
             {
                 Current = null;
             }
+            AfterEnd?.Invoke();
         }
     }
 

@@ -6,7 +6,14 @@ using System.Reflection;
 using SandBox.GameComponents;
 using SandBox.Missions.MissionLogics;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Actions;
+using TaleWorlds.CampaignSystem.Encounters;
+using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
+using TaleWorlds.Core;
+using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.View;
 using TaleWorlds.MountAndBlade.View.MissionViews;
@@ -38,6 +45,8 @@ namespace SandBox
             {
                 mission.DamageModel = damageModel;
             }
+            mission.SurvivesFall = CampaignMissionLogic.SurvivesFall;
+            mission.AfterEnd = CampaignMissionLogic.OpenNextLocation;
             CampaignMissionData campaignMission = new CampaignMissionData(scene, location);
             mission.AddMissionBehavior(new CampaignMissionLogic(campaignMission));
             mission.AddMissionBehavior(new MissionAgentHandler(location, playerSpawnTag, talkToChar));
@@ -67,8 +76,9 @@ namespace SandBox
         }
     }
 
-    // The campaign's side of a sandbox mission: it raises the campaign's mission events and, when
-    // the mission ends, gives each hero the health its agent was left with.
+    // The campaign's side of a sandbox mission: it raises the campaign's mission events, decides
+    // who survives a fall, lets the player walk to another location, and when the mission ends a
+    // fallen hero dies and every other hero keeps the health its agent was left with.
     public class CampaignMissionLogic : MissionLogic
     {
         public CampaignMissionLogic(ICampaignMission campaignMission)
@@ -91,7 +101,15 @@ namespace SandBox
             foreach (Agent agent in Mission.AllAgents)
             {
                 Hero hero = (agent.Character as CharacterObject)?.HeroObject;
-                if (hero != null)
+                if (hero == null)
+                {
+                    continue;
+                }
+                if (agent.State == AgentState.Killed && hero.CanDie(KillCharacterAction.KillCharacterActionDetail.DiedInBattle))
+                {
+                    KillCharacterAction.ApplyByBattle(hero);
+                }
+                else
                 {
                     hero.HitPoints = Math.Max(1, (int)agent.Health);
                 }
@@ -104,6 +122,51 @@ namespace SandBox
             {
                 TaleWorlds.CampaignSystem.CampaignMission.Current = null;
             }
+        }
+
+        // The player walks through a door to another location of the settlement: the access model
+        // decides; when it lets the player in, the mission ends and the location's mission opens.
+        public bool GoToLocation(string locationId, out TextObject disabledText)
+        {
+            Settlement settlement = Settlement.CurrentSettlement;
+            disabledText = TextObject.Empty;
+            Location location = settlement?.LocationComplex?.GetLocationWithId(locationId);
+            if (location == null || !Campaign.Current.Models.SettlementAccessModel.CanMainHeroAccessLocation(settlement, locationId, out bool disableOption, out disabledText))
+            {
+                return false;
+            }
+            Campaign.Current.GameMenuManager.NextLocation = location;
+            Campaign.Current.GameMenuManager.PreviousLocation = CampaignMission.Location;
+            Mission.EndMission();
+            return true;
+        }
+
+        // A campaign character who falls survives, knocked out, with the chance the healing model gives.
+        internal static bool SurvivesFall(Agent agent, Blow blow)
+        {
+            CharacterObject character = agent.Character as CharacterObject;
+            if (Campaign.Current == null || character == null)
+            {
+                return false;
+            }
+            PartyBase party = character.HeroObject?.PartyBelongedTo?.Party;
+            float chance = Campaign.Current.Models.PartyHealingModel.GetSurvivalChance(party, character, blow.DamageType, false);
+            return MBRandom.RandomFloat < chance;
+        }
+
+        // A mission that ended with a next location set is followed by that location's mission.
+        internal static void OpenNextLocation()
+        {
+            GameMenuManager menuManager = Campaign.Current?.GameMenuManager;
+            Location next = menuManager?.NextLocation;
+            if (next == null || PlayerEncounter.LocationEncounter == null)
+            {
+                return;
+            }
+            Location previous = menuManager.PreviousLocation;
+            menuManager.NextLocation = null;
+            menuManager.PreviousLocation = null;
+            PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(next, previous);
         }
     }
 }
