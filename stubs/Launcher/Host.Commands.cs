@@ -65,8 +65,10 @@ namespace Launcher
                 new Command("list settlements|heroes|parties|troops|items [text]", "ids of the world's objects (filtered by text)", ListObjects),
                 new Command("menu", "the current menu: its text and numbered options", ShowMenu),
                 new Command("pick <n|option id>", "choose a menu option", Pick),
+                new Command("troops", "the menu's open troop selection", Troops),
+                new Command("choose [<troop id> <count> ...]", "complete the troop selection (from the initial one)", Choose),
                 new Command("enter <settlement id> [outside]", "go to a settlement (its gates when hostile, or with 'outside')", Enter),
-                new Command("leave", "leave the settlement or encounter", Leave),
+                new Command("leave", "leave the conversation, else the settlement or encounter", Leave),
                 new Command("meet <party id>", "meet a party on the map (encounter menu, talk to its leader)", Meet),
                 new Command("talk <hero id|party id|agent#>", "start a conversation", Talk),
                 new Command("say <n|line id>", "pick a line in the conversation", Say),
@@ -85,6 +87,7 @@ namespace Launcher
                 new Command("hover <command>", "hover a command the top screen's prefab names", Hover),
                 new Command("wait <hours>", "let hours pass (hourly, daily, weekly ticks fire)", Wait),
                 new Command("waitdays <n>", "let days pass", WaitDays),
+                new Command("walk [location id]", "into a location (center, tavern, lordshall, prison, arena...) or through a mission's door", Walk),
                 new Command("agents [all]", "mission: list the agents", Agents),
                 new Command("tick [dt] [count]", "mission: tick the mission (dt seconds, default 0.1)", Tick),
                 new Command("hit <agent#> <damage> [attacker#]", "mission: hit an agent (attacker: the main agent)", Hit),
@@ -249,7 +252,7 @@ namespace Launcher
             StringBuilder text = new StringBuilder("Commands (one a line):\n");
             foreach (Command command in _commands.Values)
             {
-                text.AppendLine("  " + command.Usage.PadRight(50) + " " + command.Help);
+                text.AppendLine("  " + command.Usage.PadRight(52) + " " + command.Help);
             }
             return text.ToString();
         }

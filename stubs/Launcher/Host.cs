@@ -7,7 +7,10 @@ using System.Reflection;
 using System.Xml.Linq;
 using SandBox.View.Map;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Encounters;
+using TaleWorlds.CampaignSystem.GameComponents;
 using TaleWorlds.CampaignSystem.GameState;
+using TaleWorlds.CampaignSystem.Inventory;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
@@ -22,6 +25,9 @@ namespace Launcher
     // one typed command at a time (Execute returns what the command printed).
     public sealed partial class Host
     {
+        // As in the game, a process loads each sub-module once: a later start (tests) reuses it.
+        private static readonly Dictionary<string, MBSubModuleBase> LoadedOnce = new Dictionary<string, MBSubModuleBase>();
+
         private Host()
         {
             _commands = CreateCommands();
@@ -63,6 +69,20 @@ namespace Launcher
         private static void ResetHostState()
         {
             Mission.Current?.EndMission();
+            if (PartyScreenManager.PartyScreenLogic != null)
+            {
+                PartyScreenManager.Cancel();
+            }
+            if (InventoryManager.IsOpen)
+            {
+                InventoryManager.Done();
+            }
+            if (MobileParty.MainParty != null)
+            {
+                PlayerEncounter.Finish();
+            }
+            PlayerEncounter.LocationEncounter = null;
+            PlayerCaptivity.EndCaptivity();
             while (ScreenManager.TopScreen != null)
             {
                 ScreenManager.PopScreen();
@@ -107,11 +127,14 @@ namespace Launcher
                 {
                     ModuleAssemblies.Add(assembly);
                 }
-                Type type = assembly.GetType(typeName, true);
-                MBSubModuleBase instance = (MBSubModuleBase)Activator.CreateInstance(type, true);
+                if (!LoadedOnce.TryGetValue(typeName, out MBSubModuleBase instance))
+                {
+                    instance = (MBSubModuleBase)Activator.CreateInstance(assembly.GetType(typeName, true), true);
+                    LoadedOnce.Add(typeName, instance);
+                    CallProtected(instance, "OnSubModuleLoad");
+                }
                 SubModules.Add(instance);
                 MBSubModuleBase.LoadedSubModules.Add(instance);
-                CallProtected(instance, "OnSubModuleLoad");
             }
         }
 
@@ -147,7 +170,6 @@ namespace Launcher
             CampaignEventDispatcher.Instance.OnAfterSessionLaunched(Starter);
             Game.GameStateManager.PushState(new MapState());
             ScreenManager.PushScreen(new MapScreen());
-            _seenMessages = InformationManager.Messages.Count;
         }
 
         // One frame of the application: every sub-module's OnApplicationTick.

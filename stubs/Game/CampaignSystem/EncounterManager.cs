@@ -1,6 +1,7 @@
 // Stand-in for the game host: only what this project calls.
 using System;
 using System.Collections.Generic;
+using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Party;
@@ -19,9 +20,9 @@ namespace TaleWorlds.CampaignSystem
                 PlayerEncounter.Current.SetupFields(attackerParty.Party, settlement.Party);
                 PlayerEncounter.EnterSettlement();
             }
-            else
+            else if (attackerParty.CurrentSettlement != settlement)
             {
-                attackerParty.CurrentSettlement = settlement;
+                EnterSettlementAction.ApplyForParty(attackerParty, settlement);
             }
         }
 

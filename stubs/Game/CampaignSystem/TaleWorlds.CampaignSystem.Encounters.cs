@@ -1,7 +1,9 @@
 // Stand-in for the game host: only what this project calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SandBox;
+using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
@@ -17,40 +19,43 @@ namespace TaleWorlds.CampaignSystem.Encounters
         End
     }
 
-    // The player's current meeting with a party or a settlement.
+    // The player's current meeting with a party or a settlement: who meets whom, the battle it
+    // led to, and its end.
     public class PlayerEncounter
     {
         private PartyBase _attackerParty;
 
         private PartyBase _defenderParty;
 
+        private Settlement _encounterSettlement;
+
+        private MapEvent _battle;
+
         public static PlayerEncounter Current { get; private set; }
 
         public static LocationEncounter LocationEncounter { get; set; }
 
+        // Set by a conversation that should end the meeting; Update ends it.
         public static bool LeaveEncounter { get; set; }
 
         public static bool IsActive => Current != null;
 
-        public static Settlement EncounterSettlement => Current?.EncounterSettlementInternal;
+        public static Settlement EncounterSettlement => Current?._encounterSettlement;
 
-        public static PartyBase EncounteredParty => Current?._attackerParty == PartyBase.MainParty ? Current?._defenderParty : Current?._attackerParty;
+        public static PartyBase EncounteredParty => Current == null ? null : (Current._attackerParty == PartyBase.MainParty ? Current._defenderParty : Current._attackerParty);
 
         public static MobileParty EncounteredMobileParty => EncounteredParty?.MobileParty;
 
-        public static MapEvent Battle => Current?.BattleInternal;
+        public static MapEvent Battle => Current?._battle;
 
-        public static MapEvent EncounteredBattle => Current?.BattleInternal ?? EncounteredMobileParty?.MapEvent;
+        // The player's battle, else the one the encountered party or settlement is in.
+        public static MapEvent EncounteredBattle => Current == null ? null : (Current._battle ?? EncounteredMobileParty?.MapEvent ?? (EncounterSettlement == null ? null : MapEvent.All.FirstOrDefault(e => e.MapEventSettlement == EncounterSettlement)));
 
         public static bool InsideSettlement => Current != null && EncounterSettlement != null && MobileParty.MainParty?.CurrentSettlement == EncounterSettlement;
 
         public PlayerEncounterState EncounterState { get; set; }
 
         public bool IsPlayerWaiting { get; set; }
-
-        private Settlement EncounterSettlementInternal => _defenderParty?.Settlement ?? _attackerParty?.Settlement;
-
-        private MapEvent BattleInternal { get; set; }
 
         public static void Start()
         {
@@ -62,55 +67,86 @@ namespace TaleWorlds.CampaignSystem.Encounters
         {
             _attackerParty = attackerParty;
             _defenderParty = defenderParty;
+            _encounterSettlement = defenderParty?.Settlement ?? attackerParty?.Settlement;
             EncounterState = PlayerEncounterState.Begin;
         }
 
-        // The main party goes inside the encountered settlement.
+        // The host's check after a meeting: a LeaveEncounter request ends the encounter.
+        public static void Update()
+        {
+            if (Current != null && LeaveEncounter)
+            {
+                Finish();
+            }
+        }
+
+        // The main party goes inside the encountered settlement (out of any other first), and the
+        // settlement's locations become reachable.
         public static void EnterSettlement()
         {
             Settlement settlement = EncounterSettlement;
-            if (settlement != null && MobileParty.MainParty.CurrentSettlement != settlement)
+            MobileParty main = MobileParty.MainParty;
+            if (settlement == null || main == null)
             {
-                MobileParty.MainParty.CurrentSettlement = settlement;
-                CampaignEventDispatcher.Instance.OnSettlementEntered(MobileParty.MainParty, settlement, Hero.MainHero);
+                return;
+            }
+            if (main.CurrentSettlement != settlement)
+            {
+                Settlement previous = main.CurrentSettlement;
+                if (previous != null)
+                {
+                    main.CurrentSettlement = null;
+                    CampaignEventDispatcher.Instance.OnSettlementLeft(main, previous);
+                }
+                EnterSettlementAction.ApplyForParty(main, settlement);
+            }
+            if (LocationEncounter == null || LocationEncounter.Settlement != settlement)
+            {
+                LocationEncounter = settlement.IsCastle ? new CastleEncounter(settlement) : settlement.IsTown ? new TownEncounter(settlement) : settlement.IsVillage ? new VillageEncounter(settlement) : null;
             }
         }
 
         public static void LeaveSettlement()
         {
-            Settlement settlement = MobileParty.MainParty.CurrentSettlement;
+            MobileParty main = MobileParty.MainParty;
+            Settlement settlement = main?.CurrentSettlement;
             if (settlement != null)
             {
-                MobileParty.MainParty.CurrentSettlement = null;
-                CampaignEventDispatcher.Instance.OnSettlementLeft(MobileParty.MainParty, settlement);
+                main.CurrentSettlement = null;
+                CampaignEventDispatcher.Instance.OnSettlementLeft(main, settlement);
             }
             LocationEncounter = null;
         }
 
+        // The current encounter ends and a new one starts between the two parties.
         public static void RestartPlayerEncounter(PartyBase defenderParty, PartyBase attackerParty, bool forcePlayerOutFromSettlement = true)
         {
-            if (forcePlayerOutFromSettlement)
-            {
-                LeaveSettlement();
-            }
+            Finish(forcePlayerOutFromSettlement);
             Start();
             Current.SetupFields(attackerParty, defenderParty);
         }
 
-        // The main party and the encountered party fight.
+        // The main party and the encountered party fight (in the battle the other party is in, if any).
         public static void StartBattle()
         {
-            if (Current.BattleInternal != null)
+            if (Current._battle != null)
             {
                 return;
             }
             MapEvent mapEvent = EncounteredMobileParty?.MapEvent;
             if (mapEvent == null)
             {
-                MapEvent.BattleTypes type = EncounteredParty?.Settlement != null && EncounteredParty.Settlement.IsHideout ? MapEvent.BattleTypes.Hideout : MapEvent.BattleTypes.FieldBattle;
-                mapEvent = MapEvent.StartBattle(Current._attackerParty, Current._defenderParty, type);
+                Settlement settlement = EncounterSettlement ?? MobileParty.MainParty.CurrentSettlement;
+                MapEvent.BattleTypes type = settlement != null && settlement.IsHideout ? MapEvent.BattleTypes.Hideout : MapEvent.BattleTypes.FieldBattle;
+                mapEvent = MapEvent.StartBattle(Current._attackerParty, Current._defenderParty, type, settlement);
             }
-            Current.BattleInternal = mapEvent;
+            else
+            {
+                BattleSideEnum otherSide = EncounteredMobileParty.MapEventSide.MissionSide;
+                MobileParty.MainParty.MapEventSide = mapEvent.GetMapEventSide(otherSide == BattleSideEnum.Attacker ? BattleSideEnum.Defender : BattleSideEnum.Attacker);
+            }
+            Current._battle = mapEvent;
+            Current.EncounterState = PlayerEncounterState.Wait;
         }
 
         // The main party joins the battle it came upon, on the given side.
@@ -120,16 +156,20 @@ namespace TaleWorlds.CampaignSystem.Encounters
             if (mapEvent != null)
             {
                 MobileParty.MainParty.MapEventSide = mapEvent.GetMapEventSide(side);
-                Current.BattleInternal = mapEvent;
+                Current._battle = mapEvent;
+                Current.EncounterState = PlayerEncounterState.Wait;
             }
         }
 
+        // The battle ends (its result stays with the map event) and the encounter no longer has one.
         public void FinalizeBattle()
         {
-            BattleInternal?.FinalizeEvent();
-            BattleInternal = null;
+            _battle?.FinalizeEvent();
+            _battle = null;
         }
 
+        // The encounter ends: a decided battle is finalized; from an undecided one the main party
+        // withdraws, and a battle it leaves without a side to fight is over.
         public static void Finish(bool forcePlayerOutFromSettlement = true)
         {
             if (Current == null)
@@ -140,13 +180,18 @@ namespace TaleWorlds.CampaignSystem.Encounters
             {
                 LeaveSettlement();
             }
-            if (Current.BattleInternal != null && Current.BattleInternal.HasWinner)
+            MapEvent battle = Current._battle;
+            if (battle != null && battle.HasWinner)
             {
                 Current.FinalizeBattle();
             }
-            else if (MobileParty.MainParty != null)
+            else if (battle != null && MobileParty.MainParty?.MapEvent == battle)
             {
                 MobileParty.MainParty.MapEventSide = null;
+                if (battle.AttackerSide.Parties.Count == 0 || battle.DefenderSide.Parties.Count == 0)
+                {
+                    battle.FinalizeEvent();
+                }
             }
             Current.EncounterState = PlayerEncounterState.End;
             Current = null;

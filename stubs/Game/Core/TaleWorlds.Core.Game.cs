@@ -127,8 +127,6 @@ namespace TaleWorlds.Core
 
         public static List<TextObject> QuickInformations { get; } = new List<TextObject>();
 
-        public static List<MultiSelectionInquiryData> MultiSelectionInquiries { get; } = new List<MultiSelectionInquiryData>();
-
         public static void ShowHint(string hint)
         {
             CurrentHint = hint;
@@ -144,9 +142,10 @@ namespace TaleWorlds.Core
             QuickInformations.Add(message);
         }
 
+        // Shown in the same queue as the other inquiries, so HideInquiry closes it.
         public static void ShowMultiSelectionInquiry(MultiSelectionInquiryData data, bool pauseActiveState = false, bool destroyPauseActiveState = false)
         {
-            MultiSelectionInquiries.Add(data);
+            InformationManager.ShowMultiSelectionInquiry(data, pauseActiveState);
         }
     }
 

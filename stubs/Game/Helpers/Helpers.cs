@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.CharacterDevelopment;
 using TaleWorlds.CampaignSystem.GameMenus;
@@ -33,12 +34,14 @@ namespace Helpers
 
     public static class HeroHelper
     {
+        // The hero's occupation in words, e.g. "Gang leader".
         public static TextObject GetCharacterTypeName(Hero hero)
         {
-            return new TextObject(hero.Occupation.ToString());
+            string words = Regex.Replace(hero.Occupation.ToString(), "(?<=[a-z])([A-Z])", " $1");
+            return new TextObject(words.Substring(0, 1) + words.Substring(1).ToLowerInvariant());
         }
 
-        // A clan of the notable's settlement's faction, picked at random, becomes the one it supports.
+        // A clan of the faction of the notable's settlement (of any faction if none), picked at random.
         public static Clan GetRandomClanForNotable(Hero hero)
         {
             IFaction faction = hero.CurrentSettlement?.MapFaction;
