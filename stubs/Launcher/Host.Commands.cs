@@ -114,6 +114,11 @@ namespace Launcher
             {
                 return "Unknown command '" + words[0] + "'. Type help.";
             }
+            string blocked = Blocked(name);
+            if (blocked != null)
+            {
+                return blocked;
+            }
             Snapshot before = new Snapshot();
             StringBuilder output = new StringBuilder();
             try
@@ -138,6 +143,45 @@ namespace Launcher
             }
             AppendChanges(before, name, output);
             return string.Join("\n", output.ToString().Split('\n').Select(l => l.TrimEnd()).Where(l => l.Length > 0));
+        }
+
+        private static readonly HashSet<string> ReadOnly = new HashSet<string> { "help", "where", "status", "list", "menu", "troops", "inquiry", "party", "inventory", "screen", "agents", "console", "save", "load", "quit" };
+
+        private static readonly HashSet<string> InMission = new HashSet<string> { "talk", "walk", "tick", "hit", "kill", "mkeys", "leavemission", "click", "hover" };
+
+        // What is open in front takes the player's input, as in the game: an inquiry, then the
+        // party or inventory screen, a troop selection, a conversation, a mission.
+        private string Blocked(string name)
+        {
+            if (ReadOnly.Contains(name))
+            {
+                return null;
+            }
+            if (InformationManager.Inquiries.Count > 0)
+            {
+                return name == "answer" || name == "select" ? null : "An inquiry is waiting: answer yes|no or select <n,...> (type inquiry).";
+            }
+            if (PartyScreenManager.PartyScreenLogic != null)
+            {
+                return name == "move" || name == "done" || name == "cancel" ? null : "The party screen is open: move, done or cancel.";
+            }
+            if (InventoryManager.IsOpen)
+            {
+                return name == "transfer" || name == "done" ? null : "The inventory screen is open: transfer or done.";
+            }
+            if (Campaign.CurrentMenuContext?.TroopSelection != null)
+            {
+                return name == "choose" ? null : "A troop selection is open: choose [<troop id> <count> ...] (type troops).";
+            }
+            if (Campaign.ConversationManager.IsConversationActive)
+            {
+                return name == "say" || name == "leave" ? null : "You are talking: say <n>, or leave.";
+            }
+            if (Mission.Current != null)
+            {
+                return InMission.Contains(name) ? null : "You are in a mission: " + string.Join(", ", InMission) + ".";
+            }
+            return null;
         }
 
         private static string Describe(Exception e)
@@ -172,8 +216,8 @@ namespace Launcher
         }
 
         // What the host does when the player is back on the map or in a menu after a command:
-        // a new encounter with a party opens its menu and talk, a menu set for later opens, and
-        // the open menu's options are read again.
+        // a new encounter with a party opens its menu and talk, a menu set for later opens, a
+        // prisoner gets the captivity menu, and the open menu's options are read again.
         private void ReturnToMap(Snapshot before)
         {
             GameMenuManager menus = Campaign.GameMenuManager;
@@ -188,6 +232,10 @@ namespace Launcher
                 return;
             }
             menus.OpenNextMenu();
+            if (PlayerCaptivity.IsCaptive && Campaign.CurrentMenuContext == null)
+            {
+                menus.ActivateGameMenu(PlayerCaptivity.CaptorParty.IsSettlement ? "settlement_wait" : "prisoner_wait");
+            }
             Campaign.CurrentMenuContext?.Refresh();
         }
 

@@ -147,9 +147,9 @@ namespace Launcher
             {
                 return "No settlement " + args[0] + " (type list settlements).";
             }
-            if (Mission.Current != null)
+            if (Hero.MainHero.IsPrisoner)
             {
-                return "Leave the mission first.";
+                return "You are a prisoner.";
             }
             LeaveEncounter();
             MobileParty main = MobileParty.MainParty;
@@ -188,14 +188,14 @@ namespace Launcher
 
         private string Leave(string[] args)
         {
-            if (Mission.Current != null)
-            {
-                return "You are in a mission: type leavemission.";
-            }
             if (Campaign.ConversationManager.IsConversationActive)
             {
                 Campaign.ConversationManager.EndConversation();
                 return "You walk away from the conversation.";
+            }
+            if (Mission.Current != null)
+            {
+                return "You are in a mission: type leavemission.";
             }
             Settlement settlement = Settlement.CurrentSettlement;
             LeaveEncounter();
@@ -213,9 +213,9 @@ namespace Launcher
             {
                 return "No party " + args[0] + " (type list parties).";
             }
-            if (Mission.Current != null)
+            if (Hero.MainHero.IsPrisoner)
             {
-                return "Leave the mission first.";
+                return "You are a prisoner.";
             }
             LeaveEncounter();
             MobileParty.MainParty.Position2D = party.Position2D;
@@ -274,9 +274,9 @@ namespace Launcher
             if (mission != null)
             {
                 Agent agent = int.TryParse(id, out int index) ? mission.FindAgentWithIndex(index) : mission.Agents.FirstOrDefault(a => IsNamed(a.Character as CharacterObject, id));
-                if (agent == null || !agent.IsActive())
+                if (agent == null || !agent.IsActive() || agent.IsMainAgent)
                 {
-                    return "No such agent here (type agents).";
+                    return "No such agent to talk to here (type agents).";
                 }
                 ConversationMission.StartConversationWithAgent(agent);
                 return ConversationText();
