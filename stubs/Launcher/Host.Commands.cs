@@ -90,8 +90,9 @@ namespace Launcher
                 new Command("walk [location id]", "into a location (center, tavern, lordshall, prison, arena...) or through a mission's door", Walk),
                 new Command("agents [all]", "mission: list the agents", Agents),
                 new Command("tick [dt] [count]", "mission: tick the mission (dt seconds, default 0.1)", Tick),
-                new Command("hit <agent#> <damage> [attacker#]", "mission: hit an agent (attacker: the main agent)", Hit),
+                new Command("hit <agent#> <damage> [attacker#] [head|abdomen] [cut|pierce|blunt]", "mission: hit an agent (attacker: the main agent; a blunt blow to the body)", Hit),
                 new Command("kill <agent#>", "mission: kill an agent", Kill),
+                new Command("approach <agent#> [behind|front]", "mission: walk up to an agent (behind it: unseen by it)", Approach),
                 new Command("mkeys <KEY+KEY...>", "mission: press keys for one mission tick", MissionKeys),
                 new Command("leavemission", "mission: ask to leave and end the mission", LeaveMission),
                 new Command("console [group.name [args]]", "run a console command of the loaded modules (none: list them)", RunConsole),
@@ -147,7 +148,7 @@ namespace Launcher
 
         private static readonly HashSet<string> ReadOnly = new HashSet<string> { "help", "where", "status", "list", "menu", "troops", "inquiry", "party", "inventory", "screen", "agents", "console", "save", "load", "quit" };
 
-        private static readonly HashSet<string> InMission = new HashSet<string> { "talk", "walk", "tick", "hit", "kill", "mkeys", "leavemission", "click", "hover" };
+        private static readonly HashSet<string> InMission = new HashSet<string> { "talk", "walk", "tick", "hit", "kill", "approach", "mkeys", "leavemission", "click", "hover" };
 
         // What is open in front takes the player's input, as in the game: an inquiry, then the
         // party or inventory screen, a troop selection, a conversation, a mission.
@@ -159,7 +160,9 @@ namespace Launcher
             }
             if (InformationManager.Inquiries.Count > 0)
             {
-                return name == "answer" || name == "select" ? null : "An inquiry is waiting: answer yes|no or select <n,...> (type inquiry).";
+                // A mission runs on under an inquiry that does not pause the game.
+                bool missionRuns = Mission.Current != null && name == "tick" && !InformationManager.PausingInquiries.Contains(InformationManager.Inquiries[0]);
+                return name == "answer" || name == "select" || missionRuns ? null : "An inquiry is waiting: answer yes|no or select <n,...> (type inquiry).";
             }
             if (PartyScreenManager.PartyScreenLogic != null)
             {
@@ -216,8 +219,10 @@ namespace Launcher
         }
 
         // What the host does when the player is back on the map or in a menu after a command:
-        // a new encounter with a party opens its menu and talk, a menu set for later opens, a
-        // prisoner gets the captivity menu, and the open menu's options are read again.
+        // a new encounter with a party opens its menu and talk, a menu set for later opens (else
+        // the menu of a settlement encounter started meanwhile, else, after a mission, the open
+        // menu is opened again), a prisoner gets the captivity menu, and the open menu's options
+        // are read again.
         private void ReturnToMap(Snapshot before)
         {
             GameMenuManager menus = Campaign.GameMenuManager;
@@ -231,7 +236,16 @@ namespace Launcher
             {
                 return;
             }
-            menus.OpenNextMenu();
+            bool opened = menus.OpenNextMenu();
+            for (int i = 0; i < 3 && menus.EncounterMenuId != null; i++)
+            {
+                menus.ActivateGameMenu(menus.EncounterMenuId);
+                opened = true;
+            }
+            if (!opened && before.Mission != null && Campaign.CurrentMenuContext != null)
+            {
+                menus.SwitchToMenu(Campaign.CurrentMenuContext.GameMenu.StringId);
+            }
             if (PlayerCaptivity.IsCaptive && Campaign.CurrentMenuContext == null)
             {
                 menus.ActivateGameMenu(PlayerCaptivity.CaptorParty.IsSettlement ? "settlement_wait" : "prisoner_wait");

@@ -9,6 +9,7 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
+using TaleWorlds.Core;
 using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
@@ -50,8 +51,10 @@ namespace Launcher
         {
             CharacterObject character = agent.Character as CharacterObject;
             string id = character?.HeroObject?.StringId ?? agent.Character?.StringId;
+            Alley alley = agent.GetComponent<CampaignAgentComponent>()?.AgentNavigator?.MemberOfAlley;
             return "#" + agent.Index + " " + agent.Name + " (" + id + ") " + (agent.Team == null ? "no team" : agent.Team.Side.ToString()) + (agent.Team?.IsPlayerTeam == true ? "/player" : "")
-                + ", hp " + agent.Health.ToString("0") + "/" + agent.HealthLimit.ToString("0") + ", " + agent.State + (agent.IsMainAgent ? ", MAIN" : "") + ", at " + agent.Position;
+                + ", hp " + agent.Health.ToString("0") + "/" + agent.HealthLimit.ToString("0") + ", " + agent.State + (agent.IsMainAgent ? ", MAIN" : "") + ", at " + agent.Position
+                + (alley != null ? ", alley " + alley.Name + " of " + (alley.Owner?.StringId ?? "nobody") : "");
         }
 
         private string Agents(string[] args)
@@ -103,12 +106,37 @@ namespace Launcher
             Mission mission = RequireMission();
             if (args.Length < 2 || !float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float damage))
             {
-                throw Usage("usage: hit <agent#> <damage> [attacker#]");
+                throw Usage("usage: hit <agent#> <damage> [attacker#] [head|abdomen] [cut|pierce|blunt]");
             }
             Agent victim = RequireAgent(mission, args[0]);
-            Agent attacker = args.Length > 2 ? RequireAgent(mission, args[2]) : (victim.IsMainAgent ? null : mission.MainAgent);
-            Blow blow = mission.HitAgent(victim, attacker, damage);
-            return (attacker != null ? attacker.Name : "Something") + " hits " + victim.Name + " for " + blow.InflictedDamage + ": " + AgentText(victim);
+            if (!victim.IsActive())
+            {
+                return victim.Name + " is already down: " + AgentText(victim);
+            }
+            Agent attacker = victim.IsMainAgent ? null : mission.MainAgent;
+            BoneBodyPartType bodyPart = BoneBodyPartType.None;
+            DamageTypes damageType = DamageTypes.Blunt;
+            foreach (string word in args.Skip(2))
+            {
+                if (char.IsDigit(word.TrimStart('#').FirstOrDefault()))
+                {
+                    attacker = RequireAgent(mission, word);
+                }
+                else if (Enum.TryParse(word, true, out BoneBodyPartType part))
+                {
+                    bodyPart = part;
+                }
+                else if (Enum.TryParse(word, true, out DamageTypes type))
+                {
+                    damageType = type;
+                }
+                else
+                {
+                    throw Usage("usage: hit <agent#> <damage> [attacker#] [head|abdomen] [cut|pierce|blunt]");
+                }
+            }
+            Blow blow = mission.HitAgent(victim, attacker, damage, bodyPart, damageType);
+            return (attacker != null ? attacker.Name : "Something") + " hits " + victim.Name + " for " + blow.InflictedDamage + (blow.IsKnockedDown ? ", knocked down" : "") + ": " + AgentText(victim);
         }
 
         private string Kill(string[] args)
@@ -122,6 +150,26 @@ namespace Launcher
             Agent attacker = victim.IsMainAgent ? null : mission.MainAgent;
             victim.Die(new Blow(attacker != null ? attacker.Index : -1));
             return victim.Name + " dies: " + AgentText(victim);
+        }
+
+        // The player walks up to an agent: behind it, out of its sight, or in front of it, facing it.
+        private string Approach(string[] args)
+        {
+            Mission mission = RequireMission();
+            if (args.Length < 1 || args.Length > 2 || (args.Length == 2 && args[1] != "front" && args[1] != "behind"))
+            {
+                throw Usage("usage: approach <agent#> [behind|front]");
+            }
+            Agent target = RequireAgent(mission, args[0]);
+            Agent main = mission.MainAgent;
+            if (main == null || target == main)
+            {
+                return "You cannot approach that.";
+            }
+            bool front = args.Length == 2 && args[1] == "front";
+            main.TeleportToPosition(target.Position + target.LookDirection * (front ? 1f : -1f));
+            main.LookDirection = target.LookDirection * (front ? -1f : 1f);
+            return "You walk up to " + target.Name + (front ? ", face to face." : ", from behind.") + " " + AgentText(main);
         }
 
         private string MissionKeys(string[] args)

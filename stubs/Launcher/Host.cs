@@ -152,6 +152,8 @@ namespace Launcher
             Campaign = new Campaign(CampaignGameMode.Campaign);
             Game = new Game(Campaign, MBObjectManager.Instance);
             WorldLoader.Load(Path.Combine(Root, "stubs", "Game", "World"), ModuleFolders);
+            // The game's text variable for the player ({PLAYER.NAME} in texts).
+            TaleWorlds.Localization.MBTextManager.SetTextVariable("PLAYER", new TaleWorlds.Localization.TextObject(Hero.MainHero.Name.ToString()).SetTextVariable("NAME", Hero.MainHero.Name));
             Starter = new CampaignGameStarter(Campaign.GameMenuManager, Campaign.ConversationManager, Campaign.Models);
             foreach (GameModel model in DefaultGameModels.Create())
             {

@@ -23,7 +23,7 @@ namespace Launcher
     // Objects are first created and registered (so any reference resolves), then filled in.
     public static class WorldLoader
     {
-        private static readonly string[] Kinds = { "Culture", "Item", "NPCCharacter", "PartyTemplate", "Kingdom", "Clan", "Hero", "Settlement", "Instrument", "SettlementMusic", "War", "Party" };
+        private static readonly string[] Kinds = { "Culture", "Item", "NPCCharacter", "PartyTemplate", "Kingdom", "Clan", "Hero", "Settlement", "Instrument", "SettlementMusic", "War", "Party", "Scene", "Relation" };
 
         public static void Load(string worldFolder, IEnumerable<string> moduleFolders)
         {
@@ -113,6 +113,9 @@ namespace Launcher
                 case "SettlementMusic":
                     objects.RegisterObject(new SettlementMusicData { StringId = id });
                     break;
+                case "Scene":
+                    TaleWorlds.Engine.Scene.UsablePoints[id] = e.Elements("Points").Select(p => (Str(p, "tag"), (int)p.Attribute("count"))).ToList();
+                    break;
             }
         }
 
@@ -165,6 +168,9 @@ namespace Launcher
                     break;
                 case "Party":
                     CreateParty(e);
+                    break;
+                case "Relation":
+                    CharacterRelationManager.SetHeroRelation(Find<Hero>(Str(e, "hero1")), Find<Hero>(Str(e, "hero2")), (int)e.Attribute("value"));
                     break;
             }
         }
@@ -272,6 +278,11 @@ namespace Launcher
             settlement.OwnerClan = Ref<Clan>(e, "owner_clan");
             settlement.Position2D = new Vec2((float)e.Attribute("x"), (float)e.Attribute("y"));
             settlement.GatePosition = settlement.Position2D;
+            if (e.Attribute("terrain") != null)
+            {
+                MapScene map = Campaign.Current.MapSceneWrapper;
+                map.FaceTerrainTypes[map.GetFaceAt(settlement.Position2D)] = Enum.Parse<TerrainType>(Str(e, "terrain"));
+            }
             settlement.Militia = (float?)e.Attribute("militia") ?? 0f;
             if (settlement.Town != null)
             {
@@ -352,6 +363,15 @@ namespace Launcher
                 party.Position2D = home.GatePosition;
             }
             party.CurrentSettlement = settlement;
+            if (e.Attribute("engage") != null)
+            {
+                party.Ai.SetMoveEngageParty(MobileParty.All.First(p => p.StringId == Str(e, "engage")));
+            }
+            else if (party.IsBandit && settlement == null)
+            {
+                // A bandit party on the map patrols around its home.
+                party.Ai.SetMovePatrolAroundSettlement(home);
+            }
             party.PartyTradeGold = (int?)e.Attribute("gold") ?? 0;
             AddContents(party.Party, e);
         }

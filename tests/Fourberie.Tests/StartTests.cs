@@ -11,6 +11,8 @@ namespace Fourberie.Tests
         [Fact]
         public void StartRegistersTheModulesBehavioursModelsMenusAndDialogs()
         {
+            // A new process: the module keeps the Homesteads flag for the whole process.
+            Main._homesteadsInstalled = false;
             Host host = Host.Start();
 
             Assert.Contains(host.SubModules, s => s is Main);

@@ -19,6 +19,7 @@ namespace TaleWorlds.CampaignSystem
                 PlayerEncounter.Start();
                 PlayerEncounter.Current.SetupFields(attackerParty.Party, settlement.Party);
                 PlayerEncounter.EnterSettlement();
+                Campaign.Current.GameMenuManager.EncounterMenuId = settlement.IsTown ? "town" : settlement.IsCastle ? "castle" : settlement.IsVillage ? "village" : "hideout_place";
             }
             else if (attackerParty.CurrentSettlement != settlement)
             {

@@ -439,6 +439,12 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsNotTransferableInHideouts { get; set; }
 
+        // A hero's equipment is the hero's own, whatever type it was last filled with.
+        public override Equipment GetFirstEquipment(bool civilianSet)
+        {
+            return _heroObject != null ? (civilianSet ? _heroObject.CivilianEquipment : _heroObject.BattleEquipment) : base.GetFirstEquipment(civilianSet);
+        }
+
         // A hero's skills are the hero's own.
         public override int GetSkillValue(SkillObject skill)
         {

@@ -283,7 +283,9 @@ namespace TaleWorlds.CampaignSystem.Conversation
             AddDialogLine("host_merchant_start", StartToken, "weaponsmith_talk_player", "What can I do for you?", () => OneToOneConversationHero == null && IsMerchant(OneToOneConversationCharacter), null, 0);
             AddDialogLine("host_townsfolk_start", StartToken, "town_or_village_player", "Good day to you.", () => OneToOneConversationHero == null && !IsBanditParty(), null, -1);
             AddDialogLine("host_lord_pretalk", "lord_pretalk", "hero_main_options", "Anything else?", null, null, 0);
-            foreach (string token in new[] { "hero_main_options", "bandit_attacker", "bandit_defender", "barber_question1", "weaponsmith_talk_player", "town_or_village_player" })
+            AddDialogLine("host_alley_start", StartToken, "alley_talk", "This alley is ours. Move along.", global::SandBox.Alleys.IsGangsterOfHeldAlley, null, 0);
+            AddPlayerLine("host_alley_fight", "alley_talk", CloseToken, "Not anymore. This alley is mine now.", null, global::SandBox.Alleys.PickFight, 1);
+            foreach (string token in new[] { "hero_main_options", "bandit_attacker", "bandit_defender", "barber_question1", "weaponsmith_talk_player", "town_or_village_player", "alley_talk" })
             {
                 AddPlayerLine("host_leave_" + token, token, CloseToken, "Never mind.", null, null, 0);
             }

@@ -3,12 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SandBox;
+using SandBox.Conversation;
+using SandBox.Missions.MissionLogics;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
+using TaleWorlds.MountAndBlade;
 
 namespace TaleWorlds.CampaignSystem.Encounters
 {
@@ -195,14 +198,28 @@ namespace TaleWorlds.CampaignSystem.Encounters
             }
             Current.EncounterState = PlayerEncounterState.End;
             Current = null;
+            // Out of any settlement, the encounter's menu closes: the player is back on the map.
+            if (MobileParty.MainParty?.CurrentSettlement == null)
+            {
+                Campaign.Current?.GameMenuManager.ExitMenu();
+            }
         }
 
+        // The player's battle is fought in the town center, in civilian clothes: both sides' troops
+        // are there, the other side's man speaks first and the fight starts when asked.
         public static void StartCombatMissionWithDialogueInTownCenter(CharacterObject characterToTalkTo)
         {
             Settlement settlement = Settlement.CurrentSettlement;
             Location center = settlement.LocationComplex.GetLocationWithId("center");
             int wallLevel = settlement.Town != null ? settlement.Town.GetWallLevel() : 1;
-            SandBoxMissions.OpenTownCenterMission(center.GetSceneName(wallLevel), wallLevel, center, characterToTalkTo, null);
+            Mission mission = SandBoxMissions.OpenTownCenterMission(center.GetSceneName(wallLevel), wallLevel, center, null, null);
+            BattleLogic.Start(mission, true, false);
+            mission.AddMissionBehavior(new CombatMissionWithDialogueController());
+            Agent talkTo = mission.Agents.FirstOrDefault(a => a.Character == characterToTalkTo);
+            if (talkTo != null)
+            {
+                ConversationMission.StartConversationWithAgent(talkTo);
+            }
         }
     }
 
@@ -231,7 +248,7 @@ namespace TaleWorlds.CampaignSystem.Encounters
         public override IMission CreateAndOpenMissionController(Location nextLocation, Location previousLocation = null, CharacterObject talkToChar = null, string playerSpecialSpawnTag = null)
         {
             int wallLevel = Settlement.Town.GetWallLevel();
-            return SandBoxMissions.OpenTownCenterMission(nextLocation.GetSceneName(wallLevel), wallLevel, nextLocation, talkToChar, playerSpecialSpawnTag);
+            return Townsfolk.Open(Settlement, nextLocation, () => SandBoxMissions.OpenTownCenterMission(nextLocation.GetSceneName(wallLevel), wallLevel, nextLocation, talkToChar, playerSpecialSpawnTag));
         }
     }
 
@@ -252,7 +269,7 @@ namespace TaleWorlds.CampaignSystem.Encounters
 
         public override IMission CreateAndOpenMissionController(Location nextLocation, Location previousLocation = null, CharacterObject talkToChar = null, string playerSpecialSpawnTag = null)
         {
-            return SandBoxMissions.OpenVillageMission(nextLocation.GetSceneName(1), nextLocation, talkToChar, playerSpecialSpawnTag);
+            return Townsfolk.Open(Settlement, nextLocation, () => SandBoxMissions.OpenVillageMission(nextLocation.GetSceneName(1), nextLocation, talkToChar, playerSpecialSpawnTag));
         }
     }
 }

@@ -83,7 +83,8 @@ namespace TaleWorlds.CampaignSystem
         public bool IsAllied => StanceType == StanceType.Alliance;
     }
 
-    // The stances of the running campaign, one link per pair of factions. Bandits start at war.
+    // The stances of the running campaign, one link per pair of map factions (a clan in a kingdom
+    // has its kingdom's stances). Bandits start at war.
     public class FactionManager
     {
         private readonly Dictionary<(IFaction, IFaction), StanceLink> _links = new Dictionary<(IFaction, IFaction), StanceLink>();
@@ -92,6 +93,8 @@ namespace TaleWorlds.CampaignSystem
 
         public StanceLink GetStanceLink(IFaction faction1, IFaction faction2)
         {
+            faction1 = faction1.MapFaction;
+            faction2 = faction2.MapFaction;
             if (_links.TryGetValue((faction1, faction2), out StanceLink link) || _links.TryGetValue((faction2, faction1), out link))
             {
                 return link;

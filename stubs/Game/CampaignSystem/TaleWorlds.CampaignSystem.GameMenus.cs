@@ -1,9 +1,11 @@
 // Stand-in for the game host: only what this project calls.
 using System;
 using System.Collections.Generic;
+using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Overlay;
 using TaleWorlds.CampaignSystem.Roster;
+using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Localization;
 
@@ -303,7 +305,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
                 return;
             }
             menu.OnTick?.Invoke(args, dt);
-            if (GameMenu == menu && menu.TargetedWaitingTimeInHours > 0f && menu.Progress >= 1f)
+            if (GameMenu == menu && menu.Progress >= 1f)
             {
                 menu.OnWaitConsequence?.Invoke(args);
             }
@@ -325,6 +327,10 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         public Location PreviousLocation { get; set; }
 
         public string NextGameMenuId { get; private set; }
+
+        // The menu of the settlement where the player's encounter started, until a menu opens:
+        // the host opens it when it is back in the menus.
+        public string EncounterMenuId { get; set; }
 
         // The open menu is the campaign's current menu context.
         public MenuContext MenuContext
@@ -438,6 +444,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
 
         private void OpenMenu(MenuContext context)
         {
+            EncounterMenuId = null;
             GameMenu menu = context.GameMenu;
             MenuCallbackArgs args = new MenuCallbackArgs(context);
             menu.OnInit?.Invoke(args);
@@ -468,11 +475,56 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             AddHostMenu("join_encounter", "You come across a battle.", null, false);
             AddHostMenu("menu_siege_strategies", "You are besieging the settlement.", null, false);
             AddHostMenu("prisoner_wait", "You are a prisoner.", null, false);
-            AddHostMenu("menu_captivity_castle_taken_prisoner", "You have been taken prisoner.", null, false);
+            AddSurrenderOption();
+            AddTakenPrisonerMenu();
             AddHostMenu("settlement_player_unconscious", "You are unconscious.", null, true);
             AddHostSubmenuOption("town", "town_backstreet", "Go to the back streets");
             AddHostSubmenuOption("town", "town_keep", "Go to the keep");
             AddHostSubmenuOption("village", "village_hostile_action", "Take a hostile action");
+        }
+
+        // Meeting a hostile party, the player may give up: that party takes the player prisoner.
+        private void AddSurrenderOption()
+        {
+            AddGameMenuOption("encounter", "surrender", "Surrender", args =>
+            {
+                args.optionLeaveType = GameMenuOption.LeaveType.Default;
+                Party.MobileParty enemy = PlayerEncounter.EncounteredMobileParty;
+                return enemy != null && enemy.MapFaction != null && enemy.MapFaction.IsAtWarWith(Hero.MainHero.MapFaction);
+            }, args =>
+            {
+                Party.PartyBase captor = PlayerEncounter.EncounteredParty;
+                PlayerEncounter.Finish();
+                ExitMenu();
+                TakePrisonerAction.Apply(captor, Hero.MainHero);
+            });
+        }
+
+        // Taken by the settlement the player is in: its party holds the player, who then waits
+        // there as a prisoner.
+        private void AddTakenPrisonerMenu()
+        {
+            GameMenu menu = AddGameMenu("menu_captivity_castle_taken_prisoner", "You have been taken prisoner.", args =>
+            {
+                Settlement settlement = Settlement.CurrentSettlement;
+                if (!PlayerCaptivity.IsCaptive && settlement != null)
+                {
+                    TakePrisonerAction.Apply(settlement.Party, Hero.MainHero);
+                }
+            });
+            menu.ClosingOption = new GameMenuOption("continue", new TextObject("Continue"), args =>
+            {
+                args.optionLeaveType = GameMenuOption.LeaveType.Continue;
+                return true;
+            }, args =>
+            {
+                if (PlayerCaptivity.IsCaptive)
+                {
+                    SwitchToMenu("settlement_wait");
+                    return;
+                }
+                ExitMenu();
+            }, true, false, null);
         }
 
         private void AddHostSubmenuOption(string menuId, string submenuId, string text)

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
@@ -154,7 +155,9 @@ namespace TaleWorlds.CampaignSystem.MapEvents
         }
 
         // The event is over: a raided village is looted (or spared), the completion events and
-        // MapEventEnded are raised while the parties are still on their sides, then they leave.
+        // MapEventEnded are raised while the parties are still on their sides, then they leave and
+        // the winner's leading party destroys the beaten mobile parties (the player's is taken
+        // prisoner instead, elsewhere).
         public void FinalizeEvent()
         {
             if (State == MapEventState.WaitingRemoval)
@@ -182,6 +185,8 @@ namespace TaleWorlds.CampaignSystem.MapEvents
                 }
             }
             CampaignEventDispatcher.Instance.OnMapEventEnded(this);
+            PartyBase winner = HasWinner ? GetLeaderParty(WinningSide) : null;
+            List<MobileParty> beaten = HasWinner ? GetMapEventSide(DefeatedSide).Parties.Select(p => p.Party.MobileParty).Where(p => p != null && !p.IsMainParty).ToList() : new List<MobileParty>();
             foreach (PartyBase party in InvolvedParties.ToList())
             {
                 if (party.MobileParty != null && party.MobileParty.MapEventSide?.MapEvent == this)
@@ -192,6 +197,10 @@ namespace TaleWorlds.CampaignSystem.MapEvents
                 DefenderSide.RemoveParty(party);
             }
             _all.Remove(this);
+            foreach (MobileParty party in beaten.Where(p => p.IsActive))
+            {
+                DestroyPartyAction.Apply(winner, party);
+            }
         }
 
         // A mobile party joins through its own side link; a settlement's party is listed directly.

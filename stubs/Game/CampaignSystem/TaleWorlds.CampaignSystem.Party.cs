@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.CharacterDevelopment;
 using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Party.PartyComponents;
@@ -45,12 +46,17 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public static MobileParty MainParty { get; set; }
 
-        public static MobileParty ConversationParty { get; set; }
+        public static MobileParty ConversationParty => Campaign.Current?.ConversationManager.ConversationParty;
 
         public static MobileParty CreateParty(string stringId, PartyComponent component = null, Action<MobileParty> onCreated = null)
         {
             MobileParty party = new MobileParty();
+            // Ids stay unique: a taken id gets a number added.
             party.StringId = stringId;
+            for (int n = 1; _all.Any(p => p.StringId == party.StringId); n++)
+            {
+                party.StringId = stringId + "_" + n;
+            }
             party.PartyComponent = component;
             component?.Attach(party);
             onCreated?.Invoke(party);
@@ -105,7 +111,7 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public Vec2 GetPosition2D => Position2D;
 
-        public PathFaceRecord CurrentNavigationFace { get; set; }
+        public PathFaceRecord CurrentNavigationFace => Campaign.Current.MapSceneWrapper.GetFaceAt(Position2D);
 
         public bool IsActive { get; private set; }
 
@@ -292,6 +298,25 @@ namespace TaleWorlds.CampaignSystem.Party
         public Hero GetEffectiveRoleHolder(SkillEffect.PerkRole perkRole)
         {
             return _perkRoles.TryGetValue(perkRole, out Hero hero) && hero != null ? hero : LeaderHero;
+        }
+
+        // An hour of travel where the party's orders send it, at its speed: toward the party it
+        // engages or escorts, or to the point or settlement it goes to (a settlement reached is
+        // entered). The main party moves by the player; a stopped or fighting party stays.
+        internal void MoveOneHour()
+        {
+            if (IsMainParty || !IsActive || !IsMoving || MapEvent != null || Ai.IsDisabled || CampaignTime.Now < Ai.DisabledUntil)
+            {
+                return;
+            }
+            bool followsParty = TargetParty != null && (DefaultBehavior == AiBehavior.EngageParty || DefaultBehavior == AiBehavior.EscortParty || DefaultBehavior == AiBehavior.GoAroundParty);
+            Vec2 target = followsParty ? TargetParty.Position2D : TargetPosition;
+            float distance = Position2D.Distance(target);
+            Position2D = distance <= Speed ? target : Position2D + (target - Position2D) * (Speed / distance);
+            if (DefaultBehavior == AiBehavior.GoToSettlement && TargetSettlement != null && Position2D == TargetSettlement.GatePosition)
+            {
+                EnterSettlementAction.ApplyForParty(this, TargetSettlement);
+            }
         }
 
         public void RemoveParty()
@@ -501,6 +526,11 @@ namespace TaleWorlds.CampaignSystem.Party
 
         private readonly TroopRoster _initialRightPrisoners;
 
+        // The rosters given for the left side: done hands them the left side's result.
+        private readonly TroopRoster _leftMembersGiven;
+
+        private readonly TroopRoster _leftPrisonersGiven;
+
         public PartyScreenLogic(PartyScreenMode mode, TextObject leftPartyName, int leftLimit, TroopRoster leftMembers, TroopRoster leftPrisoners, PartyBase rightParty, TransferState memberTransferState, TransferState prisonerTransferState, IsTroopTransferableDelegate isTroopTransferable, PartyPresentationDoneButtonConditionDelegate doneButtonCondition, PartyPresentationDoneButtonDelegate onDoneClicked, Action onCancelClicked)
         {
             Mode = mode;
@@ -512,6 +542,8 @@ namespace TaleWorlds.CampaignSystem.Party
             RightMemberRoster = rightParty.MemberRoster.CloneRosterData();
             RightPrisonRoster = rightParty.PrisonRoster.CloneRosterData();
             _initialRightPrisoners = rightParty.PrisonRoster.CloneRosterData();
+            _leftMembersGiven = leftMembers;
+            _leftPrisonersGiven = leftPrisoners;
             MemberTransferState = memberTransferState;
             PrisonerTransferState = prisonerTransferState;
             IsTroopTransferableHandler = isTroopTransferable;
@@ -633,6 +665,16 @@ namespace TaleWorlds.CampaignSystem.Party
             RightParty.MemberRoster.Add(RightMemberRoster);
             RightParty.PrisonRoster.Clear();
             RightParty.PrisonRoster.Add(RightPrisonRoster);
+            if (_leftMembersGiven != null)
+            {
+                _leftMembersGiven.Clear();
+                _leftMembersGiven.Add(LeftMemberRoster);
+            }
+            if (_leftPrisonersGiven != null)
+            {
+                _leftPrisonersGiven.Clear();
+                _leftPrisonersGiven.Add(LeftPrisonRoster);
+            }
             return true;
         }
     }

@@ -392,9 +392,10 @@ namespace TaleWorlds.CampaignSystem.Roster
             _elements.Clear();
         }
 
+        // Walks a copy: callers change counts while they walk the roster.
         public IEnumerator<ItemRosterElement> GetEnumerator()
         {
-            return _elements.GetEnumerator();
+            return _elements.ToList().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

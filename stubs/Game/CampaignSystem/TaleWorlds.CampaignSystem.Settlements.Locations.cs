@@ -70,6 +70,11 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
         {
             _characters.Clear();
         }
+
+        internal void RemoveCharacter(LocationCharacter locationCharacter)
+        {
+            _characters.Remove(locationCharacter);
+        }
     }
 
     public class LocationCharacter

@@ -8,6 +8,7 @@ using TaleWorlds.CampaignSystem.ComponentInterfaces;
 using TaleWorlds.CampaignSystem.Conversation;
 using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.CampaignSystem.Issues;
+using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Overlay;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Roster;
@@ -36,6 +37,8 @@ namespace TaleWorlds.CampaignSystem
             Models = new GameModels();
             GameMenuManager = new GameMenuManager();
             ConversationManager = new ConversationManager();
+            // The host's own text variables, read by every text.
+            MBTextManager.SetTextVariable("GOLD_ICON", "<img src=\"General\\Icons\\Coin@2x\" extend=\"8\">");
         }
 
         public static Campaign Current { get; private set; }
@@ -89,10 +92,19 @@ namespace TaleWorlds.CampaignSystem
         public List<Settlement> Settlements => Settlement.All.ToList();
 
         // Moves the clock by one hour and fires the hourly, daily and weekly ticks the host fires;
-        // once a day the models' results are applied to the world.
+        // battles without the player that began earlier are decided first, and parties travel
+        // before the hourly tick; once a day the models' results are applied to the world.
         public void PassOneHour()
         {
+            foreach (MapEvent mapEvent in MapEvent.All.Where(e => !e.IsPlayerMapEvent && !e.HasWinner).ToList())
+            {
+                mapEvent.SimulateBattle();
+            }
             HoursNow += 1;
+            foreach (MobileParty party in MobileParty.All.ToList())
+            {
+                party.MoveOneHour();
+            }
             CampaignEventDispatcher.Instance.OnHourlyTick();
             if ((int)HoursNow % CampaignTime.HoursInDay == 0)
             {
@@ -481,8 +493,18 @@ namespace TaleWorlds.CampaignSystem
             _captivityStartTime = CampaignTime.Now;
         }
 
+        // The player is free again: out of the captor's prison roster and no longer a prisoner.
         public static void EndCaptivity()
         {
+            Hero hero = Hero.MainHero;
+            if (CaptorParty != null && hero != null && CaptorParty.PrisonRoster.Contains(hero.CharacterObject))
+            {
+                CaptorParty.PrisonRoster.RemoveTroop(hero.CharacterObject);
+            }
+            if (hero != null && hero.IsPrisoner)
+            {
+                hero.ChangeState(Hero.CharacterStates.Active);
+            }
             CaptorParty = null;
         }
     }
@@ -525,12 +547,16 @@ namespace TaleWorlds.CampaignSystem
                 data.PlayerSideTroops = playerSideTroops;
                 data.OtherSideTroops = otherSideTroops;
             }
+            AlleyFightLogic.Start(mission, playerSideTroops, otherSideTroops);
             return mission;
         }
 
+        // The player's battle: both sides' troops are there, hostile from the start.
         public static IMission OpenBattleMission(string scene, bool usesTownDecalAtlases = true)
         {
-            return SandBoxMissions.OpenMission(scene, "", null, null, null);
+            IMission mission = SandBoxMissions.OpenMission(scene, "", null, null, null);
+            BattleLogic.Start(mission, false, true);
+            return mission;
         }
     }
 
@@ -586,10 +612,18 @@ namespace TaleWorlds.CampaignSystem
         }
     }
 
-    // Placeholder for the map's navigation mesh: each face has a terrain type.
+    // Placeholder for the map's navigation mesh: each face (a square of FaceSize map units) has a
+    // terrain type.
     public class MapScene
     {
+        public const float FaceSize = 10f;
+
         public Dictionary<PathFaceRecord, TerrainType> FaceTerrainTypes { get; } = new Dictionary<PathFaceRecord, TerrainType>();
+
+        public PathFaceRecord GetFaceAt(Vec2 position)
+        {
+            return new PathFaceRecord((int)Math.Floor(position.x / FaceSize) * 10000 + (int)Math.Floor(position.y / FaceSize));
+        }
 
         public TerrainType GetFaceTerrainType(PathFaceRecord face)
         {

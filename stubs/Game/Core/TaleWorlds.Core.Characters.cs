@@ -66,7 +66,7 @@ namespace TaleWorlds.Core
             _skills[skill] = value;
         }
 
-        public Equipment GetFirstEquipment(bool civilianSet)
+        public virtual Equipment GetFirstEquipment(bool civilianSet)
         {
             return AllEquipments.FirstOrDefault(e => e.IsCivilian == civilianSet);
         }

@@ -89,6 +89,10 @@ namespace TaleWorlds.Engine
             Name = name;
         }
 
+        // The usable points a scene is made with, by scene name: each tag and how many agents can
+        // use it (world data: scenes.xml).
+        public static Dictionary<string, List<(string Tag, int Count)>> UsablePoints { get; } = new Dictionary<string, List<(string Tag, int Count)>>();
+
         public string Name { get; }
 
         public List<GameEntity> Entities { get; } = new List<GameEntity>();

@@ -143,6 +143,9 @@ namespace TaleWorlds.Library
 
         public static readonly List<object> Inquiries = new List<object>();
 
+        // The open inquiries that pause the game while they are shown (a mission runs on under the others).
+        public static readonly HashSet<object> PausingInquiries = new HashSet<object>();
+
         public static void DisplayMessage(InformationMessage message)
         {
             Messages.Add(message);
@@ -150,12 +153,12 @@ namespace TaleWorlds.Library
 
         public static void ShowInquiry(InquiryData data, bool pauseGameActiveState = false, bool prioritize = false)
         {
-            AddInquiry(data, prioritize);
+            AddInquiry(data, prioritize, pauseGameActiveState);
         }
 
         public static void ShowMultiSelectionInquiry(MultiSelectionInquiryData data, bool pauseGameActiveState = false, bool prioritize = false)
         {
-            AddInquiry(data, prioritize);
+            AddInquiry(data, prioritize, pauseGameActiveState);
         }
 
         public static void HideInquiry()
@@ -166,8 +169,13 @@ namespace TaleWorlds.Library
             }
         }
 
-        private static void AddInquiry(object data, bool prioritize)
+        private static void AddInquiry(object data, bool prioritize, bool pauses)
         {
+            PausingInquiries.RemoveWhere(i => !Inquiries.Contains(i));
+            if (pauses)
+            {
+                PausingInquiries.Add(data);
+            }
             if (prioritize)
             {
                 Inquiries.Insert(0, data);

@@ -65,7 +65,10 @@ namespace TaleWorlds.MountAndBlade
 
         public BasicCharacterObject Character { get; }
 
-        public string Name => Character?.Name?.ToString() ?? "";
+        // The agent's own name, when one was given: else its character's.
+        private TaleWorlds.Localization.TextObject _name;
+
+        public string Name => _name?.ToString() ?? Character?.Name?.ToString() ?? "";
 
         public bool IsHuman { get; set; } = true;
 

@@ -21,11 +21,16 @@ namespace TaleWorlds.MountAndBlade
 
         private int _nextAgentIndex;
 
+        private int _frameDepth;
+
+        private bool _endRequested;
+
         public Mission(string sceneName, string sceneLevels = "")
         {
             SceneName = sceneName;
             SceneLevels = sceneLevels;
             Scene = new Scene(sceneName);
+            AddUsablePoints();
             AttackerTeam = AddTeam(BattleSideEnum.Attacker);
             DefenderTeam = AddTeam(BattleSideEnum.Defender);
             SpectatorTeam = AddTeam(BattleSideEnum.None);
@@ -93,6 +98,29 @@ namespace TaleWorlds.MountAndBlade
 
         public List<MissionObject> ActiveMissionObjects => MissionObjects.Where(o => !o.IsDisabled).ToList();
 
+        // The scene's usable points: one machine a tag, 40 m apart and away from the origin
+        // (where the player comes in), with a standing point for each agent.
+        private void AddUsablePoints()
+        {
+            if (!Scene.UsablePoints.TryGetValue(SceneName ?? "", out List<(string Tag, int Count)> points))
+            {
+                return;
+            }
+            foreach ((string tag, int count) in points)
+            {
+                GameEntity entity = new GameEntity(tag);
+                entity.Tags.Add(tag);
+                entity.SetLocalPosition(new Vec3(0f, 40f * (Scene.Entities.Count + 1), 0f));
+                Scene.AddEntity(entity);
+                UsableMachine machine = new UsableMachine { GameEntity = entity };
+                for (int i = 0; i < count; i++)
+                {
+                    machine.StandingPoints.Add(new StandingPoint { GameEntity = entity });
+                }
+                AddMissionObject(machine);
+            }
+        }
+
         private Team AddTeam(BattleSideEnum side)
         {
             Team team = new Team(this, side);
@@ -143,15 +171,18 @@ namespace TaleWorlds.MountAndBlade
 
         public void Tick(float dt)
         {
-            CurrentTime += dt;
-            foreach (MissionBehavior behavior in _behaviors.ToList())
+            InFrame(() =>
             {
-                behavior.OnMissionTick(dt);
-            }
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnMissionScreenTickInternal(dt);
-            }
+                CurrentTime += dt;
+                foreach (MissionBehavior behavior in _behaviors.ToList())
+                {
+                    behavior.OnMissionTick(dt);
+                }
+                foreach (MissionBehavior behavior in _behaviors.ToList())
+                {
+                    behavior.OnMissionScreenTickInternal(dt);
+                }
+            });
         }
 
         public void SetMissionMode(MissionMode newMode, bool atStart)
@@ -213,7 +244,7 @@ namespace TaleWorlds.MountAndBlade
             {
                 blow.IsKnockedDown = DamageModel.DecideAgentKnockedDownByBlow(attacker, victim, in collisionData, weapon.CurrentUsageItem, in blow);
             }
-            victim.Health -= blow.InflictedDamage;
+            victim.Health = Math.Max(0f, victim.Health - blow.InflictedDamage);
             foreach (MissionBehavior behavior in _behaviors.ToList())
             {
                 behavior.OnAgentHit(victim, attacker, in weapon, in blow, in collisionData);
@@ -228,21 +259,24 @@ namespace TaleWorlds.MountAndBlade
 
         public void KillAgent(Agent victim, Agent attacker, AgentState state, Blow blow)
         {
-            victim.Health = 0f;
-            RemoveAgent(victim, state);
-            if (attacker != null && state == AgentState.Killed)
+            InFrame(() =>
             {
-                attacker.KillCount++;
-            }
-            KillingBlow killingBlow = default(KillingBlow);
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnEarlyAgentRemoved(victim, attacker, state, killingBlow);
-            }
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnAgentRemoved(victim, attacker, state, killingBlow);
-            }
+                victim.Health = 0f;
+                RemoveAgent(victim, state);
+                if (attacker != null && state == AgentState.Killed)
+                {
+                    attacker.KillCount++;
+                }
+                KillingBlow killingBlow = default(KillingBlow);
+                foreach (MissionBehavior behavior in _behaviors.ToList())
+                {
+                    behavior.OnEarlyAgentRemoved(victim, attacker, state, killingBlow);
+                }
+                foreach (MissionBehavior behavior in _behaviors.ToList())
+                {
+                    behavior.OnAgentRemoved(victim, attacker, state, killingBlow);
+                }
+            });
         }
 
         internal void RemoveAgent(Agent agent, AgentState state)
@@ -286,10 +320,34 @@ namespace TaleWorlds.MountAndBlade
             return true;
         }
 
+        // As in the game, a mission asked to end during one of its frames (a tick, an agent
+        // falling) ends once that frame is done, so the frame's callers still find it current.
+        private void InFrame(Action frame)
+        {
+            _frameDepth++;
+            try
+            {
+                frame();
+            }
+            finally
+            {
+                _frameDepth--;
+            }
+            if (_frameDepth == 0 && _endRequested)
+            {
+                EndMission();
+            }
+        }
+
         public void EndMission()
         {
             if (MissionEnded)
             {
+                return;
+            }
+            if (_frameDepth > 0)
+            {
+                _endRequested = true;
                 return;
             }
             MissionEnded = true;

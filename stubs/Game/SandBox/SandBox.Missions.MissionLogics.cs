@@ -6,6 +6,7 @@ using SandBox.Conversation;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
+using TaleWorlds.Engine;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 
@@ -84,6 +85,12 @@ namespace SandBox.Missions.MissionLogics
     // finds usable points by tag, teleports agents and sends them to their targets.
     public class MissionAgentHandler : MissionLogic
     {
+        private const float SpawnPointSpacing = 40f;
+
+        private readonly HashSet<GameEntity> _takenSpawnPoints = new HashSet<GameEntity>();
+
+        private int _addedSpawnPoints;
+
         public MissionAgentHandler(Location location = null, string playerSpawnTag = null, CharacterObject talkToCharacter = null)
         {
             Location = location;
@@ -143,7 +150,7 @@ namespace SandBox.Missions.MissionLogics
 
         private Agent SpawnCharacter(BasicCharacterObject character, Team team, string spawnTag, bool isMainAgent, Equipment equipment, string actionSetCode)
         {
-            Vec3 position = string.IsNullOrEmpty(spawnTag) ? Vec3.Zero : Mission.Scene.FindEntityWithTag(spawnTag).GlobalPosition;
+            Vec3 position = string.IsNullOrEmpty(spawnTag) ? Vec3.Zero : isMainAgent ? Mission.Scene.FindEntityWithTag(spawnTag).GlobalPosition : TakeSpawnPoint(spawnTag);
             Agent agent = Mission.SpawnAgent(character, team, position, isMainAgent, equipment);
             agent.ActionSet = new MBActionSet(actionSetCode);
             Hero hero = (character as CharacterObject)?.HeroObject;
@@ -154,6 +161,23 @@ namespace SandBox.Missions.MissionLogics
                 agent.Health = hero.HitPoints;
             }
             return agent;
+        }
+
+        // A character takes a point of its tag that no one took yet; the placeholder scene has as
+        // many as are asked for, each further one 40 m along from the last.
+        private Vec3 TakeSpawnPoint(string spawnTag)
+        {
+            GameEntity point = Mission.Scene.Entities.FirstOrDefault(e => e.HasTag(spawnTag) && !_takenSpawnPoints.Contains(e));
+            if (point == null)
+            {
+                point = new GameEntity(spawnTag);
+                point.Tags.Add(spawnTag);
+                _addedSpawnPoints++;
+                point.SetLocalPosition(new Vec3(SpawnPointSpacing * _addedSpawnPoints, 0f, 0f));
+                Mission.Scene.AddEntity(point);
+            }
+            _takenSpawnPoints.Add(point);
+            return point.GlobalPosition;
         }
 
         // Free standing points of the scene's usable machines, by tag.

@@ -9,10 +9,13 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.CampaignSystem.Settlements.Locations;
 using TaleWorlds.Core;
+using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.View;
@@ -77,16 +80,37 @@ namespace SandBox
     }
 
     // The campaign's side of a sandbox mission: it raises the campaign's mission events, decides
-    // who survives a fall, lets the player walk to another location, and when the mission ends a
-    // fallen hero dies and every other hero keeps the health its agent was left with.
+    // who survives a fall, lets the player walk to another location, ends the mission a few
+    // seconds after the player falls, and when the mission ends a fallen hero dies and every
+    // other hero keeps the health its agent was left with.
     public class CampaignMissionLogic : MissionLogic
     {
+        private const float SecondsAfterPlayerFalls = 3f;
+
+        private float _playerFellAt = -1f;
+
         public CampaignMissionLogic(ICampaignMission campaignMission)
         {
             CampaignMission = campaignMission;
         }
 
         public ICampaignMission CampaignMission { get; }
+
+        public override void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+            if ((affectedAgent.Character as CharacterObject)?.HeroObject == Hero.MainHero && _playerFellAt < 0f)
+            {
+                _playerFellAt = Mission.CurrentTime;
+            }
+        }
+
+        public override void OnMissionTick(float dt)
+        {
+            if (_playerFellAt >= 0f && Mission.MainAgent == null && Mission.CurrentTime - _playerFellAt >= SecondsAfterPlayerFalls)
+            {
+                Mission.EndMission();
+            }
+        }
 
         public override void AfterStart()
         {
@@ -167,6 +191,172 @@ namespace SandBox
             menuManager.NextLocation = null;
             menuManager.PreviousLocation = null;
             PlayerEncounter.LocationEncounter.CreateAndOpenMissionController(next, previous);
+        }
+    }
+
+    // An alley fight: each side's troops spawn against the other (the player is already there),
+    // and a troop that falls is taken off its roster, or marked wounded when it is a hero or
+    // knocked out. The fight ends when the player falls.
+    internal sealed class AlleyFightLogic : MissionLogic
+    {
+        private readonly Dictionary<Agent, TroopRoster> _rosters = new Dictionary<Agent, TroopRoster>();
+
+        internal static void Start(IMission mission, TroopRoster playerSideTroops, TroopRoster otherSideTroops)
+        {
+            AlleyFightLogic logic = new AlleyFightLogic();
+            Mission current = (Mission)mission;
+            if (current.MainAgent != null)
+            {
+                logic._rosters[current.MainAgent] = playerSideTroops;
+            }
+            logic.Spawn(current, playerSideTroops, current.PlayerTeam);
+            logic.Spawn(current, otherSideTroops, current.PlayerEnemyTeam);
+            current.AddMissionBehavior(logic);
+        }
+
+        private void Spawn(Mission mission, TroopRoster roster, Team team)
+        {
+            foreach (TroopRosterElement element in roster.GetTroopRoster())
+            {
+                Hero hero = element.Character.HeroObject;
+                if (hero == Hero.MainHero)
+                {
+                    continue;
+                }
+                for (int i = 0; i < element.Number - element.WoundedNumber; i++)
+                {
+                    Agent agent = mission.SpawnAgent(element.Character, team, Vec3.Zero, false, hero?.BattleEquipment);
+                    if (hero != null)
+                    {
+                        agent.BaseHealthLimit = hero.MaxHitPoints;
+                        agent.HealthLimit = hero.MaxHitPoints;
+                        agent.Health = hero.HitPoints;
+                    }
+                    _rosters[agent] = roster;
+                }
+            }
+        }
+
+        public override void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+            if (!_rosters.TryGetValue(affectedAgent, out TroopRoster roster))
+            {
+                return;
+            }
+            CharacterObject character = (CharacterObject)affectedAgent.Character;
+            if (agentState == AgentState.Killed && !character.IsHero)
+            {
+                roster.AddToCounts(character, -1);
+            }
+            else
+            {
+                roster.AddToCounts(character, 0, false, 1);
+            }
+            if (character.IsPlayerCharacter)
+            {
+                Mission.EndMission();
+            }
+        }
+    }
+
+    // A battle of the player's map event: each side's healthy troops spawn on their team (the
+    // player is already there; the other side has no team until a fight starts, when it is not
+    // hostile at once). A troop that falls is taken off its party, or marked wounded when it is a
+    // hero or knocked out. When the mission ends, a side with nobody left standing has lost.
+    internal sealed class BattleLogic : MissionLogic
+    {
+        private readonly Dictionary<Agent, PartyBase> _parties = new Dictionary<Agent, PartyBase>();
+
+        private readonly Dictionary<Agent, BattleSideEnum> _sides = new Dictionary<Agent, BattleSideEnum>();
+
+        private MapEvent _battle;
+
+        internal static void Start(IMission current, bool civilian, bool hostile)
+        {
+            Mission mission = (Mission)current;
+            MapEvent battle = PlayerEncounter.Battle;
+            if (battle == null)
+            {
+                return;
+            }
+            BattleLogic logic = new BattleLogic { _battle = battle };
+            if (mission.MainAgent != null)
+            {
+                logic._parties[mission.MainAgent] = PartyBase.MainParty;
+                logic._sides[mission.MainAgent] = battle.PlayerSide;
+            }
+            BattleSideEnum playerSide = battle.PlayerSide;
+            foreach (MapEventSide side in new[] { battle.AttackerSide, battle.DefenderSide })
+            {
+                Team team = side.MissionSide == playerSide ? mission.PlayerTeam : (hostile ? mission.PlayerEnemyTeam : null);
+                foreach (PartyBase party in side.Parties.Select(p => p.Party))
+                {
+                    logic.Spawn(mission, party, side.MissionSide, team, civilian);
+                }
+            }
+            mission.AddMissionBehavior(logic);
+        }
+
+        private void Spawn(Mission mission, PartyBase party, BattleSideEnum side, Team team, bool civilian)
+        {
+            foreach (TroopRosterElement element in party.MemberRoster.GetTroopRoster())
+            {
+                Hero hero = element.Character.HeroObject;
+                if (hero == Hero.MainHero)
+                {
+                    continue;
+                }
+                Equipment equipment = hero != null ? (civilian ? hero.CivilianEquipment : hero.BattleEquipment) : (civilian ? element.Character.FirstCivilianEquipment : element.Character.FirstBattleEquipment);
+                for (int i = 0; i < element.Number - element.WoundedNumber; i++)
+                {
+                    Agent agent = mission.SpawnAgent(element.Character, team, Vec3.Zero, false, equipment);
+                    agent.AddComponent(new CampaignAgentComponent(agent));
+                    if (hero != null)
+                    {
+                        agent.BaseHealthLimit = hero.MaxHitPoints;
+                        agent.HealthLimit = hero.MaxHitPoints;
+                        agent.Health = hero.HitPoints;
+                    }
+                    _parties[agent] = party;
+                    _sides[agent] = side;
+                }
+            }
+        }
+
+        public override void OnAgentRemoved(Agent affectedAgent, Agent affectorAgent, AgentState agentState, KillingBlow blow)
+        {
+            if (!_parties.TryGetValue(affectedAgent, out PartyBase party))
+            {
+                return;
+            }
+            CharacterObject character = (CharacterObject)affectedAgent.Character;
+            if (agentState == AgentState.Killed && !character.IsHero)
+            {
+                party.MemberRoster.AddToCounts(character, -1);
+            }
+            else
+            {
+                party.MemberRoster.AddToCounts(character, 0, false, 1);
+            }
+        }
+
+        public override void OnEndMissionInternal()
+        {
+            if (_battle.HasWinner)
+            {
+                return;
+            }
+            BattleSideEnum playerSide = _battle.PlayerSide;
+            bool playerStanding = _sides.Any(s => s.Key.IsActive() && s.Value == playerSide);
+            bool otherStanding = _sides.Any(s => s.Key.IsActive() && s.Value != playerSide);
+            if (!otherStanding)
+            {
+                _battle.SetWinner(playerSide);
+            }
+            else if (!playerStanding)
+            {
+                _battle.SetWinner(playerSide == BattleSideEnum.Attacker ? BattleSideEnum.Defender : BattleSideEnum.Attacker);
+            }
         }
     }
 }
