@@ -93,6 +93,7 @@ namespace Launcher
                 new Command("hit <agent#> <damage> [attacker#] [head|abdomen] [cut|pierce|blunt]", "mission: hit an agent (attacker: the main agent; a blunt blow to the body)", Hit),
                 new Command("kill <agent#>", "mission: kill an agent", Kill),
                 new Command("approach <agent#> [behind|front]", "mission: walk up to an agent (behind it: unseen by it)", Approach),
+                new Command("goto <x> <y> [z]", "mission: walk to a point of the scene", GoTo),
                 new Command("mkeys <KEY+KEY...>", "mission: press keys for one mission tick", MissionKeys),
                 new Command("leavemission", "mission: ask to leave and end the mission", LeaveMission),
                 new Command("console [group.name [args]]", "run a console command of the loaded modules (none: list them)", RunConsole),
@@ -148,7 +149,7 @@ namespace Launcher
 
         private static readonly HashSet<string> ReadOnly = new HashSet<string> { "help", "where", "status", "list", "menu", "troops", "inquiry", "party", "inventory", "screen", "agents", "console", "save", "load", "quit" };
 
-        private static readonly HashSet<string> InMission = new HashSet<string> { "talk", "walk", "tick", "hit", "kill", "approach", "mkeys", "leavemission", "click", "hover" };
+        private static readonly HashSet<string> InMission = new HashSet<string> { "talk", "walk", "tick", "hit", "kill", "approach", "goto", "mkeys", "leavemission", "click", "hover" };
 
         // What is open in front takes the player's input, as in the game: an inquiry, then the
         // party or inventory screen, a troop selection, a conversation, a mission.

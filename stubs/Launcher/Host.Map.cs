@@ -245,9 +245,12 @@ namespace Launcher
             }
             StringBuilder text = new StringBuilder();
             string speaker = conversation.OneToOneConversationCharacter?.Name?.ToString() ?? "?";
-            if (conversation.CurrentSentenceText != null)
+            foreach ((ConversationSentence sentence, string line) in conversation.SpokenLines.Count > 0 ? conversation.SpokenLines.ToList() : new List<(ConversationSentence, string)> { (conversation.CurrentSentence, conversation.CurrentSentenceText) })
             {
-                text.AppendLine(speaker + ": \"" + conversation.CurrentSentenceText + "\"  [" + conversation.CurrentSentence.Id + "]");
+                if (line != null)
+                {
+                    text.AppendLine(speaker + ": \"" + line + "\"  [" + sentence.Id + "]");
+                }
             }
             for (int i = 0; i < conversation.PlayerOptions.Count; i++)
             {

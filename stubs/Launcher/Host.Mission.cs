@@ -152,6 +152,18 @@ namespace Launcher
             return victim.Name + " dies: " + AgentText(victim);
         }
 
+        private string GoTo(string[] args)
+        {
+            Mission mission = RequireMission();
+            float[] xyz = new float[3];
+            if (args.Length < 2 || args.Length > 3 || args.Where((a, i) => !float.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out xyz[i])).Any() || mission.MainAgent == null)
+            {
+                throw Usage("usage: goto <x> <y> [z]");
+            }
+            mission.MainAgent.TeleportToPosition(new Vec3(xyz[0], xyz[1], xyz[2]));
+            return "You walk there. " + AgentText(mission.MainAgent);
+        }
+
         // The player walks up to an agent: behind it, out of its sight, or in front of it, facing it.
         private string Approach(string[] args)
         {

@@ -148,6 +148,9 @@ namespace TaleWorlds.CampaignSystem.Conversation
 
         public string CurrentSentenceText { get; private set; }
 
+        // The NPC lines spoken since the player last chose a line, as they read.
+        public List<(ConversationSentence Sentence, string Text)> SpokenLines { get; } = new List<(ConversationSentence Sentence, string Text)>();
+
         public IReadOnlyList<ConversationOption> PlayerOptions => _playerOptions;
 
         public ConversationSentence AddDialogLine(string id, string inputToken, string outputToken, string text, ConversationSentence.OnConditionDelegate conditionDelegate, ConversationSentence.OnConsequenceDelegate consequenceDelegate, int priority = 100, ConversationSentence.OnClickableConditionDelegate clickableConditionDelegate = null)
@@ -178,6 +181,7 @@ namespace TaleWorlds.CampaignSystem.Conversation
             IsConversationActive = true;
             CurrentSentence = null;
             CurrentSentenceText = null;
+            SpokenLines.Clear();
             _playerOptions.Clear();
             ContinueWithNpc(StartToken);
         }
@@ -190,6 +194,7 @@ namespace TaleWorlds.CampaignSystem.Conversation
                 return false;
             }
             _playerOptions.Clear();
+            SpokenLines.Clear();
             option.Sentence.OnConsequence?.Invoke();
             if (IsConversationActive)
             {
@@ -238,6 +243,7 @@ namespace TaleWorlds.CampaignSystem.Conversation
                 said.Add(npcLine);
                 CurrentSentence = npcLine;
                 CurrentSentenceText = npcLine.Text.ToString();
+                SpokenLines.Add((npcLine, CurrentSentenceText));
                 npcLine.OnConsequence?.Invoke();
                 if (!IsConversationActive)
                 {

@@ -476,6 +476,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             AddHostMenu("menu_siege_strategies", "You are besieging the settlement.", null, false);
             AddHostMenu("prisoner_wait", "You are a prisoner.", null, false);
             AddSurrenderOption();
+            AddAttackOption();
             AddTakenPrisonerMenu();
             AddHostMenu("settlement_player_unconscious", "You are unconscious.", null, true);
             AddHostSubmenuOption("town", "town_backstreet", "Go to the back streets");
@@ -497,6 +498,21 @@ namespace TaleWorlds.CampaignSystem.GameMenus
                 PlayerEncounter.Finish();
                 ExitMenu();
                 TakePrisonerAction.Apply(captor, Hero.MainHero);
+            });
+        }
+
+        // Meeting a party, the player may attack it: the battle is fought in a mission, and the
+        // menu comes back once it is over.
+        private void AddAttackOption()
+        {
+            AddGameMenuOption("encounter", "attack", "Attack", args =>
+            {
+                args.optionLeaveType = GameMenuOption.LeaveType.HostileAction;
+                return PlayerEncounter.EncounteredMobileParty != null && PlayerEncounter.Battle == null;
+            }, args =>
+            {
+                PlayerEncounter.StartBattle();
+                CampaignMission.OpenBattleMission("battle_terrain");
             });
         }
 
