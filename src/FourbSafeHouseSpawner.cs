@@ -140,12 +140,13 @@ namespace Fourberie
             return new LocationCharacter(agentData, new LocationCharacter.AddBehaviorsDelegate(FBehaviorSets.FourbAddStandGuardBehaviors), "fb_agent_duel", true, relation, monsterWithSuffix.Item1, true, false, null, false, true, false);
         }
         /// <summary>
-        /// One emissary for each supported bandit culture: a man-at-arms of that culture, level 26
-        /// when there is one. The "_unarmed_guard" action set is what the emissary dialog looks for.
+        /// One emissary for each supported bandit culture with at least 500 strength (as the safe
+        /// house upgrade list says): a man-at-arms of that culture, level 26 when there is one. The
+        /// "_unarmed_guard" action set is what the emissary dialog looks for.
         /// </summary>
         public static void AddEmissariesToSafehouse(Location location, string spawntag)
         {
-            foreach (string cult in FourberieBehavior._supportedBandits.Keys)
+            foreach (string cult in FourberieBehavior._supportedBandits.Where(b => b.Value >= 500).Select(b => b.Key))
             {
                 CharacterObject emissary = CharacterObject.All.FirstOrDefault(t => !t.IsHero && t.Occupation == Occupation.ManAtArms && t.Level == 26 && t.Culture.StringId == cult);
                 if (emissary == null)
@@ -292,9 +293,9 @@ namespace Fourberie
         }
 
         /// <summary>
-        /// Slaves are the beggars of the safe house settlement's own culture, which is how the slave
-        /// dialog and FourbSafeHouseController.AfterStart recognise them, so the nearby village's
-        /// culture passed by the caller is not used for them.
+        /// Slaves are the beggars of the current settlement's culture (during the walk, the village
+        /// whose encounter hosts the safe house), which is how the slave dialog and
+        /// FourbSafeHouseController.AfterStart recognise them.
         /// </summary>
         private static LocationCharacter CreateSlave(bool isWoman, LocationCharacter.CharacterRelations relation, string spawnTag)
         {

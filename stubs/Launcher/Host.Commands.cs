@@ -87,6 +87,7 @@ namespace Launcher
                 new Command("hover <command>", "hover a command the top screen's prefab names", Hover),
                 new Command("wait <hours>", "let hours pass (hourly, daily, weekly ticks fire)", Wait),
                 new Command("waitdays <n>", "let days pass", WaitDays),
+                new Command("seed <n>", "seed the game's random numbers (to replay a run)", Seed),
                 new Command("walk [location id]", "into a location (center, tavern, lordshall, prison, arena...) or through a mission's door", Walk),
                 new Command("agents [all]", "mission: list the agents", Agents),
                 new Command("tick [dt] [count]", "mission: tick the mission (dt seconds, default 0.1)", Tick),
@@ -137,6 +138,7 @@ namespace Launcher
             }
             try
             {
+                SandBox.SandBoxMissions.StartOpenedMission();
                 ReturnToMap(before);
             }
             catch (Exception e)
@@ -461,6 +463,16 @@ namespace Launcher
                 throw Usage("usage: waitdays <n>");
             }
             return PassHours(days * CampaignTime.HoursInDay);
+        }
+
+        private string Seed(string[] args)
+        {
+            if (args.Length != 1 || !int.TryParse(args[0], out int seed))
+            {
+                throw Usage("usage: seed <n>");
+            }
+            MBRandom.SetSeed(seed);
+            return "Random numbers seeded with " + seed + ".";
         }
 
         // Hour by hour: the clock moves and its ticks fire, a wait menu ticks; waiting stops when

@@ -68,6 +68,7 @@ namespace Launcher
         // A second start in one process (tests) begins from an empty host.
         private static void ResetHostState()
         {
+            SandBox.SandBoxMissions.DropOpenedMission();
             Mission.Current?.EndMission();
             if (PartyScreenManager.PartyScreenLogic != null)
             {

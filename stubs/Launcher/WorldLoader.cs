@@ -114,7 +114,7 @@ namespace Launcher
                     objects.RegisterObject(new SettlementMusicData { StringId = id });
                     break;
                 case "Scene":
-                    TaleWorlds.Engine.Scene.UsablePoints[id] = e.Elements("Points").Select(p => (Str(p, "tag"), (int)p.Attribute("count"))).ToList();
+                    TaleWorlds.Engine.Scene.UsablePoints[id] = e.Elements("Points").Select(p => (Str(p, "tag"), (int)p.Attribute("count"), Str(p, "parent"))).ToList();
                     break;
             }
         }
@@ -292,6 +292,8 @@ namespace Launcher
                 town.Security = (float?)e.Attribute("security") ?? 50f;
                 town.FoodStocks = (float?)e.Attribute("food") ?? 0f;
                 town.WallLevel = (int?)e.Attribute("wall_level") ?? 1;
+                settlement.MaxWallHitPoints = (float?)e.Attribute("wall_hp") ?? 0f;
+                settlement.SettlementWallSectionHitPointsRatioList.AddRange(Enumerable.Repeat(1f, (int?)e.Attribute("wall_sections") ?? 0));
                 town.ChangeGold((int?)e.Attribute("gold") ?? 0);
                 town.Workshops.AddRange(e.Elements("Workshop").Select(w => new Workshop(settlement, Name(w), Ref<Hero>(w, "owner"))));
             }

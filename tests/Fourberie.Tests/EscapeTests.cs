@@ -2,6 +2,7 @@ using System.Linq;
 using Launcher;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
 using Xunit;
@@ -61,6 +62,31 @@ namespace Fourberie.Tests
             Assert.Equal(Captor.Party, PlayerCaptivity.CaptorParty);
             Assert.Equal(3, FourberieBehavior._crimeValue[403]);
             Assert.Contains("Too early to try", host.Execute("pick fourb_escape_party"));
+        }
+
+        [Fact]
+        public void BreakingOutOfTheTownPrisonTakesTheKeysFromAGuard()
+        {
+            // Knocked out robbing a townsman at night, the player is taken prisoner by the town.
+            Host host = Host.Start();
+            Run(host, "enter town_vetera", "wait 24", "walk center");
+            int townsman = Mission.Current.Agents.First(a => a.Character.StringId == "townsman_empire").Index;
+            Run(host, "talk " + townsman, "say town_or_village_robplay1", "say town_or_village_robplay2", "hit 0 200 " + townsman, "tick 1 3", "pick continue");
+            Assert.Equal(Settlement.Find("town_vetera").Party, PlayerCaptivity.CaptorParty);
+
+            Run(host, "pick fourb_escape_set", "tick");
+            Assert.Equal("prison", CampaignMission.Current.Location.StringId);
+            Assert.Contains("recover the prison keys", host.Execute("leavemission"));
+            foreach (Agent guard in Mission.Current.Agents.Where(a => a.Character.StringId == "prison_guard_empire").ToList())
+            {
+                Run(host, "kill " + guard.Index);
+            }
+            Assert.True(FourberieBehavior._crimeValue.ContainsKey(404));
+            Run(host, "walk center");
+
+            Assert.Null(Mission.Current);
+            Assert.False(PlayerCaptivity.IsCaptive);
+            Assert.Equal("fb_prison_break_success", Campaign.Current.CurrentMenuContext.GameMenu.StringId);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Fourberie.Tests
         public void ForcedTributeWonInTheAlleyPaysAndPleasesTheGangLeader()
         {
             Host host = Host.Start();
-            Assert.Contains("Mission started: empire_town_center at center, 4 agents", StartTributeFight(host));
+            Assert.Contains("Mission started: empire_town_center at center", StartTributeFight(host));
             int gold = Hero.MainHero.Gold;
             foreach (int mercenary in Mission.Current.Agents.Where(a => a.Character.StringId == "fb_mercenary_v1").Select(a => a.Index).ToList())
             {

@@ -80,6 +80,7 @@ namespace Fourberie.Tests
         public void ScammingATownAndAVillagePaysOrRaisesCrimeAndStartsTheWait()
         {
             Host host = Host.Start();
+            MBRandom.SetSeed(7);
             host.Execute("waitdays 2");
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");

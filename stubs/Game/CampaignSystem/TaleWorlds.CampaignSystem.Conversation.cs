@@ -129,6 +129,9 @@ namespace TaleWorlds.CampaignSystem.Conversation
 
         public event Action ConversationEndOneShot;
 
+        // The host's own step once a conversation ended, after the one-shot listeners.
+        public event Action ConversationEnded;
+
         public IReadOnlyList<ConversationSentence> Sentences => _sentences;
 
         public bool IsConversationActive { get; private set; }
@@ -210,7 +213,10 @@ namespace TaleWorlds.CampaignSystem.Conversation
             CurrentToken = null;
             Action onEnd = ConversationEndOneShot;
             ConversationEndOneShot = null;
+            Action ended = ConversationEnded;
+            ConversationEnded = null;
             onEnd?.Invoke();
+            ended?.Invoke();
             if (!IsConversationActive)
             {
                 OneToOneConversationCharacter = null;

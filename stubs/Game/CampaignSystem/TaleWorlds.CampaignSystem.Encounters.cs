@@ -213,13 +213,16 @@ namespace TaleWorlds.CampaignSystem.Encounters
             Location center = settlement.LocationComplex.GetLocationWithId("center");
             int wallLevel = settlement.Town != null ? settlement.Town.GetWallLevel() : 1;
             Mission mission = SandBoxMissions.OpenTownCenterMission(center.GetSceneName(wallLevel), wallLevel, center, null, null);
-            BattleLogic.Start(mission, true, false);
-            mission.AddMissionBehavior(new CombatMissionWithDialogueController());
-            Agent talkTo = mission.Agents.FirstOrDefault(a => a.Character == characterToTalkTo);
-            if (talkTo != null)
+            SandBoxMissions.WhenStarted(mission, () =>
             {
-                ConversationMission.StartConversationWithAgent(talkTo);
-            }
+                BattleLogic.Start(mission, true, false);
+                mission.AddMissionBehavior(new CombatMissionWithDialogueController());
+                Agent talkTo = mission.Agents.FirstOrDefault(a => a.Character == characterToTalkTo);
+                if (talkTo != null)
+                {
+                    ConversationMission.StartConversationWithAgent(talkTo);
+                }
+            });
         }
     }
 

@@ -451,7 +451,11 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             if (MenuContext == context && context.GameMenu == menu)
             {
                 CampaignEventDispatcher.Instance.OnGameMenuOpened(args);
-                context.Refresh();
+                // A listener may have left the menu meanwhile.
+                if (MenuContext == context && context.GameMenu == menu)
+                {
+                    context.Refresh();
+                }
             }
         }
 

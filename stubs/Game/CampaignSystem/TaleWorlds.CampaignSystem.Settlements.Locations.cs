@@ -75,6 +75,12 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
         {
             _characters.Remove(locationCharacter);
         }
+
+        // The characters put in for one visit leave with it; the fixed ones stay.
+        internal void RemoveVisitCharacters()
+        {
+            _characters.RemoveAll(c => !c.IsFixedCharacter);
+        }
     }
 
     public class LocationCharacter
@@ -96,6 +102,7 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
             CharacterRelation = characterRelation;
             ActionSetCode = actionSetCode;
             UseCivilianEquipment = useCivilianEquipment;
+            IsFixedCharacter = isFixedCharacter;
             IsHidden = isHidden;
         }
 
@@ -112,6 +119,8 @@ namespace TaleWorlds.CampaignSystem.Settlements.Locations
         public string ActionSetCode { get; }
 
         public bool UseCivilianEquipment { get; }
+
+        public bool IsFixedCharacter { get; }
 
         public bool IsHidden { get; set; }
     }

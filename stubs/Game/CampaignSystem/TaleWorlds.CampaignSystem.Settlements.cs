@@ -163,6 +163,12 @@ namespace TaleWorlds.CampaignSystem.Settlements
         {
             Settlement = settlement;
         }
+
+        // Shown as its settlement's name.
+        public override string ToString()
+        {
+            return Settlement?.ToString() ?? base.ToString();
+        }
     }
 
     public class Town : SettlementComponent

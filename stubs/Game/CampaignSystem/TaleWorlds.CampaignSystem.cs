@@ -542,12 +542,15 @@ namespace TaleWorlds.CampaignSystem
         public static IMission OpenAlleyFightMission(string scene, int upgradeLevel, Location location, TroopRoster playerSideTroops, TroopRoster otherSideTroops)
         {
             IMission mission = SandBoxMissions.OpenMission(scene, "level_" + upgradeLevel, location, null, null);
-            if (Current is CampaignMissionData data)
+            SandBoxMissions.WhenStarted(mission, () =>
             {
-                data.PlayerSideTroops = playerSideTroops;
-                data.OtherSideTroops = otherSideTroops;
-            }
-            AlleyFightLogic.Start(mission, playerSideTroops, otherSideTroops);
+                if (Current is CampaignMissionData data)
+                {
+                    data.PlayerSideTroops = playerSideTroops;
+                    data.OtherSideTroops = otherSideTroops;
+                }
+                AlleyFightLogic.Start(mission, playerSideTroops, otherSideTroops);
+            });
             return mission;
         }
 
@@ -555,7 +558,7 @@ namespace TaleWorlds.CampaignSystem
         public static IMission OpenBattleMission(string scene, bool usesTownDecalAtlases = true)
         {
             IMission mission = SandBoxMissions.OpenMission(scene, "", null, null, null);
-            BattleLogic.Start(mission, false, true);
+            SandBoxMissions.WhenStarted(mission, () => BattleLogic.Start(mission, false, true));
             return mission;
         }
     }

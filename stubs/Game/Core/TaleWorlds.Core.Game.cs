@@ -68,7 +68,13 @@ namespace TaleWorlds.Core
 
     public static class MBRandom
     {
-        private static readonly Random Random = new Random();
+        private static Random Random = new Random();
+
+        // The host may seed it (the launcher's seed command) so that a run can be replayed.
+        public static void SetSeed(int seed)
+        {
+            Random = new Random(seed);
+        }
 
         public static float RandomFloat => (float)Random.NextDouble();
 

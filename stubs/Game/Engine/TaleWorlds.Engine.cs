@@ -89,9 +89,9 @@ namespace TaleWorlds.Engine
             Name = name;
         }
 
-        // The usable points a scene is made with, by scene name: each tag and how many agents can
-        // use it (world data: scenes.xml).
-        public static Dictionary<string, List<(string Tag, int Count)>> UsablePoints { get; } = new Dictionary<string, List<(string Tag, int Count)>>();
+        // The usable points a scene is made with, by scene name: each tag, how many agents can
+        // use it and the name of the object it belongs to, if any (world data: scenes.xml).
+        public static Dictionary<string, List<(string Tag, int Count, string Parent)>> UsablePoints { get; } = new Dictionary<string, List<(string Tag, int Count, string Parent)>>();
 
         public string Name { get; }
 

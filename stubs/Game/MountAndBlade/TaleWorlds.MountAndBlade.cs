@@ -99,18 +99,27 @@ namespace TaleWorlds.MountAndBlade
         public List<MissionObject> ActiveMissionObjects => MissionObjects.Where(o => !o.IsDisabled).ToList();
 
         // The scene's usable points: one machine a tag, 40 m apart and away from the origin
-        // (where the player comes in), with a standing point for each agent.
+        // (where the player comes in), with a standing point for each agent; a machine that
+        // belongs to an object (a throne's seat) is placed on that named object.
         private void AddUsablePoints()
         {
-            if (!Scene.UsablePoints.TryGetValue(SceneName ?? "", out List<(string Tag, int Count)> points))
+            if (!Scene.UsablePoints.TryGetValue(SceneName ?? "", out List<(string Tag, int Count, string Parent)> points))
             {
                 return;
             }
-            foreach ((string tag, int count) in points)
+            foreach ((string tag, int count, string parent) in points)
             {
                 GameEntity entity = new GameEntity(tag);
                 entity.Tags.Add(tag);
                 entity.SetLocalPosition(new Vec3(0f, 40f * (Scene.Entities.Count + 1), 0f));
+                if (parent != null)
+                {
+                    GameEntity owner = new GameEntity(parent);
+                    owner.SetLocalPosition(entity.Frame.origin);
+                    Scene.AddEntity(owner);
+                    entity.Frame = MatrixFrame.Identity;
+                    entity.Parent = owner;
+                }
                 Scene.AddEntity(entity);
                 UsableMachine machine = new UsableMachine { GameEntity = entity };
                 for (int i = 0; i < count; i++)

@@ -15,7 +15,8 @@ namespace SandBox.Conversation
 
         public static CharacterObject OneToOneConversationCharacter => OneToOneConversationAgent?.Character as CharacterObject;
 
-        // The mission switches to conversation mode until the conversation ends.
+        // The mission switches to conversation mode until the conversation ends (and what the
+        // end of the conversation started has run).
         public static void StartConversationWithAgent(Agent agent)
         {
             Mission mission = agent.Mission;
@@ -23,10 +24,10 @@ namespace SandBox.Conversation
             ConversationManager conversationManager = Campaign.Current.ConversationManager;
             agent.SetAsConversationAgent(true);
             mission.SetMissionMode(MissionMode.Conversation, false);
-            conversationManager.ConversationEndOneShot += delegate
+            conversationManager.ConversationEnded += delegate
             {
                 agent.SetAsConversationAgent(false);
-                if (mission.Mode == MissionMode.Conversation)
+                if (mission.Mode == MissionMode.Conversation && !conversationManager.IsConversationActive)
                 {
                     mission.SetMissionMode(previousMode, false);
                 }

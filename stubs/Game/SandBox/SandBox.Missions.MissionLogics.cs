@@ -112,7 +112,7 @@ namespace SandBox.Missions.MissionLogics
             {
                 SpawnCharacter(mainHero.CharacterObject, Mission.PlayerTeam, PlayerSpawnTag, true, mainHero.CivilianEquipment, null);
             }
-            if (Campaign.Current != null)
+            if (Campaign.Current != null && Location != null)
             {
                 CampaignEventDispatcher.Instance.OnLocationCharactersAreReadyToSpawn(GetUnusedUsablePointCount());
             }

@@ -18,8 +18,8 @@ using TaleWorlds.ObjectSystem;
 namespace SandBox
 {
     // The settlement's own people, put into a location when the player goes there (before the
-    // modules add theirs), for that visit only: notables, alley gangsters, townsfolk, shopkeepers,
-    // guards and watchmen in a town's centre; the tavern keeper, patrons and wanderers in the
+    // modules add theirs), for that visit only: notables, alley gangsters, townsfolk, the barber,
+    // shopkeepers, guards and watchmen in a town's centre; the tavern keeper, patrons and wanderers in the
     // tavern; the lords staying there and guards in the lord's hall; prison guards and held heroes
     // in the prison; notables and villagers in a village.
     internal static class Townsfolk
@@ -31,19 +31,16 @@ namespace SandBox
         public static Mission Open(Settlement settlement, Location location, Func<Mission> openMission)
         {
             List<LocationCharacter> added = Fill(settlement, location);
-            try
+            Mission mission = openMission();
+            SandBoxMissions.WhenStarted(mission, () =>
             {
-                Mission mission = openMission();
                 AddPatrolAreas(mission, location);
-                return mission;
-            }
-            finally
-            {
                 foreach (LocationCharacter character in added)
                 {
                     location.RemoveCharacter(character);
                 }
-            }
+            });
+            return mission;
         }
 
         private static List<LocationCharacter> Fill(Settlement settlement, Location location)
@@ -71,6 +68,7 @@ namespace SandBox
                         Add(added, culture?.Townswoman, 3, "npc_common", "_villager", true, false, null);
                         Add(added, culture?.Beggar, 1, "npc_common", "_villager", true, false, null);
                         Add(added, culture?.FemaleBeggar, 1, "npc_common", "_villager", true, false, null);
+                        Add(added, culture?.Barber, 1, "sp_barber", "_villager", true, false, null);
                         foreach (Occupation shop in new[] { Occupation.Weaponsmith, Occupation.Armorer, Occupation.Blacksmith, Occupation.GoodsTrader })
                         {
                             Add(added, CharacterObject.All.FirstOrDefault(c => !c.IsHero && c.Occupation == shop && c.Culture == culture), 1, "sp_merchant", "_villager", true, false, null);

@@ -38,8 +38,13 @@ namespace SandBox
             return OpenMission(scene, "level_" + townUpgradeLevel, location, talkToChar, playerSpawnTag);
         }
 
-        // Creates the mission with the sandbox's logics, lets every loaded module add its
-        // behaviours, adds the default views and starts it; the agent handler spawns the agents.
+        // The mission opened during this frame: the game loads it and starts it once the frame's
+        // work is done (then what waits for its start runs).
+        private static Mission _opening;
+
+        private static readonly List<Action> WaitingForStart = new List<Action>();
+
+        // Creates the mission with the sandbox's logics; it starts with the next frame.
         public static Mission OpenMission(string scene, string sceneLevels, Location location, CharacterObject talkToChar, string playerSpawnTag)
         {
             Mission mission = new Mission(scene, sceneLevels);
@@ -54,6 +59,21 @@ namespace SandBox
             mission.AddMissionBehavior(new CampaignMissionLogic(campaignMission));
             mission.AddMissionBehavior(new MissionAgentHandler(location, playerSpawnTag, talkToChar));
             mission.AddMissionBehavior(new MissionFightHandler());
+            _opening = mission;
+            WaitingForStart.Clear();
+            return mission;
+        }
+
+        // The frame is over: every loaded module adds its behaviours to the opened mission, the
+        // default views are added and it starts; the agent handler spawns the agents.
+        public static void StartOpenedMission()
+        {
+            Mission mission = _opening;
+            if (mission == null)
+            {
+                return;
+            }
+            _opening = null;
             foreach (MBSubModuleBase subModule in MBSubModuleBase.LoadedSubModules)
             {
                 subModule.OnMissionBehaviorInitialize(mission);
@@ -67,9 +87,34 @@ namespace SandBox
             }
             mission.Screen = screen;
             ScreenManager.PushScreen(screen);
-            CampaignMission.Current = campaignMission;
+            CampaignMission.Current = mission.GetMissionBehavior<CampaignMissionLogic>().CampaignMission;
             mission.Start();
-            return mission;
+            List<Action> waiting = WaitingForStart.ToList();
+            WaitingForStart.Clear();
+            foreach (Action action in waiting)
+            {
+                action();
+            }
+        }
+
+        // A new game drops a mission that was opened but not started.
+        public static void DropOpenedMission()
+        {
+            _opening = null;
+            WaitingForStart.Clear();
+        }
+
+        // Runs the action once the mission has started (at once when it already has).
+        internal static void WhenStarted(IMission mission, Action action)
+        {
+            if (mission != null && mission == _opening)
+            {
+                WaitingForStart.Add(action);
+            }
+            else
+            {
+                action();
+            }
         }
 
         private static IEnumerable<Type> GetDefaultViewTypes()
@@ -142,6 +187,7 @@ namespace SandBox
             {
                 CampaignEventDispatcher.Instance.OnMissionEnded(Mission);
             }
+            CampaignMission.Location?.RemoveVisitCharacters();
             if (TaleWorlds.CampaignSystem.CampaignMission.Current == CampaignMission)
             {
                 TaleWorlds.CampaignSystem.CampaignMission.Current = null;

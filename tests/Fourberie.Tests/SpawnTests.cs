@@ -1,0 +1,85 @@
+using System.Linq;
+using Launcher;
+using SandBox.Missions.AgentBehaviors;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.MountAndBlade;
+using Xunit;
+
+namespace Fourberie.Tests
+{
+    public class SpawnTests
+    {
+        private static int Count(string characterId)
+        {
+            return Mission.Current.Agents.Count(a => a.Character.StringId == characterId);
+        }
+
+        // Two days in, Rufio gives the messenger job of the given kind.
+        private static Host TakeTheMessengerJob(int kind)
+        {
+            Host host = Host.Start();
+            host.Execute("enter town_vetera");
+            host.Execute("wait 48");
+            // The job's kind is a random roll, drawn only when none is pending.
+            FourberieBehavior._crimeValue[105] = kind;
+            foreach (string command in new[] { "pick town_pit", "pick pit_career", "say gang_player_pick1", "say gang_player_pick9", "say gang_player_pick6" })
+            {
+                host.Execute(command);
+            }
+            return host;
+        }
+
+        [Fact]
+        public void TheAssassinHuntingThePlayerWaitsInTheTownCentre()
+        {
+            Host host = Host.Start();
+            // A grudging clan's murder scheme has landed (a weekly random roll).
+            FourberieBehavior._crimeValue[510] = 0;
+            Assert.Contains("A fatal encounter", host.Execute("enter town_vetera"));
+
+            host.Execute("answer yes");
+            Assert.Equal(1, Count("fb_assassin_tier_1"));
+            string talk = host.Execute("tick");
+
+            Assert.Contains("Assassin: \"Looks like some influential people want you dead", talk);
+            Assert.True(Mission.Current.Agents.First(a => a.Character.StringId == "fb_assassin_tier_1").Position.Distance(Agent.Main.Position) < 2f);
+        }
+
+        [Fact]
+        public void TheMessengersTargetBodyguardDrinksInTheTavern()
+        {
+            Host host = TakeTheMessengerJob(3);
+            host.Execute("walk tavern");
+
+            Assert.Equal(1, Count("fb_gangleader_bodyguard_empire"));
+            Assert.Contains("Your boss was right", host.Execute("talk " + Mission.Current.Agents.First(a => a.Character.StringId == "fb_gangleader_bodyguard_empire").Index));
+        }
+
+        [Fact]
+        public void TheMessengersTargetHorseTraderStandsInTheTownCentre()
+        {
+            Host host = TakeTheMessengerJob(0);
+            host.Execute("walk center");
+
+            Assert.Equal(1, Count("horse_trader_empire"));
+            Assert.Contains("It looks like you messed with the wrong person", host.Execute("talk " + Mission.Current.Agents.First(a => a.Character.StringId == "horse_trader_empire").Index));
+        }
+
+        [Fact]
+        public void NightPatrolsWalkTheTownCentre()
+        {
+            Host host = Host.Start();
+            host.Execute("enter town_vetera");
+            host.Execute("wait 12");
+            host.Execute("walk center");
+            int byDay = Count("guard_empire");
+            host.Execute("leavemission");
+            host.Execute("wait 12");
+            host.Execute("walk center");
+
+            Assert.Equal(byDay + 5, Count("guard_empire"));
+            Agent patrol = Mission.Current.Agents.Last(a => a.Character.StringId == "guard_empire");
+            Assert.NotNull(patrol.GetComponent<CampaignAgentComponent>().AgentNavigator.GetBehaviorGroup<DailyBehaviorGroup>().GetBehavior<WalkingBehavior>());
+        }
+    }
+}
