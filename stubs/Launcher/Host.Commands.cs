@@ -93,7 +93,7 @@ namespace Launcher
                 new Command("tick [dt] [count]", "mission: tick the mission (dt seconds, default 0.1)", Tick),
                 new Command("hit <agent#> <damage> [attacker#] [head|abdomen] [cut|pierce|blunt]", "mission: hit an agent (attacker: the main agent; a blunt blow to the body)", Hit),
                 new Command("kill <agent#>", "mission: kill an agent", Kill),
-                new Command("approach <agent#> [behind|front]", "mission: walk up to an agent (behind it: unseen by it)", Approach),
+                new Command("approach <agent#|object> [behind|front]", "mission: walk up to an agent (behind it: unseen by it) or an object (throne)", Approach),
                 new Command("goto <x> <y> [z]", "mission: walk to a point of the scene", GoTo),
                 new Command("mkeys <KEY+KEY...>", "mission: press keys for one mission tick", MissionKeys),
                 new Command("leavemission", "mission: ask to leave and end the mission", LeaveMission),

@@ -164,13 +164,22 @@ namespace Launcher
             return "You walk there. " + AgentText(mission.MainAgent);
         }
 
-        // The player walks up to an agent: behind it, out of its sight, or in front of it, facing it.
+        // The player walks up to an agent: behind it, out of its sight, or in front of it, facing it;
+        // or up to a named object of the scene (a throne), looking at it.
         private string Approach(string[] args)
         {
             Mission mission = RequireMission();
             if (args.Length < 1 || args.Length > 2 || (args.Length == 2 && args[1] != "front" && args[1] != "behind"))
             {
-                throw Usage("usage: approach <agent#> [behind|front]");
+                throw Usage("usage: approach <agent#|object> [behind|front]");
+            }
+            var thing = int.TryParse(args[0].TrimStart('#'), out _) ? null : mission.Scene.Entities.FirstOrDefault(e => e.Name == args[0] && e.IsVisible);
+            if (thing != null && mission.MainAgent != null)
+            {
+                Vec3 facing = thing.GetGlobalFrame().rotation.f;
+                mission.MainAgent.TeleportToPosition(thing.GlobalPosition - facing * 2f);
+                mission.MainAgent.LookDirection = facing;
+                return "You walk up to the " + thing.Name + ". " + AgentText(mission.MainAgent);
             }
             Agent target = RequireAgent(mission, args[0]);
             Agent main = mission.MainAgent;

@@ -23,7 +23,7 @@ namespace Launcher
     // Objects are first created and registered (so any reference resolves), then filled in.
     public static class WorldLoader
     {
-        private static readonly string[] Kinds = { "Culture", "Item", "NPCCharacter", "PartyTemplate", "Kingdom", "Clan", "Hero", "Settlement", "Instrument", "SettlementMusic", "War", "Party", "Scene", "Relation" };
+        private static readonly string[] Kinds = { "Culture", "Item", "NPCCharacter", "PartyTemplate", "Kingdom", "Clan", "Hero", "Settlement", "Instrument", "SettlementMusic", "War", "Party", "Scene", "Relation", "Text" };
 
         public static void Load(string worldFolder, IEnumerable<string> moduleFolders)
         {
@@ -115,6 +115,9 @@ namespace Launcher
                     break;
                 case "Scene":
                     TaleWorlds.Engine.Scene.UsablePoints[id] = e.Elements("Points").Select(p => (Str(p, "tag"), (int)p.Attribute("count"), Str(p, "parent"))).ToList();
+                    break;
+                case "Text":
+                    GameTexts.AddText(id, Str(e, "variation"), new TextObject(Str(e, "text")));
                     break;
             }
         }

@@ -183,6 +183,12 @@ namespace TaleWorlds.MountAndBlade
             InFrame(() =>
             {
                 CurrentTime += dt;
+                // The camera looks out of the main agent's eyes: its frame's -u is the view.
+                if (MainAgent != null)
+                {
+                    Scene.LastFinalRenderCameraPosition = MainAgent.Position;
+                    Scene.LastFinalRenderCameraFrame = new MatrixFrame(new Mat3(Mat3.Identity.s, Mat3.Identity.f, -MainAgent.LookDirection), MainAgent.Position);
+                }
                 foreach (MissionBehavior behavior in _behaviors.ToList())
                 {
                     behavior.OnMissionTick(dt);
