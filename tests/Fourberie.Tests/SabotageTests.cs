@@ -57,9 +57,11 @@ namespace Fourberie.Tests
             host.Execute("pick castle_fb_back");
             host.Execute("pick 3");
             host.Execute("answer yes");
+            float militia = Ostrel.Militia;
+            float prosperity = Ostrel.Town.Prosperity;
             Assert.Contains("[castle_sabotagesuccess]", host.Execute("wait 16"));
-            Assert.Equal(70f, Ostrel.Militia);
-            Assert.Equal(3440f, Ostrel.Town.Prosperity);
+            Assert.Equal(militia * 0.7f, Ostrel.Militia);
+            Assert.Equal(prosperity * 0.8f, Ostrel.Town.Prosperity);
             Assert.Equal(7, Saboteurs);
             Assert.Contains("Poison the water  [castle_poiswater] (disabled) - You must wait 7.0 day(s).", host.Execute("pick castle_fb_back"));
         }
