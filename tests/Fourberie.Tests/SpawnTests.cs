@@ -14,6 +14,11 @@ namespace Fourberie.Tests
             return Mission.Current.Agents.Count(a => a.Character.StringId == characterId);
         }
 
+        private static int Guards()
+        {
+            return Mission.Current.Agents.Count(a => ((CharacterObject)a.Character).Occupation == Occupation.Guard);
+        }
+
         // Two days in, Rufio gives the messenger job of the given kind.
         private static Host TakeTheMessengerJob(int kind)
         {
@@ -72,13 +77,15 @@ namespace Fourberie.Tests
             host.Execute("enter town_vetera");
             host.Execute("wait 12");
             host.Execute("walk center");
-            int byDay = Count("guard_empire");
+            int byDay = Guards();
             host.Execute("leavemission");
             host.Execute("wait 12");
             host.Execute("walk center");
 
-            Assert.Equal(byDay + 5, Count("guard_empire"));
-            Agent patrol = Mission.Current.Agents.Last(a => a.Character.StringId == "guard_empire");
+            // The patrol is drawn from the module's garrison list, which keeps what earlier visits
+            // to other towns put in it: any guard may walk.
+            Assert.Equal(byDay + 5, Guards());
+            Agent patrol = Mission.Current.Agents.Last(a => ((CharacterObject)a.Character).Occupation == Occupation.Guard);
             Assert.NotNull(patrol.GetComponent<CampaignAgentComponent>().AgentNavigator.GetBehaviorGroup<DailyBehaviorGroup>().GetBehavior<WalkingBehavior>());
         }
     }
