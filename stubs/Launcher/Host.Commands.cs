@@ -331,7 +331,10 @@ namespace Launcher
         private static string TimeText()
         {
             CampaignTime now = CampaignTime.Now;
-            return "Day " + ((int)now.ToDays + 1) + ", " + now.GetHourOfDay.ToString("00") + ":00" + (now.IsDayTime ? "" : " (night)");
+            int day = (int)now.ToDays - Campaign.StartYear * CampaignTime.SeasonsInYear * CampaignTime.DaysInSeason + 1;
+            int year = (int)(now.ToDays / (CampaignTime.SeasonsInYear * CampaignTime.DaysInSeason));
+            string date = GameTexts.FindText("str_season_" + now.GetSeasonOfYear) + " " + (now.GetDayOfSeason + 1) + ", year " + year;
+            return "Day " + day + " (" + date + "), " + now.GetHourOfDay.ToString("00") + ":00" + (now.IsDayTime ? "" : " (night)");
         }
 
         private string Where(string[] args)

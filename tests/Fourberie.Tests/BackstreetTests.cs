@@ -8,13 +8,12 @@ namespace Fourberie.Tests
 {
     public class BackstreetTests
     {
-        // The stand-in's clock starts at zero, so the first recruiting waits a day (here to the
-        // next morning: the wound is taken in the town centre by day, away from night patrols).
+        // The wound is taken in the town centre by day (the first morning), away from night patrols.
         [Fact]
         public void BackstreetRecruitsMinorFactionTroopsRevealsFortuneAndHealsWounds()
         {
             Host host = Host.Start();
-            host.Execute("wait 32");
+            host.Execute("wait 8");
             host.Execute("enter town_vetera");
             host.Execute("walk center");
             host.Execute("hit 0 40");

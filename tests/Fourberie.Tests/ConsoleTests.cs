@@ -32,7 +32,6 @@ namespace Fourberie.Tests
         {
             Host host = Host.Start();
             ChangeRelationAction.ApplyPlayerRelation(MBObjectManager.Instance.GetObject<Hero>("gl_vetera_rufio"), 20);
-            host.Execute("waitdays 14");
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");
             host.Execute("pick town_visitinsu");

@@ -69,7 +69,7 @@ namespace Fourberie.Tests
         {
             // Knocked out robbing a townsman at night, the player is taken prisoner by the town.
             Host host = Host.Start();
-            Run(host, "enter town_vetera", "wait 24", "walk center");
+            Run(host, "enter town_vetera", "walk center");
             int townsman = Mission.Current.Agents.First(a => a.Character.StringId == "townsman_empire").Index;
             Run(host, "talk " + townsman, "say town_or_village_robplay1", "say town_or_village_robplay2", "hit 0 200 " + townsman, "tick 1 3", "pick continue");
             Assert.Equal(Settlement.Find("town_vetera").Party, PlayerCaptivity.CaptorParty);

@@ -22,7 +22,6 @@ namespace Fourberie.Tests
         private static string StartTributeFight(Host host)
         {
             ChangeRelationAction.ApplyPlayerRelation(Find("gl_vetera_rufio"), 6);
-            host.Execute("waitdays 6");
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");
             Assert.Contains("Harvest time", host.Execute("pick 4"));
@@ -37,6 +36,7 @@ namespace Fourberie.Tests
         public void ForcedTributeWonInTheAlleyPaysAndPleasesTheGangLeader()
         {
             Host host = Host.Start();
+            double start = CampaignTime.Now.ToHours;
             Assert.Contains("Mission started: empire_town_center at center", StartTributeFight(host));
             int gold = Hero.MainHero.Gold;
             foreach (int mercenary in Mission.Current.Agents.Where(a => a.Character.StringId == "fb_mercenary_v1").Select(a => a.Index).ToList())
@@ -49,7 +49,7 @@ namespace Fourberie.Tests
             Assert.Equal(gold + 1500, Hero.MainHero.Gold);
             Assert.Equal(9f, Find("gl_vetera_rufio").GetRelationWithPlayer());
             Assert.Equal(3f, Vetera.MapFaction.MainHeroCrimeRating);
-            Assert.Equal(147.0, FourberieBehavior._townTributeTiming["town_vetera"].ToHours);
+            Assert.Equal(start + 3, FourberieBehavior._townTributeTiming["town_vetera"].ToHours);
         }
 
         [Fact]
@@ -68,7 +68,6 @@ namespace Fourberie.Tests
         public void LarcenyGrabAndRunForTheGangLeaderIsPaidOnceAway()
         {
             Host host = Host.Start();
-            host.Execute("waitdays 2");
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");
             host.Execute("pick 3");
@@ -122,7 +121,6 @@ namespace Fourberie.Tests
         public void TakingOverTheClearedAlleyBetraysTheGangLeaderWhoAskedForIt()
         {
             Host host = Host.Start();
-            host.Execute("waitdays 2");
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");
             host.Execute("pick town_visitrivarly");

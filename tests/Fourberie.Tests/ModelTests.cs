@@ -32,7 +32,6 @@ namespace Fourberie.Tests
         public void AFistToTheHeadInATavernFistFightDoesTheHandToHandBonusAndKnocksDown()
         {
             Host host = Host.Start();
-            host.Execute("wait 24");
             host.Execute("enter town_vetera");
             host.Execute("walk tavern");
             host.Execute("talk townsman_empire");

@@ -46,7 +46,6 @@ namespace Fourberie.Tests
         public void SappingAWallAndPoisoningTheWaterFromAVillageWorkOnItsTown()
         {
             Host host = StartWithSaboteurs();
-            host.Execute("waitdays 7");
             host.Execute("enter village_hallow");
             host.Execute("pick village_visitcamp");
             Assert.Contains("you have 20", host.Execute("pick castle_sapwall"));

@@ -10,7 +10,6 @@ namespace Fourberie.Tests
         public void SaveAndLoadBringBackTheModulesStateWithoutTheMigrationReset()
         {
             Host host = Host.Start();
-            host.Execute("waitdays 3");
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");
             host.Execute("pick town_visitscam");

@@ -16,11 +16,10 @@ namespace Fourberie.Tests
 
         private static Settlement Town(string id) => Settlement.FindFirst(s => s.StringId == id);
 
-        // The relation the job asks of Rufio, its cooldown from the campaign's start, then the crime menu.
-        private static void OpenVeteraCrimeMenu(Host host, int relation, int days)
+        // The relation the job asks of Rufio, then the crime menu.
+        private static void OpenVeteraCrimeMenu(Host host, int relation)
         {
             ChangeRelationAction.ApplyPlayerRelation(Find("gl_vetera_rufio"), relation);
-            host.Execute("waitdays " + days);
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");
         }
@@ -38,7 +37,7 @@ namespace Fourberie.Tests
         {
             Host host = Host.Start();
             ItemObject weapon = Hero.MainHero.BattleEquipment.GetEquipmentFromSlot(EquipmentIndex.Weapon0).Item;
-            OpenVeteraCrimeMenu(host, 14, 12);
+            OpenVeteraCrimeMenu(host, 14);
             Assert.Contains("has a friend in Ostrel", host.Execute("pick town_visitrob"));
             host.Execute("answer yes");
             host.Execute("enter town_ostrel");
@@ -65,7 +64,7 @@ namespace Fourberie.Tests
         public void GrandHeistAmbushIsFoughtInTheTownCentreAndPaysTheEstimatedGain()
         {
             Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 22, 18);
+            OpenVeteraCrimeMenu(host, 22);
             Assert.Contains("estimated a possible gain of 15000 denars", host.Execute("pick town_visitcarambush"));
             host.Execute("answer yes");
             host.Execute("answer no");
@@ -89,7 +88,7 @@ namespace Fourberie.Tests
         public void InsuranceScamCaravanIsRaidedOnTheRoadAndTheBanditsCutDown()
         {
             Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 18, 14);
+            OpenVeteraCrimeMenu(host, 18);
             host.Execute("pick town_visitinsu");
             host.Execute("answer yes");
             host.Execute("answer yes");
@@ -113,7 +112,7 @@ namespace Fourberie.Tests
         public void GangTrialDuelWonAtNightLetsThePlayerTakeOverTheTown()
         {
             Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 40, 10);
+            OpenVeteraCrimeMenu(host, 40);
             Assert.Contains("has accepted the duel", host.Execute("pick town_visitdomi"));
             host.Execute("answer yes");
             Assert.Contains("[town_domiattack]", host.Execute("wait 1"));
@@ -181,7 +180,7 @@ namespace Fourberie.Tests
         public void ExtortingAVillageNotableByTalkEndsTheJob()
         {
             Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 10, 12);
+            OpenVeteraCrimeMenu(host, 10);
             Assert.Contains("nearby village of Pratum", host.Execute("pick town_visitexto"));
             host.Execute("answer yes");
             host.Execute("leave");
@@ -205,7 +204,6 @@ namespace Fourberie.Tests
             ChangeRelationAction.ApplyPlayerRelation(Find("gl_ostrel_grimald"), 10);
             ChangeRelationAction.ApplyPlayerRelation(Find("gl_ostrel_hugues"), 10);
             ChangeRelationAction.ApplyPlayerRelation(Find("headman_hallow_audric"), -10);
-            host.Execute("waitdays 12");
             host.Execute("enter town_ostrel");
             host.Execute("pick town_visitfourberie");
             host.Execute("pick town_visitexto");

@@ -19,12 +19,11 @@ namespace Fourberie.Tests
             return Mission.Current.Agents.Count(a => ((CharacterObject)a.Character).Occupation == Occupation.Guard);
         }
 
-        // Two days in, Rufio gives the messenger job of the given kind.
+        // Rufio gives the messenger job of the given kind.
         private static Host TakeTheMessengerJob(int kind)
         {
             Host host = Host.Start();
             host.Execute("enter town_vetera");
-            host.Execute("wait 48");
             // The job's kind is a random roll, drawn only when none is pending.
             FourberieBehavior._crimeValue[105] = kind;
             foreach (string command in new[] { "pick town_pit", "pick pit_career", "say gang_player_pick1", "say gang_player_pick9", "say gang_player_pick6" })

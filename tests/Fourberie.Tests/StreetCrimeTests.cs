@@ -15,7 +15,6 @@ namespace Fourberie.Tests
             Host host = Host.Start();
             Settlement vetera = Settlement.Find("town_vetera");
             host.Execute("enter town_vetera");
-            host.Execute("wait 24");
             host.Execute("walk center");
             Agent townsman = Mission.Current.Agents.First(a => a.Character.StringId == "townsman_empire");
             int gold = Hero.MainHero.Gold;

@@ -21,7 +21,6 @@ namespace Fourberie.Tests
         public void CrimeMenuShowsItsOptionsWithEnabledStateAndTooltips()
         {
             Host host = Host.Start();
-            host.Execute("waitdays 2");
             host.Execute("enter town_vetera");
 
             string menu = host.Execute("pick town_visitfourberie");
@@ -81,12 +80,12 @@ namespace Fourberie.Tests
         {
             Host host = Host.Start();
             MBRandom.SetSeed(7);
-            host.Execute("waitdays 2");
             host.Execute("enter town_vetera");
             host.Execute("pick town_visitfourberie");
             host.Execute("pick town_visitscam");
             int gold = Hero.MainHero.Gold;
             float security = Town("town_vetera").Town.Security;
+            double start = CampaignTime.Now.ToHours;
             int gain = 13 + 52 + Hero.MainHero.GetSkillValue(DefaultSkills.Roguery) / 5 + Hero.MainHero.GetSkillValue(DefaultSkills.Charm) / 5;
 
             string result = host.Execute("wait 3");
@@ -100,7 +99,7 @@ namespace Fourberie.Tests
                 Assert.Contains("[town_scamfailed]", result);
                 Assert.Equal(3f, Town("town_vetera").MapFaction.MainHeroCrimeRating);
             }
-            Assert.Equal(51.0, FourberieBehavior._townScamTiming["town_vetera"].ToHours);
+            Assert.Equal(start + 3, FourberieBehavior._townScamTiming["town_vetera"].ToHours);
             Assert.Contains("Scam  [town_visitscam] (disabled) - You must wait 2.0 day(s).", host.Execute("pick town_fb_back"));
 
             host.Execute("pick town_fourberie_back");

@@ -43,12 +43,16 @@ namespace TaleWorlds.CampaignSystem
 
         public static Campaign Current { get; private set; }
 
-        // Hours since the start of the campaign, as the host's clock reads them.
+        // Hours since time zero, as the host's clock reads them.
         public static float CurrentTime => (float)CampaignTime.Now.ToHours;
+
+        // A new campaign starts this many years after time zero, so that a time never stored
+        // (time zero) is long past; whole years keep time zero's weekday, season and hour of day.
+        public const int StartYear = 10;
 
         public CampaignGameMode GameMode { get; }
 
-        internal double HoursNow { get; set; }
+        internal double HoursNow { get; set; } = StartYear * CampaignTime.SeasonsInYear * CampaignTime.DaysInSeason * CampaignTime.HoursInDay;
 
         public GameModels Models { get; }
 
