@@ -42,9 +42,11 @@ namespace Fourberie.Tests
 
             Assert.Contains("A fatal encounter", host.Execute("enter town_vetera"));
             host.Execute("answer yes");
+            Agent assassin = Mission.Current.Agents.Single(a => a.Character.StringId == "fb_assassin_tier_1");
             Assert.Contains("Looks like some influential people want you dead, Marco Corvo!", host.Execute("tick"));
+            // He walked up to the player to speak.
+            Assert.True(assassin.Position.Distance(Agent.Main.Position) < 2f);
             host.Execute("say town_or_village_asswanted1");
-            Agent assassin = Mission.Current.Agents.First(a => a.Character.StringId == "fb_assassin_tier_1");
 
             Assert.Contains("Mission ended", host.Execute("kill " + assassin.Index));
             Assert.False(FourberieBehavior._crimeValue.ContainsKey(510));

@@ -6,19 +6,12 @@ using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
     public class EscapeTests
     {
-        private static void Run(Host host, params string[] commands)
-        {
-            foreach (string command in commands)
-            {
-                host.Execute(command);
-            }
-        }
-
         private static MobileParty Captor => MobileParty.All.First(p => p.StringId == "party_lord_vlandia_2");
 
         // At midnight the player gives up to the hostile lord's party and breaks free: the camp
@@ -70,7 +63,7 @@ namespace Fourberie.Tests
             // Knocked out robbing a townsman at night, the player is taken prisoner by the town.
             Host host = Host.Start();
             Run(host, "enter town_vetera", "walk center");
-            int townsman = Mission.Current.Agents.First(a => a.Character.StringId == "townsman_empire").Index;
+            int townsman = AgentOf("townsman_empire");
             Run(host, "talk " + townsman, "say town_or_village_robplay1", "say town_or_village_robplay2", "hit 0 200 " + townsman, "tick 1 3", "pick continue");
             Assert.Equal(Settlement.Find("town_vetera").Party, PlayerCaptivity.CaptorParty);
 

@@ -5,16 +5,13 @@ using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.MountAndBlade;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
     public class GangTests
     {
-        private static Hero Find(string id) => Hero.AllAliveHeroes.First(h => h.StringId == id);
-
-        private static Settlement Vetera => Settlement.FindFirst(s => s.StringId == "town_vetera");
-
-        private static int AgentOf(string characterId) => Mission.Current.Agents.First(a => a.Character.StringId == characterId).Index;
+        private static Settlement Vetera => Settlement.Find("town_vetera");
 
         private static int GangsterOf(string ownerId) => Mission.Current.Agents.First(a => a.GetComponent<CampaignAgentComponent>()?.AgentNavigator?.MemberOfAlley?.Owner?.StringId == ownerId).Index;
 
@@ -91,16 +88,18 @@ namespace Fourberie.Tests
             Assert.False(FourberieBehavior._stringHeroDico.ContainsKey("jobGrabRun"));
         }
 
+        // Rufio asks the player to clear the alley of his rival Nerva.
+        private static Host TakeRelentlessPressure()
+        {
+            Host host = Host.Start();
+            Run(host, "enter town_vetera", "pick town_visitfourberie", "pick town_visitrivarly", "say gang_player_rival1", "say gang_player_rival2", "say gang_player_rival3");
+            return host;
+        }
+
         [Fact]
         public void RelentlessPressureIsPaidWhenARivalsAlleyIsCleared()
         {
-            Host host = Host.Start();
-            host.Execute("enter town_vetera");
-            host.Execute("pick town_visitfourberie");
-            host.Execute("pick town_visitrivarly");
-            host.Execute("say gang_player_rival1");
-            host.Execute("say gang_player_rival2");
-            host.Execute("say gang_player_rival3");
+            Host host = TakeRelentlessPressure();
             Assert.Contains("(disabled) - Go into town and clear the alley(s) owned by the rival(s) of Rufio.", host.Execute("menu"));
 
             host.Execute("pick town_fourberie_back");
@@ -120,13 +119,7 @@ namespace Fourberie.Tests
         [Fact]
         public void TakingOverTheClearedAlleyBetraysTheGangLeaderWhoAskedForIt()
         {
-            Host host = Host.Start();
-            host.Execute("enter town_vetera");
-            host.Execute("pick town_visitfourberie");
-            host.Execute("pick town_visitrivarly");
-            host.Execute("say gang_player_rival1");
-            host.Execute("say gang_player_rival2");
-            host.Execute("say gang_player_rival3");
+            Host host = TakeRelentlessPressure();
             host.Execute("pick town_fourberie_back");
             host.Execute("walk center");
             host.Execute("talk " + GangsterOf("gl_vetera_nerva"));

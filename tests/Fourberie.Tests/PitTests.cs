@@ -4,19 +4,12 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.MountAndBlade;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
     public class PitTests
     {
-        private static void Run(Host host, params string[] commands)
-        {
-            foreach (string command in commands)
-            {
-                host.Execute(command);
-            }
-        }
-
         private static Agent AgentOf(string characterPrefix)
         {
             return Mission.Current.Agents.First(a => a.Character.StringId.StartsWith(characterPrefix));

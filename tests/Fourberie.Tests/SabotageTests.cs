@@ -12,7 +12,7 @@ namespace Fourberie.Tests
 {
     public class SabotageTests
     {
-        private static Settlement Ostrel => Settlement.FindFirst(s => s.StringId == "town_ostrel");
+        private static Settlement Ostrel => Settlement.Find("town_ostrel");
 
         private static int Saboteurs => FourberieBehavior._agentsParty.MemberRoster.GetTroopCount(MBObjectManager.Instance.GetObject<CharacterObject>("fb_saboteur_tier_1"));
 
@@ -79,8 +79,8 @@ namespace Fourberie.Tests
             Assert.Contains("(No menu: you are on the map.)", host.Execute("pick 4"));
             MobileParty raiders = MobileParty.All.Last();
             Assert.Equal("forest_bandits", raiders.ActualClan.StringId);
-            Assert.Equal(Settlement.FindFirst(s => s.StringId == "village_hallow"), raiders.TargetSettlement);
-            Assert.Equal(10f, Settlement.FindFirst(s => s.StringId == "village_hallow").Militia);
+            Assert.Equal(Settlement.Find("village_hallow"), raiders.TargetSettlement);
+            Assert.Equal(10f, Settlement.Find("village_hallow").Militia);
             Assert.Equal(150, FourberieBehavior._supportedBandits["forest_bandits"]);
         }
     }

@@ -7,22 +7,19 @@ using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
     public class SafeHouseTests
     {
-        private static int AgentOf(string characterId) => Mission.Current.Agents.First(a => a.Character.StringId == characterId).Index;
-
         // The looters like the player enough (25) to let him build in their hideout.
         private static Host BuildSafeHouse(params string[] before)
         {
             Host host = Host.Start();
             FourbBanditBehavior.BanditsDiploLogic("looters", "Looters", 3000, false, 25, true, false);
-            foreach (string command in before.Concat(new[] { "enter hideout_looters", "pick safe_fourberie", "say safe_player_FRec1", "say safe_player_FRec2" }))
-            {
-                host.Execute(command);
-            }
+            Run(host, before);
+            Run(host, "enter hideout_looters", "pick safe_fourberie", "say safe_player_FRec1", "say safe_player_FRec2");
             return host;
         }
 

@@ -7,15 +7,12 @@ using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
     public class SchemeMenuTests
     {
-        private static Hero Find(string id) => Hero.AllAliveHeroes.First(h => h.StringId == id);
-
-        private static Settlement Town(string id) => Settlement.FindFirst(s => s.StringId == id);
-
         // The relation the job asks of Rufio, then the crime menu.
         private static void OpenVeteraCrimeMenu(Host host, int relation)
         {
@@ -55,7 +52,7 @@ namespace Fourberie.Tests
             int gold = Hero.MainHero.Gold;
             host.Execute("pick 1");
             host.Execute("answer no");
-            Assert.Equal(gold + 4100 + (int)Town("town_ostrel").Town.Prosperity / 10, Hero.MainHero.Gold);
+            Assert.Equal(gold + 4100 + (int)Settlement.Find("town_ostrel").Town.Prosperity / 10, Hero.MainHero.Gold);
             Assert.Null(FourberieBehavior._robcastle);
             Assert.Same(weapon, Hero.MainHero.BattleEquipment.GetEquipmentFromSlot(EquipmentIndex.Weapon0).Item);
         }
@@ -76,7 +73,7 @@ namespace Fourberie.Tests
             KillEnemies(host);
             Assert.Contains("[town_carambushsuccess]", host.Execute("leavemission"));
             Assert.Equal(24, MobileParty.MainParty.MemberRoster.TotalManCount);
-            Town vetera = Town("town_vetera").Town;
+            Town vetera = Settlement.Find("town_vetera").Town;
             int gain = System.Math.Max(1000 + (int)vetera.Prosperity, 16000 - (int)vetera.Security * 7);
             int gold = Hero.MainHero.Gold;
             host.Execute("pick 1");
@@ -146,7 +143,7 @@ namespace Fourberie.Tests
             Assert.Contains("Mission started: empire_town_center at center", host.Execute("answer yes"));
             KillEnemies(host);
             Assert.Contains("A tough fight", host.Execute("leavemission"));
-            Assert.Equal(0f, Town("town_vetera").Town.Loyalty);
+            Assert.Equal(0f, Settlement.Find("town_vetera").Town.Loyalty);
             Assert.Equal(50000 - 44200 + 21 * 217, Hero.MainHero.Gold);
             Assert.Equal("town_TimeToLeave", Campaign.Current.CurrentMenuContext.GameMenu.StringId);
         }

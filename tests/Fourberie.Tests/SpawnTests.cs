@@ -4,6 +4,7 @@ using SandBox.Missions.AgentBehaviors;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.MountAndBlade;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
@@ -26,27 +27,8 @@ namespace Fourberie.Tests
             host.Execute("enter town_vetera");
             // The job's kind is a random roll, drawn only when none is pending.
             FourberieBehavior._crimeValue[105] = kind;
-            foreach (string command in new[] { "pick town_pit", "pick pit_career", "say gang_player_pick1", "say gang_player_pick9", "say gang_player_pick6" })
-            {
-                host.Execute(command);
-            }
+            Run(host, "pick town_pit", "pick pit_career", "say gang_player_pick1", "say gang_player_pick9", "say gang_player_pick6");
             return host;
-        }
-
-        [Fact]
-        public void TheAssassinHuntingThePlayerWaitsInTheTownCentre()
-        {
-            Host host = Host.Start();
-            // A grudging clan's murder scheme has landed (a weekly random roll).
-            FourberieBehavior._crimeValue[510] = 0;
-            Assert.Contains("A fatal encounter", host.Execute("enter town_vetera"));
-
-            host.Execute("answer yes");
-            Assert.Equal(1, Count("fb_assassin_tier_1"));
-            string talk = host.Execute("tick");
-
-            Assert.Contains("Assassin: \"Looks like some influential people want you dead", talk);
-            Assert.True(Mission.Current.Agents.First(a => a.Character.StringId == "fb_assassin_tier_1").Position.Distance(Agent.Main.Position) < 2f);
         }
 
         [Fact]
@@ -56,7 +38,7 @@ namespace Fourberie.Tests
             host.Execute("walk tavern");
 
             Assert.Equal(1, Count("fb_gangleader_bodyguard_empire"));
-            Assert.Contains("Your boss was right", host.Execute("talk " + Mission.Current.Agents.First(a => a.Character.StringId == "fb_gangleader_bodyguard_empire").Index));
+            Assert.Contains("Your boss was right", host.Execute("talk " + AgentOf("fb_gangleader_bodyguard_empire")));
         }
 
         [Fact]
@@ -66,7 +48,7 @@ namespace Fourberie.Tests
             host.Execute("walk center");
 
             Assert.Equal(1, Count("horse_trader_empire"));
-            Assert.Contains("It looks like you messed with the wrong person", host.Execute("talk " + Mission.Current.Agents.First(a => a.Character.StringId == "horse_trader_empire").Index));
+            Assert.Contains("It looks like you messed with the wrong person", host.Execute("talk " + AgentOf("horse_trader_empire")));
         }
 
         [Fact]

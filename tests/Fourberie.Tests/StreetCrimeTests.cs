@@ -4,6 +4,7 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.MountAndBlade;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
@@ -32,7 +33,7 @@ namespace Fourberie.Tests
             Assert.Equal(1f, vetera.MapFaction.MainHeroCrimeRating);
             Assert.False(FourberieBehavior._crimeValue.ContainsKey(100));
             host.Execute("walk center");
-            Assert.Contains("You must wait 24.0 hour(s)", host.Execute("talk " + Mission.Current.Agents.First(a => a.Character.StringId == "townsman_empire").Index));
+            Assert.Contains("You must wait 24.0 hour(s)", host.Execute("talk " + AgentOf("townsman_empire")));
         }
     }
 }

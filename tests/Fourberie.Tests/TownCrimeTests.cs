@@ -8,15 +8,12 @@ using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
     public class TownCrimeTests
     {
-        private static Hero Find(string id) => Hero.AllAliveHeroes.First(h => h.StringId == id);
-
-        private static Settlement Town(string id) => Settlement.FindFirst(s => s.StringId == id);
-
         [Fact]
         public void CrimeMenuShowsItsOptionsWithEnabledStateAndTooltips()
         {
@@ -84,7 +81,7 @@ namespace Fourberie.Tests
             host.Execute("pick town_visitfourberie");
             host.Execute("pick town_visitscam");
             int gold = Hero.MainHero.Gold;
-            float security = Town("town_vetera").Town.Security;
+            float security = Settlement.Find("town_vetera").Town.Security;
             double start = CampaignTime.Now.ToHours;
             int gain = 13 + 52 + Hero.MainHero.GetSkillValue(DefaultSkills.Roguery) / 5 + Hero.MainHero.GetSkillValue(DefaultSkills.Charm) / 5;
 
@@ -92,12 +89,12 @@ namespace Fourberie.Tests
             if (result.Contains("[town_scamsuccess]"))
             {
                 Assert.Equal(gold + gain, Hero.MainHero.Gold);
-                Assert.Equal(security - 1f, Town("town_vetera").Town.Security);
+                Assert.Equal(security - 1f, Settlement.Find("town_vetera").Town.Security);
             }
             else
             {
                 Assert.Contains("[town_scamfailed]", result);
-                Assert.Equal(3f, Town("town_vetera").MapFaction.MainHeroCrimeRating);
+                Assert.Equal(3f, Settlement.Find("town_vetera").MapFaction.MainHeroCrimeRating);
             }
             Assert.Equal(start + 3, FourberieBehavior._townScamTiming["town_vetera"].ToHours);
             Assert.Contains("Scam  [town_visitscam] (disabled) - You must wait 2.0 day(s).", host.Execute("pick town_fb_back"));

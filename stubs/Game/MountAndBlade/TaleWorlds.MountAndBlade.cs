@@ -164,18 +164,9 @@ namespace TaleWorlds.MountAndBlade
         {
             Current = this;
             IsStarted = true;
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnBehaviorInitialize();
-            }
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnMissionScreenInitializeInternal();
-            }
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.AfterStart();
-            }
+            ForEachBehavior(behavior => behavior.OnBehaviorInitialize());
+            ForEachBehavior(behavior => behavior.OnMissionScreenInitializeInternal());
+            ForEachBehavior(behavior => behavior.AfterStart());
         }
 
         public void Tick(float dt)
@@ -189,14 +180,8 @@ namespace TaleWorlds.MountAndBlade
                     Scene.LastFinalRenderCameraPosition = MainAgent.Position;
                     Scene.LastFinalRenderCameraFrame = new MatrixFrame(new Mat3(Mat3.Identity.s, Mat3.Identity.f, -MainAgent.LookDirection), MainAgent.Position);
                 }
-                foreach (MissionBehavior behavior in _behaviors.ToList())
-                {
-                    behavior.OnMissionTick(dt);
-                }
-                foreach (MissionBehavior behavior in _behaviors.ToList())
-                {
-                    behavior.OnMissionScreenTickInternal(dt);
-                }
+                ForEachBehavior(behavior => behavior.OnMissionTick(dt));
+                ForEachBehavior(behavior => behavior.OnMissionScreenTickInternal(dt));
             });
         }
 
@@ -204,10 +189,7 @@ namespace TaleWorlds.MountAndBlade
         {
             MissionMode oldMode = Mode;
             Mode = newMode;
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnMissionModeChange(oldMode, atStart);
-            }
+            ForEachBehavior(behavior => behavior.OnMissionModeChange(oldMode, atStart));
         }
 
         // The agent carries the given equipment, or the character's first battle equipment.
@@ -260,10 +242,7 @@ namespace TaleWorlds.MountAndBlade
                 blow.IsKnockedDown = DamageModel.DecideAgentKnockedDownByBlow(attacker, victim, in collisionData, weapon.CurrentUsageItem, in blow);
             }
             victim.Health = Math.Max(0f, victim.Health - blow.InflictedDamage);
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnAgentHit(victim, attacker, in weapon, in blow, in collisionData);
-            }
+            ForEachBehavior(behavior => behavior.OnAgentHit(victim, attacker, in weapon, in blow, in collisionData));
             if (victim.Health <= 0f && victim.IsActive())
             {
                 bool survives = SurvivesFall != null && SurvivesFall(victim, blow);
@@ -283,14 +262,8 @@ namespace TaleWorlds.MountAndBlade
                     attacker.KillCount++;
                 }
                 KillingBlow killingBlow = default(KillingBlow);
-                foreach (MissionBehavior behavior in _behaviors.ToList())
-                {
-                    behavior.OnEarlyAgentRemoved(victim, attacker, state, killingBlow);
-                }
-                foreach (MissionBehavior behavior in _behaviors.ToList())
-                {
-                    behavior.OnAgentRemoved(victim, attacker, state, killingBlow);
-                }
+                ForEachBehavior(behavior => behavior.OnEarlyAgentRemoved(victim, attacker, state, killingBlow));
+                ForEachBehavior(behavior => behavior.OnAgentRemoved(victim, attacker, state, killingBlow));
             });
         }
 
@@ -308,10 +281,7 @@ namespace TaleWorlds.MountAndBlade
 
         internal void OnAgentTeamChanged(Team prevTeam, Team newTeam, Agent agent)
         {
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnAgentTeamChanged(prevTeam, newTeam, agent);
-            }
+            ForEachBehavior(behavior => behavior.OnAgentTeamChanged(prevTeam, newTeam, agent));
         }
 
         public void ClearCorpses(bool isMissionReset)
@@ -333,6 +303,15 @@ namespace TaleWorlds.MountAndBlade
                 }
             }
             return true;
+        }
+
+        // Calls every behaviour, over a copy: a behaviour may add or remove behaviours meanwhile.
+        private void ForEachBehavior(Action<MissionBehavior> call)
+        {
+            foreach (MissionBehavior behavior in _behaviors.ToList())
+            {
+                call(behavior);
+            }
         }
 
         // As in the game, a mission asked to end during one of its frames (a tick, an agent
@@ -366,18 +345,9 @@ namespace TaleWorlds.MountAndBlade
                 return;
             }
             MissionEnded = true;
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnEndMissionInternal();
-            }
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnMissionScreenFinalizeInternal();
-            }
-            foreach (MissionBehavior behavior in _behaviors.ToList())
-            {
-                behavior.OnRemoveBehavior();
-            }
+            ForEachBehavior(behavior => behavior.OnEndMissionInternal());
+            ForEachBehavior(behavior => behavior.OnMissionScreenFinalizeInternal());
+            ForEachBehavior(behavior => behavior.OnRemoveBehavior());
             if (Screen != null && ScreenManager.TopScreen == Screen)
             {
                 ScreenManager.PopScreen();

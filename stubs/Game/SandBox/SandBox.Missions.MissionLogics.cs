@@ -153,13 +153,7 @@ namespace SandBox.Missions.MissionLogics
             Vec3 position = string.IsNullOrEmpty(spawnTag) ? Vec3.Zero : isMainAgent ? Mission.Scene.FindEntityWithTag(spawnTag).GlobalPosition : TakeSpawnPoint(spawnTag);
             Agent agent = Mission.SpawnAgent(character, team, position, isMainAgent, equipment);
             agent.ActionSet = new MBActionSet(actionSetCode);
-            Hero hero = (character as CharacterObject)?.HeroObject;
-            if (hero != null)
-            {
-                agent.BaseHealthLimit = hero.MaxHitPoints;
-                agent.HealthLimit = hero.MaxHitPoints;
-                agent.Health = hero.HitPoints;
-            }
+            TroopAgents.SetHeroHealth(agent, (character as CharacterObject)?.HeroObject);
             return agent;
         }
 

@@ -240,6 +240,34 @@ namespace SandBox
         }
     }
 
+    // What the missions' spawns and fights do alike with a troop's agent.
+    internal static class TroopAgents
+    {
+        // A hero's agent has the hero's hit points.
+        internal static void SetHeroHealth(Agent agent, Hero hero)
+        {
+            if (hero != null)
+            {
+                agent.BaseHealthLimit = hero.MaxHitPoints;
+                agent.HealthLimit = hero.MaxHitPoints;
+                agent.Health = hero.HitPoints;
+            }
+        }
+
+        // A troop that falls is taken off its roster, or marked wounded when it is a hero or knocked out.
+        internal static void TakeFallen(TroopRoster roster, CharacterObject character, AgentState agentState)
+        {
+            if (agentState == AgentState.Killed && !character.IsHero)
+            {
+                roster.AddToCounts(character, -1);
+            }
+            else
+            {
+                roster.AddToCounts(character, 0, false, 1);
+            }
+        }
+    }
+
     // An alley fight: each side's troops spawn against the other (the player is already there),
     // and a troop that falls is taken off its roster, or marked wounded when it is a hero or
     // knocked out. The fight ends when the player falls.
@@ -272,12 +300,7 @@ namespace SandBox
                 for (int i = 0; i < element.Number - element.WoundedNumber; i++)
                 {
                     Agent agent = mission.SpawnAgent(element.Character, team, Vec3.Zero, false, hero?.BattleEquipment);
-                    if (hero != null)
-                    {
-                        agent.BaseHealthLimit = hero.MaxHitPoints;
-                        agent.HealthLimit = hero.MaxHitPoints;
-                        agent.Health = hero.HitPoints;
-                    }
+                    TroopAgents.SetHeroHealth(agent, hero);
                     _rosters[agent] = roster;
                 }
             }
@@ -290,14 +313,7 @@ namespace SandBox
                 return;
             }
             CharacterObject character = (CharacterObject)affectedAgent.Character;
-            if (agentState == AgentState.Killed && !character.IsHero)
-            {
-                roster.AddToCounts(character, -1);
-            }
-            else
-            {
-                roster.AddToCounts(character, 0, false, 1);
-            }
+            TroopAgents.TakeFallen(roster, character, agentState);
             if (character.IsPlayerCharacter)
             {
                 Mission.EndMission();
@@ -357,12 +373,7 @@ namespace SandBox
                 {
                     Agent agent = mission.SpawnAgent(element.Character, team, Vec3.Zero, false, equipment);
                     agent.AddComponent(new CampaignAgentComponent(agent));
-                    if (hero != null)
-                    {
-                        agent.BaseHealthLimit = hero.MaxHitPoints;
-                        agent.HealthLimit = hero.MaxHitPoints;
-                        agent.Health = hero.HitPoints;
-                    }
+                    TroopAgents.SetHeroHealth(agent, hero);
                     _parties[agent] = party;
                     _sides[agent] = side;
                 }
@@ -375,15 +386,7 @@ namespace SandBox
             {
                 return;
             }
-            CharacterObject character = (CharacterObject)affectedAgent.Character;
-            if (agentState == AgentState.Killed && !character.IsHero)
-            {
-                party.MemberRoster.AddToCounts(character, -1);
-            }
-            else
-            {
-                party.MemberRoster.AddToCounts(character, 0, false, 1);
-            }
+            TroopAgents.TakeFallen(party.MemberRoster, (CharacterObject)affectedAgent.Character, agentState);
         }
 
         public override void OnEndMissionInternal()
