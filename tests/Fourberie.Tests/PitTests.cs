@@ -10,7 +10,7 @@ namespace Fourberie.Tests
 {
     public class PitTests
     {
-        private static Agent AgentOf(string characterPrefix)
+        private static Agent AgentStartingWith(string characterPrefix)
         {
             return Mission.Current.Agents.First(a => a.Character.StringId.StartsWith(characterPrefix));
         }
@@ -21,7 +21,7 @@ namespace Fourberie.Tests
         {
             Host host = Host.Start();
             Run(host, "enter town_vetera", "wait 24", "pick town_pit", "pick pit_career", "say pitstart_player_FRec1", "say pitstart_player_FRec2", "walk tavern");
-            Run(host, "talk " + AgentOf("townsman_").Index, "say town_or_village_fistplay1", "say town_or_village_fistplay3", "kill " + AgentOf("townsman_").Index);
+            Run(host, "talk " + AgentStartingWith("townsman_").Index, "say town_or_village_fistplay1", "say town_or_village_fistplay3", "kill " + AgentStartingWith("townsman_").Index);
             return host;
         }
 
@@ -31,7 +31,7 @@ namespace Fourberie.Tests
             Host host = JoinRufiosStable();
             Assert.Equal("gl_vetera_rufio", FourberieBehavior._stringHeroDico["pitProtector"].StringId);
             Run(host, "wait 46", "pick town_pit", "pick pit_fight", "select 2", "tick", "answer yes", "tick");
-            Agent opponent = AgentOf("fb_fighter1_");
+            Agent opponent = AgentStartingWith("fb_fighter1_");
             int gold = Hero.MainHero.Gold;
             int fame = FourberieBehavior._crimeValue[950];
 
@@ -51,7 +51,7 @@ namespace Fourberie.Tests
         {
             Host host = JoinRufiosStable();
             Run(host, "pick town_pit", "pick pit_training", "select 1", "tick", "answer yes");
-            Agent opponent = AgentOf("fb_fighter1_empire");
+            Agent opponent = AgentStartingWith("fb_fighter1_empire");
             int gold = Hero.MainHero.Gold;
 
             Run(host, "kill " + opponent.Index, "mkeys Tab", "tick 1 2", "answer yes");
@@ -67,8 +67,8 @@ namespace Fourberie.Tests
         {
             Host host = Host.Start();
             Run(host, "enter town_vetera", "wait 70", "pick town_pit", "pick pit_visit", "tick");
-            Agent brawler = AgentOf("fb_fighter2_");
-            Agent veteran = AgentOf("fb_fighter3_");
+            Agent brawler = AgentStartingWith("fb_fighter2_");
+            Agent veteran = AgentStartingWith("fb_fighter3_");
 
             Assert.True(brawler.IsEnemyOf(veteran));
             Assert.Equal(Agent.WatchState.Alarmed, veteran.CurrentWatchState);
