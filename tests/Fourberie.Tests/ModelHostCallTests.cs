@@ -17,34 +17,23 @@ namespace Fourberie.Tests
     public class ModelHostCallTests
     {
         [Fact]
-        public void ADayLowersTheLoyaltyOfATownNearAStrongBanditHideout()
+        public void ADayLowersTheLoyaltyAndSecurityOfATownNearAStrongBanditHideout()
         {
             Host host = Host.Start();
             FourberieBehavior._supportedBandits["looters"] = 1500;
             Town vetera = Settlement.Find("town_vetera").Town;
             float loyalty = vetera.Loyalty;
-            float wrapped = new DefaultSettlementLoyaltyModel().CalculateLoyaltyChange(vetera).ResultNumber;
+            float security = vetera.Security;
+            float wrappedLoyalty = new DefaultSettlementLoyaltyModel().CalculateLoyaltyChange(vetera).ResultNumber;
+            float wrappedSecurity = new DefaultSettlementSecurityModel().CalculateSecurityChange(vetera).ResultNumber;
 
             host.Execute("waitdays 1");
 
             // The spotted Looters' Den is 42 away. Its roaming party's 7 looters cost 2 strength in
-            // the day's party tick, so 1498 bandits take 1498 / 3000 a day.
-            Assert.Equal(loyalty + wrapped - 1498 / 3000f, vetera.Loyalty, 4);
+            // the day's party tick, so 1498 bandits take 1498 / 3000 a day from each.
+            Assert.Equal(loyalty + wrappedLoyalty - 1498 / 3000f, vetera.Loyalty, 4);
             Assert.Contains(("(F) Bandits Strength", -1498 / 3000f), Campaign.Current.Models.SettlementLoyaltyModel.CalculateLoyaltyChange(vetera, true).GetLines());
-        }
-
-        [Fact]
-        public void ADayLowersTheSecurityOfATownNearAStrongBanditHideout()
-        {
-            Host host = Host.Start();
-            FourberieBehavior._supportedBandits["looters"] = 1500;
-            Town vetera = Settlement.Find("town_vetera").Town;
-            float security = vetera.Security;
-            float wrapped = new DefaultSettlementSecurityModel().CalculateSecurityChange(vetera).ResultNumber;
-
-            host.Execute("waitdays 1");
-
-            Assert.Equal(security + wrapped - 1498 / 3000f, vetera.Security, 4);
+            Assert.Equal(security + wrappedSecurity - 1498 / 3000f, vetera.Security, 4);
             Assert.Contains(("(F) Bandits Strength", -1498 / 3000f), Campaign.Current.Models.SettlementSecurityModel.CalculateSecurityChange(vetera, true).GetLines());
         }
 
