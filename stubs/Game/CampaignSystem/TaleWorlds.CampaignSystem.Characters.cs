@@ -112,8 +112,6 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsPrisoner => HeroState == CharacterStates.Prisoner;
 
-        public bool IsFugitive => HeroState == CharacterStates.Fugitive;
-
         public Hero Spouse { get; set; }
 
         public List<Hero> Children { get; } = new List<Hero>();
@@ -313,11 +311,6 @@ namespace TaleWorlds.CampaignSystem
     // Relations are kept on both heroes, the same value each way.
     public class CharacterRelationManager
     {
-        public static int GetHeroRelation(Hero hero1, Hero hero2)
-        {
-            return hero1.GetRelation(hero2);
-        }
-
         public static void SetHeroRelation(Hero hero1, Hero hero2, int value)
         {
             if (hero1 == null || hero2 == null || hero1 == hero2)

@@ -47,11 +47,6 @@ namespace TaleWorlds.CampaignSystem.Issues
             JournalEntries.Add(text);
         }
 
-        public void AddTrackedObject(object obj)
-        {
-            TrackedObjects.Add(obj);
-        }
-
         public void RemoveTrackedObject(object obj)
         {
             TrackedObjects.Remove(obj);

@@ -46,11 +46,6 @@ namespace TaleWorlds.Core
         {
             _states.Push(state);
         }
-
-        public void PopState()
-        {
-            _states.Pop();
-        }
     }
 
     public abstract class GameModel

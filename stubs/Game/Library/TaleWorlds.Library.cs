@@ -22,10 +22,6 @@ namespace TaleWorlds.Library
         {
         }
 
-        public virtual void OnFinalize()
-        {
-        }
-
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -198,22 +198,10 @@ namespace TaleWorlds.MountAndBlade
             return true;
         }
 
-        public ActionIndexCache GetCurrentAction(int channelNo)
-        {
-            return _actions[channelNo];
-        }
-
         public bool IsSitting()
         {
             ActionIndexCache action = _actions[0];
             return action != null && action.Name.Contains("sit");
-        }
-
-        public void UseGameObject(StandingPoint standingPoint)
-        {
-            StopUsingGameObject();
-            CurrentlyUsedGameObject = standingPoint;
-            standingPoint.UserAgent = this;
         }
 
         public void StopUsingGameObject(bool isSuccessful = true, StopUsingGameObjectFlags flags = StopUsingGameObjectFlags.AutoAttachAfterStoppingUsingGameObject)
@@ -343,8 +331,6 @@ namespace TaleWorlds.MountAndBlade
         public UsableMachine TargetUsableMachine { get; private set; }
 
         public Alley MemberOfAlley { get; set; }
-
-        public List<AgentBehaviorGroup> BehaviorGroups => _behaviorGroups;
 
         public T AddBehaviorGroup<T>() where T : AgentBehaviorGroup
         {

@@ -92,8 +92,6 @@ namespace TaleWorlds.MountAndBlade
 
         public BasicCharacterObject AttackerAgentCharacter => AttackerAgent?.Character;
 
-        public BasicCharacterObject VictimAgentCharacter => VictimAgent?.Character;
-
         public bool IsAttackerAgentHuman => AttackerAgent != null && AttackerAgent.IsHuman;
 
         public bool IsAttackerPlayer => AttackerAgent != null && AttackerAgent.IsMainAgent;

@@ -74,8 +74,6 @@ namespace TaleWorlds.MountAndBlade
         // Run once the mission has ended and left the screen (the campaign opens the next location).
         internal Action AfterEnd { get; set; }
 
-        public List<MissionBehavior> MissionBehaviors => _behaviors;
-
         public List<Agent> Agents => _agents;
 
         public List<Agent> AllAgents => _allAgents;

@@ -33,10 +33,6 @@ namespace SandBox.Missions.MissionLogics
 
         public bool IsThereActiveFight { get; private set; }
 
-        public IEnumerable<Agent> PlayerSideAgents => _playerSideAgents;
-
-        public IEnumerable<Agent> OpponentSideAgents => _opponentSideAgents;
-
         public void StartCustomFight(List<Agent> playerSideAgents, List<Agent> opponentSideAgents, bool dropWeapons, bool isItemUseDisabled, OnFightEndDelegate onFightEndDelegate)
         {
             _playerSideAgents.Clear();

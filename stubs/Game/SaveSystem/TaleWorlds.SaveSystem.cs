@@ -21,10 +21,6 @@ namespace TaleWorlds.SaveSystem
 
         public int SaveBaseId { get; }
 
-        public IReadOnlyDictionary<Type, int> ClassDefinitions => _classDefinitions;
-
-        public IReadOnlyList<Type> ContainerDefinitions => _containerDefinitions;
-
         public static void Load(SaveableTypeDefiner definer)
         {
             definer.DefineClassTypes();
