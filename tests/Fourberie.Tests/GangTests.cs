@@ -79,10 +79,12 @@ namespace Fourberie.Tests
             host.Execute("talk " + AgentOf("merchant_empire"));
             Assert.Contains("* You grabbed", host.Execute("say Ftrader_grab_player_3"));
             int gold = Hero.MainHero.Gold;
+            float security = Vetera.Town.Security;
             Agent farthest = Mission.Current.Agents.OrderBy(a => a.Position.Distance(Agent.Main.Position)).Last();
             host.Execute("approach " + farthest.Index);
 
-            Assert.Contains("Mission ended", host.Execute("tick"));
+            Assert.Contains("* What a run! You got", host.Execute("tick"));
+            Assert.Equal(security - 2, Vetera.Town.Security);
             Assert.InRange(Hero.MainHero.Gold - gold, 100, 299);
             Assert.Equal(2f, Find("gl_vetera_rufio").GetRelationWithPlayer());
             Assert.False(FourberieBehavior._stringHeroDico.ContainsKey("jobGrabRun"));

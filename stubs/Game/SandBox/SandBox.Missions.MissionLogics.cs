@@ -31,6 +31,8 @@ namespace SandBox.Missions.MissionLogics
 
         private OnFightEndDelegate _onFightEnd;
 
+        private bool _opponentsBeaten;
+
         public bool IsThereActiveFight { get; private set; }
 
         public void StartCustomFight(List<Agent> playerSideAgents, List<Agent> opponentSideAgents, bool dropWeapons, bool isItemUseDisabled, OnFightEndDelegate onFightEndDelegate)
@@ -40,6 +42,7 @@ namespace SandBox.Missions.MissionLogics
             _opponentSideAgents.Clear();
             _opponentSideAgents.AddRange(opponentSideAgents);
             _onFightEnd = onFightEndDelegate;
+            _opponentsBeaten = false;
             IsThereActiveFight = true;
             foreach (Agent agent in _playerSideAgents)
             {
@@ -53,7 +56,8 @@ namespace SandBox.Missions.MissionLogics
             Mission.SetMissionMode(MissionMode.Battle, false);
         }
 
-        // The player side wins when no opponent is left standing.
+        // The player side has won only when its last opponent fell during the fight; a fight
+        // ended otherwise (the player ran off, or fell) is not won.
         public void EndFight()
         {
             if (!IsThereActiveFight)
@@ -61,7 +65,7 @@ namespace SandBox.Missions.MissionLogics
                 return;
             }
             IsThereActiveFight = false;
-            bool isPlayerSideWon = !_opponentSideAgents.Any(a => a.IsActive()) && _playerSideAgents.Any(a => a.IsActive());
+            bool isPlayerSideWon = _opponentsBeaten && _playerSideAgents.Any(a => a.IsActive());
             Mission.SetMissionMode(MissionMode.StartUp, false);
             OnFightEndDelegate onFightEnd = _onFightEnd;
             _onFightEnd = null;
@@ -72,6 +76,7 @@ namespace SandBox.Missions.MissionLogics
         {
             if (IsThereActiveFight && (!_playerSideAgents.Any(a => a.IsActive()) || !_opponentSideAgents.Any(a => a.IsActive())))
             {
+                _opponentsBeaten = _opponentSideAgents.Contains(affectedAgent) && !_opponentSideAgents.Any(a => a.IsActive());
                 EndFight();
             }
         }
