@@ -57,11 +57,13 @@ namespace Fourberie.Tests
             Assert.Same(weapon, Hero.MainHero.BattleEquipment.GetEquipmentFromSlot(EquipmentIndex.Weapon0).Item);
         }
 
+        // Ostrel is at war with the player's kingdom: the player is let in at the gates.
         [Fact]
         public void GrandHeistAmbushIsFoughtInTheTownCentreAndPaysTheEstimatedGain()
         {
             Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 22);
+            ChangeRelationAction.ApplyPlayerRelation(Find("gl_ostrel_grimald"), 22);
+            Run(host, "enter town_ostrel", "pick town_visitsubfourb", "pick town_visitfourberie");
             Assert.Contains("estimated a possible gain of 15000 denars", host.Execute("pick town_visitcarambush"));
             host.Execute("answer yes");
             host.Execute("answer no");
@@ -73,12 +75,14 @@ namespace Fourberie.Tests
             KillEnemies(host);
             Assert.Contains("[town_carambushsuccess]", host.Execute("leavemission"));
             Assert.Equal(24, MobileParty.MainParty.MemberRoster.TotalManCount);
-            Town vetera = Settlement.Find("town_vetera").Town;
-            int gain = System.Math.Max(1000 + (int)vetera.Prosperity, 16000 - (int)vetera.Security * 7);
+            Town ostrel = Settlement.Find("town_ostrel").Town;
+            int gain = System.Math.Max(1000 + (int)ostrel.Prosperity, 16000 - (int)ostrel.Security * 7);
             int gold = Hero.MainHero.Gold;
             host.Execute("pick 1");
             Assert.Equal(gold + gain, Hero.MainHero.Gold);
-            Assert.Equal(29f, Find("gl_vetera_rufio").GetRelationWithPlayer());
+            Assert.Equal(29f, Find("gl_ostrel_grimald").GetRelationWithPlayer());
+            Assert.Contains("You leave Ostrel.", host.Execute("leave"));
+            Assert.False(FourberieBehavior._crimeValue.ContainsKey(110));
         }
 
         [Fact]

@@ -236,7 +236,21 @@ namespace TaleWorlds.CampaignSystem.Encounters
 
         public Settlement Settlement { get; }
 
-        public bool IsInsideOfASettlement { get; set; }
+        private bool _isInsideOfASettlement;
+
+        // A player let in at the gates is inside: the main party enters the settlement.
+        public bool IsInsideOfASettlement
+        {
+            get => _isInsideOfASettlement;
+            set
+            {
+                _isInsideOfASettlement = value;
+                if (value && MobileParty.MainParty != null && MobileParty.MainParty.CurrentSettlement != Settlement)
+                {
+                    EnterSettlementAction.ApplyForParty(MobileParty.MainParty, Settlement);
+                }
+            }
+        }
 
         public abstract IMission CreateAndOpenMissionController(Location nextLocation, Location previousLocation = null, CharacterObject talkToChar = null, string playerSpecialSpawnTag = null);
     }
