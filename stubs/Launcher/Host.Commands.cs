@@ -239,6 +239,8 @@ namespace Launcher
             {
                 return;
             }
+            // The map's tick ends an encounter that a conversation asked to leave.
+            PlayerEncounter.Update();
             bool opened = menus.OpenNextMenu();
             for (int i = 0; i < 3 && menus.EncounterMenuId != null; i++)
             {

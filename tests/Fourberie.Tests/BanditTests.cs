@@ -37,7 +37,7 @@ namespace Fourberie.Tests
             ChangeKingdomAction.ApplyByLeaveKingdom(Clan.PlayerClan);
             host.Execute("meet looters_2");
             host.Execute("say bandit_player_def");
-            host.Execute("say bandit_player_join");
+            Assert.Contains("(No menu: you are on the map.)", host.Execute("say bandit_player_join"));
             Assert.Equal(10, FourberieBehavior._stringIntDico["looters"]);
             Assert.Equal(100f, Kingdom.All.First(k => k.StringId == "kingdom_empire").MainHeroCrimeRating);
 
