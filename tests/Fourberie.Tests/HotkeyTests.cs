@@ -1,28 +1,43 @@
+using System.IO;
 using System.Linq;
 using Launcher;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.Core;
+using TaleWorlds.Library;
 using Xunit;
 
 namespace Fourberie.Tests
 {
     public class HotkeyTests
     {
+        // The player's own settings may name any key: here N opens the base menu.
         [Fact]
         public void BaseMenuHotkeyRefusesBelowTierTwoThenTogglesTheSchemeRoom()
         {
-            Host host = Host.Start();
-            Clan.PlayerClan.Tier = 1;
-            Assert.Contains("You must be a tier 2 clan or higher", host.Execute("keys LeftControl+B"));
-            host.Execute("answer yes");
-            Clan.PlayerClan.Tier = 2;
+            string shipped = Path.Combine(BasePath.Name, "Modules", "Fourberie", "FourberieConfig.xml");
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, File.ReadAllText(shipped).Replace("<BaseMenuButton>B<", "<BaseMenuButton>N<"));
+            Settings.Instance = SettingsLoader.LoadSettings(config);
+            try
+            {
+                Host host = Host.Start();
+                Clan.PlayerClan.Tier = 1;
+                Assert.Contains("You must be a tier 2 clan or higher", host.Execute("keys LeftControl+N"));
+                host.Execute("answer yes");
+                Clan.PlayerClan.Tier = 2;
 
-            Assert.Contains("Screen shows: SchemeRoom", host.Execute("keys LeftControl+B"));
-            Assert.Equal(2, FourberieBehavior._crimeValue[500]);
-            Assert.Contains("(No movie is shown.)", host.Execute("keys LeftControl+B"));
-            Assert.Null(FourberieBehavior.layer);
+                Assert.Contains("Screen shows: SchemeRoom", host.Execute("keys LeftControl+N"));
+                Assert.Equal(2, FourberieBehavior._crimeValue[500]);
+                Assert.Contains("(No movie is shown.)", host.Execute("keys LeftControl+N"));
+                Assert.Null(FourberieBehavior.layer);
+            }
+            finally
+            {
+                Settings.Instance = SettingsLoader.LoadSettings(shipped);
+                File.Delete(config);
+            }
         }
 
         [Fact]

@@ -4,20 +4,13 @@ using System.Collections.Generic;
 
 namespace TaleWorlds.InputSystem
 {
+    // The keyboard's keys.
     public enum InputKey
     {
-        B,
-        F,
-        H,
-        K,
-        L,
-        P,
-        T,
-        Tab,
-        LeftShift,
-        LeftControl,
-        RightControl,
-        LeftAlt
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        D0, D1, D2, D3, D4, D5, D6, D7, D8, D9,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        Escape, Enter, Space, BackSpace, Tab, CapsLock, Insert, Delete, Home, End, PageUp, PageDown, Up, Down, Left, Right, LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt, Minus, Equals, OpenBraces, CloseBraces, SemiColon, Apostrophe, Tilde, BackSlash, Comma, Period, Slash
     }
 
     // Keys pressed by a typed command: they are pressed and down for one tick, then released
