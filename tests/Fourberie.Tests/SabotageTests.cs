@@ -82,6 +82,11 @@ namespace Fourberie.Tests
             Assert.Equal(Settlement.Find("village_hallow"), raiders.TargetSettlement);
             Assert.Equal(10f, Settlement.Find("village_hallow").Militia);
             Assert.Equal(150, FourberieBehavior._supportedBandits["forest_bandits"]);
+
+            // Held back for two days, the raiders then beat the militia and loot the village.
+            host.Execute("wait 50");
+            Assert.Contains("It has been looted.", host.Execute("enter village_hallow"));
+            Assert.Contains("Send raiders  [castle_poiswater] (disabled) - This village has already been raided.", host.Execute("pick village_visitcamp"));
         }
     }
 }

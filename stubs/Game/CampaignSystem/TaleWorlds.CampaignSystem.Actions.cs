@@ -332,10 +332,9 @@ namespace TaleWorlds.CampaignSystem.Actions
             owner.Ai.SetMoveGoToSettlement(settlement);
         }
 
-        // No raid order on the map: the party is sent to the settlement.
         public static void GetActionForRaidingSettlement(MobileParty owner, Settlement settlement)
         {
-            owner.Ai.SetMoveGoToSettlement(settlement);
+            owner.Ai.SetMoveRaidSettlement(settlement);
         }
     }
 

@@ -468,7 +468,11 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             AddHostMenu("town_keep", "You are in the keep.", "town", false);
             AddHostMenu("castle", "You are in the castle.", null, true);
             AddHostMenu("castle_outside", "You are outside the castle gates.", null, true);
-            AddHostMenu("village", "You are in the village.", null, true);
+            AddHostMenu("village", "You are in the village.{VILLAGE_STATE}", null, true, args =>
+            {
+                Village.VillageStates state = Settlement.CurrentSettlement.Village.VillageState;
+                MBTextManager.SetTextVariable("VILLAGE_STATE", state == Village.VillageStates.Looted ? " It has been looted." : state == Village.VillageStates.BeingRaided ? " It is being raided." : "");
+            });
             AddHostMenu("village_hostile_action", "You consider taking hostile action against the village.", "village", false);
             AddHostMenu("village_looted", "The village has been looted.", null, true);
             AddHostMenu("raiding_village", "You are raiding the village.", null, true);
@@ -556,9 +560,9 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             }, args => SwitchToMenu(submenuId));
         }
 
-        private void AddHostMenu(string menuId, string text, string parentMenuId, bool leavesSettlement)
+        private void AddHostMenu(string menuId, string text, string parentMenuId, bool leavesSettlement, OnInitDelegate init = null)
         {
-            GameMenu menu = AddGameMenu(menuId, text, null);
+            GameMenu menu = AddGameMenu(menuId, text, init);
             menu.ClosingOption = new GameMenuOption("leave", new TextObject(parentMenuId == null ? "Leave" : "Back"), args =>
             {
                 args.optionLeaveType = GameMenuOption.LeaveType.Leave;

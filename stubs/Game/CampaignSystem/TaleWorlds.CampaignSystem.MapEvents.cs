@@ -147,11 +147,25 @@ namespace TaleWorlds.CampaignSystem.MapEvents
         }
 
         // A battle fought without the player: the side with more men standing wins (the defender
-        // on a tie), and the event ends.
+        // on a tie), and the event ends. Raiders fight the village's militia, men of its culture's
+        // militia troop, by strength: each man standing counts his tier squared (at least 1).
         public void SimulateBattle()
         {
-            SetWinner(AttackerSide.TroopCount > DefenderSide.TroopCount ? BattleSideEnum.Attacker : BattleSideEnum.Defender);
+            bool attackerWins = IsRaid
+                ? Strength(AttackerSide) > Strength(DefenderSide) + (int)MapEventSettlement.Militia * Strength(MapEventSettlement.Culture.MeleeMilitiaTroop)
+                : AttackerSide.TroopCount > DefenderSide.TroopCount;
+            SetWinner(attackerWins ? BattleSideEnum.Attacker : BattleSideEnum.Defender);
             FinalizeEvent();
+        }
+
+        private static int Strength(CharacterObject troop)
+        {
+            return Math.Max(troop.Tier * troop.Tier, 1);
+        }
+
+        private static int Strength(MapEventSide side)
+        {
+            return side.Parties.SelectMany(p => p.Party.MemberRoster.GetTroopRoster()).Sum(e => (e.Number - e.WoundedNumber) * Strength(e.Character));
         }
 
         // The event is over: a raided village is looted (or spared), the completion events and

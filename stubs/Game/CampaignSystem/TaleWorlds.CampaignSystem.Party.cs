@@ -302,7 +302,8 @@ namespace TaleWorlds.CampaignSystem.Party
 
         // An hour of travel where the party's orders send it, at its speed: toward the party it
         // engages or escorts, or to the point or settlement it goes to (a settlement reached is
-        // entered). The main party moves by the player; a stopped or fighting party stays.
+        // entered, a village it is sent to raid is raided unless it was already). The main party
+        // moves by the player; a stopped or fighting party stays.
         internal void MoveOneHour()
         {
             if (IsMainParty || !IsActive || !IsMoving || MapEvent != null || Ai.IsDisabled || CampaignTime.Now < Ai.DisabledUntil)
@@ -316,6 +317,10 @@ namespace TaleWorlds.CampaignSystem.Party
             if (DefaultBehavior == AiBehavior.GoToSettlement && TargetSettlement != null && Position2D == TargetSettlement.GatePosition)
             {
                 EnterSettlementAction.ApplyForParty(this, TargetSettlement);
+            }
+            else if (DefaultBehavior == AiBehavior.RaidSettlement && Position2D == TargetSettlement.GatePosition && TargetSettlement.Village.VillageState == Village.VillageStates.Normal)
+            {
+                MapEvents.MapEvent.StartBattle(Party, TargetSettlement.Party, MapEvents.MapEvent.BattleTypes.Raid, TargetSettlement);
             }
         }
 
@@ -385,6 +390,11 @@ namespace TaleWorlds.CampaignSystem.Party
         public void SetMoveGoToSettlement(Settlement settlement)
         {
             SetMove(AiBehavior.GoToSettlement, null, settlement, settlement.GatePosition);
+        }
+
+        public void SetMoveRaidSettlement(Settlement settlement)
+        {
+            SetMove(AiBehavior.RaidSettlement, null, settlement, settlement.GatePosition);
         }
 
         public void SetMovePatrolAroundSettlement(Settlement settlement)
@@ -484,7 +494,8 @@ namespace TaleWorlds.CampaignSystem.Party
         PatrolAroundPoint,
         EngageParty,
         GoAroundParty,
-        EscortParty
+        EscortParty,
+        RaidSettlement
     }
 
     public delegate bool IsTroopTransferableDelegate(CharacterObject character, PartyScreenLogic.TroopType type, PartyScreenLogic.PartyRosterSide side, PartyBase leftOwnerParty);
