@@ -219,12 +219,20 @@ namespace Launcher
             return "[" + string.Join("; ", list.Cast<object>().Select(v => v?.ToString())) + "]";
         }
 
+        // The commands of shown widgets: a widget is hidden when it, or one around it, binds
+        // IsVisible to a false value.
         private static IEnumerable<string> PrefabCommands(GauntletMovie movie, string attribute)
         {
-            return movie.Prefab.Descendants().Attributes(attribute).Select(a => a.Value).Distinct();
+            return movie.Prefab.Descendants().Where(w => w.AncestorsAndSelf().All(a => Shown(movie, a))).Attributes(attribute).Select(a => a.Value).Distinct();
         }
 
-        // Calls a command the prefab names (as that kind of command) on the movie's view model.
+        private static bool Shown(GauntletMovie movie, XElement widget)
+        {
+            string visible = (string)widget.Attribute("IsVisible");
+            return visible == null || !visible.StartsWith("@") || (bool)movie.DataSource.GetType().GetProperty(visible.Substring(1)).GetValue(movie.DataSource);
+        }
+
+        // Calls a command the prefab shows (as that kind of command) on the movie's view model.
         private static string InvokeCommand(string[] args, string attribute, string verb)
         {
             if (args.Length != 1)

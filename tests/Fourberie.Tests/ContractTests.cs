@@ -13,10 +13,11 @@ namespace Fourberie.Tests
             Host host = Host.Start();
             host.Execute("enter castle_corvo");
             host.Execute("pick castleschemeroom");
-            host.Execute("click FContractCom");
-            host.Execute("answer yes");
+            // Offers reach the player through the enforcer, who travels with him.
             host.Execute("click ButAssign4");
             host.Execute("select 1");
+            host.Execute("click FContractCom");
+            host.Execute("answer yes");
             host.Execute("click Close");
             host.Execute("leave");
 

@@ -18,6 +18,7 @@ namespace Fourberie.Tests
 
             // The homestead stands nearest to Vetera, an Empire town: it counts 5, plus 10 a tier.
             Assert.Contains("TotKingHomesteadStr = +25%", host.Execute("screen"));
+            Assert.Contains("1. Sela    Tier: 2", host.Execute("click ListKingHomestead"));
         }
     }
 }

@@ -71,8 +71,10 @@ namespace Fourberie.Tests
         public void StashingInTheWarehouseGivesNoDiscardXp()
         {
             Host host = Host.Start();
+            // A base of six days, whose warehouse is ready.
             FourberieBehavior._crimebase = Settlement.Find("town_vetera");
             FourberieBehavior._crimeValue[500] = 1;
+            FourberieBehavior._campaignTimeDictio[500] = CampaignTime.DaysFromNow(-6);
             FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
             ItemObject shirt = MBObjectManager.Instance.GetObject<ItemObject>("padded_leather_shirt");
             MobileParty.MainParty.ItemRoster.AddToCounts(shirt, 2);
@@ -80,6 +82,8 @@ namespace Fourberie.Tests
             int xp = Enumerable.Range(0, troops.Count).Sum(troops.GetElementXp);
             host.Execute("enter town_vetera");
             host.Execute("keys LeftControl+B");
+            host.Execute("click ButAssign1");
+            host.Execute("select 1");
             host.Execute("click FOpenStash");
             host.Execute("transfer padded_leather_shirt 1 left");
             host.Execute("done");

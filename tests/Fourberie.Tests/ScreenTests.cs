@@ -16,12 +16,16 @@ namespace Fourberie.Tests
             Host host = Host.Start();
             host.Execute("keys LeftControl+B");
             Assert.Contains("SchemRoomStr = Scheme Room", host.Execute("screen"));
+            // The way back to a base is hidden while there is none.
+            Assert.Contains("The top screen has no click command Close2", host.Execute("click Close2"));
             host.Execute("keys LeftControl+B");
 
             FourberieBehavior._crimebase = Settlement.Find("town_vetera");
             FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
             host.Execute("keys LeftControl+B");
             Assert.Contains("SinceDateStr =  in Vetera since", host.Execute("screen"));
+            host.Execute("click OpenSub");
+            Assert.Contains("Screen shows: CriminalEnt", host.Execute("click Close2"));
             host.Execute("keys LeftControl+B");
 
             FourberieBehavior._crimebase = Settlement.Find("hideout_forest");
