@@ -11,6 +11,7 @@ using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.GameComponents;
 using TaleWorlds.CampaignSystem.GameState;
 using TaleWorlds.CampaignSystem.Inventory;
+using TaleWorlds.CampaignSystem.MapEvents;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
@@ -94,6 +95,7 @@ namespace Launcher
             InformationManager.Inquiries.Clear();
             MobileParty.All.Clear();
             MobileParty.MainParty = null;
+            MapEvent.ClearAll();
         }
 
         private void FindModules(bool homesteads)

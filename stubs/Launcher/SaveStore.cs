@@ -9,16 +9,21 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Party.PartyComponents;
 using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
+using TaleWorlds.Library;
+using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
 using TaleWorlds.SaveSystem;
 
 namespace Launcher
 {
     // Saves and loads the campaign behaviours' SyncData as a JSON file:
-    // { "Behaviors": { "<behaviour type>": { "<key>": value, ... }, ... } }.
+    // { "World": { ... }, "Behaviors": { "<behaviour type>": { "<key>": value, ... }, ... } }.
+    // "World" is the campaign state that the module's jobs create, change or refer to (see SaveWorld),
+    // world objects by their string ids; a load puts it back before the behaviours' SyncData.
     // Values: primitives and strings as JSON values, enums by name, CampaignTime as its hours,
     // world objects as { "Type": "<type>", "Id": "<string id>" } (a settlement component by its
     // settlement's id), lists as arrays, dictionaries as arrays of [key, value] pairs,
@@ -49,20 +54,294 @@ namespace Launcher
                 behavior.SyncData(store);
                 behaviors[behavior.GetType().FullName] = store.Section;
             }
-            JsonObject root = new JsonObject { ["Behaviors"] = behaviors };
+            JsonObject root = new JsonObject { ["World"] = SaveWorld(), ["Behaviors"] = behaviors };
             File.WriteAllText(path, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         }
 
         // Assigns the stored values back, then tells the behaviours the game was loaded.
         public static void Load(string path)
         {
-            JsonObject behaviors = JsonNode.Parse(File.ReadAllText(path))["Behaviors"].AsObject();
+            JsonNode root = JsonNode.Parse(File.ReadAllText(path));
+            JsonObject behaviors = root["Behaviors"].AsObject();
+            LoadWorld(root["World"]);
             foreach (CampaignBehaviorBase behavior in Behaviors())
             {
                 JsonObject section = behaviors[behavior.GetType().FullName] as JsonObject ?? new JsonObject();
                 behavior.SyncData(new DataStore(behavior, section, false));
             }
             CampaignEventDispatcher.Instance.OnGameLoaded(Campaign.Current.CampaignGameStarter);
+        }
+
+        // The clock; the parties (kind, rosters, items, gold, owner, home, name, place and orders;
+        // the main party its rosters, items, food and morale); heroes' gold, health, state and
+        // relations; clans' kingdoms, crime ratings and stances; settlements' values, owners,
+        // market and prisoners.
+        private static JsonObject SaveWorld()
+        {
+            MobileParty main = MobileParty.MainParty;
+            JsonObject mainParty = SaveContents(main);
+            mainParty["Food"] = main.UneatenFood;
+            mainParty["Morale"] = main.RecentEventsMorale;
+            List<IFaction> factions = Kingdom.All.Cast<IFaction>().Concat(Clan.All.Where(c => c.Kingdom == null)).ToList();
+            return new JsonObject
+            {
+                ["Hours"] = Campaign.Current.HoursNow,
+                ["MainParty"] = mainParty,
+                ["Parties"] = Array(MobileParty.All.Where(p => !p.IsMainParty), SaveParty),
+                ["Heroes"] = Array(MBObjectManager.Instance.GetObjectTypeList<Hero>(), h => new JsonObject
+                {
+                    ["Id"] = h.StringId,
+                    ["Gold"] = h.Gold,
+                    ["HitPoints"] = h.HitPoints,
+                    ["State"] = h.HeroState.ToString(),
+                    ["Relations"] = new JsonObject(h.Relations.Select(r => KeyValuePair.Create(r.Key.StringId, (JsonNode)r.Value)))
+                }),
+                ["Clans"] = Array(Clan.All, c => new JsonObject { ["Id"] = c.StringId, ["Kingdom"] = c.Kingdom?.StringId, ["Crime"] = c.MainHeroCrimeRating }),
+                ["Kingdoms"] = Array(Kingdom.All, k => new JsonObject { ["Id"] = k.StringId, ["Crime"] = k.MainHeroCrimeRating }),
+                ["Stances"] = Array(factions.SelectMany((a, i) => factions.Skip(i + 1).Select(b => FactionManager.GetStance(a, b))), l => new JsonArray(l.Faction1.StringId, l.Faction2.StringId, l.StanceType.ToString())),
+                ["Settlements"] = Array(Settlement.All, SaveSettlement)
+            };
+        }
+
+        private static JsonObject SaveContents(MobileParty party)
+        {
+            return new JsonObject { ["Id"] = party.StringId, ["Members"] = SaveTroops(party.MemberRoster), ["Prisoners"] = SaveTroops(party.PrisonRoster), ["Items"] = Encode(party.ItemRoster, typeof(ItemRoster), null), ["Gold"] = party.PartyTradeGold };
+        }
+
+        // A party is made again from its kind, clan, owner, home and boss flag.
+        private static JsonObject SaveParty(MobileParty party)
+        {
+            JsonObject o = SaveContents(party);
+            o["Kind"] = party.PartyComponent?.GetType().Name;
+            o["Clan"] = party.ActualClan?.StringId;
+            o["Owner"] = party.PartyComponent?.PartyOwner?.StringId;
+            o["Home"] = party.HomeSettlement?.StringId;
+            o["Boss"] = party.IsBanditBossParty;
+            o["Name"] = party.CustomName?.ToString();
+            o["Position"] = SaveVec(party.Position2D);
+            o["Settlement"] = party.CurrentSettlement?.StringId;
+            o["Visible"] = party.IsVisible;
+            o["Quest"] = party.IsCurrentlyUsedByAQuest;
+            o["Orders"] = party.DefaultBehavior.ToString();
+            o["TargetParty"] = party.TargetParty?.StringId;
+            o["TargetSettlement"] = party.TargetSettlement?.StringId;
+            o["TargetPosition"] = SaveVec(party.TargetPosition);
+            o["Aggressiveness"] = party.Aggressiveness;
+            o["IgnoredUntil"] = party.IgnoredUntil.ToHours;
+            o["AiDisabled"] = party.Ai.IsDisabled;
+            o["AiDisabledUntil"] = party.Ai.DisabledUntil.ToHours;
+            o["NoDecisions"] = party.Ai.DoNotMakeNewDecisions;
+            o["NoAttackUntil"] = party.Ai.DoNotAttackMainPartyUntil.ToHours;
+            return o;
+        }
+
+        private static JsonObject SaveSettlement(Settlement s)
+        {
+            JsonObject o = new JsonObject
+            {
+                ["Id"] = s.StringId,
+                ["Militia"] = s.Militia,
+                ["Walls"] = Array(s.SettlementWallSectionHitPointsRatioList, r => r),
+                ["Alleys"] = Array(s.Alleys, a => a.Owner?.StringId),
+                ["Market"] = Encode(s.ItemRoster, typeof(ItemRoster), null),
+                ["Prisoners"] = SaveTroops(s.Party.PrisonRoster)
+            };
+            if (s.Town != null)
+            {
+                o["Security"] = s.Town.Security;
+                o["Prosperity"] = s.Town.Prosperity;
+                o["Loyalty"] = s.Town.Loyalty;
+                o["Food"] = s.Town.FoodStocks;
+                o["Workshops"] = Array(s.Town.Workshops, w => w.Owner?.StringId);
+            }
+            return o;
+        }
+
+        private static JsonArray SaveTroops(TroopRoster roster)
+        {
+            return Array(roster.GetTroopRoster(), e => new JsonObject { ["Troop"] = e.Character.StringId, ["Number"] = e.Number, ["Wounded"] = e.WoundedNumber, ["Xp"] = e.Xp });
+        }
+
+        private static JsonArray SaveVec(Vec2 v)
+        {
+            return new JsonArray(v.x, v.y);
+        }
+
+        private static JsonArray Array<T>(IEnumerable<T> items, Func<T, JsonNode> encode)
+        {
+            return new JsonArray(items.Select(encode).ToArray());
+        }
+
+        // Puts the saved world back: parties not in the save leave, missing ones are made again.
+        private static void LoadWorld(JsonNode world)
+        {
+            Campaign.Current.HoursNow = (double)world["Hours"];
+            JsonArray parties = world["Parties"].AsArray();
+            foreach (MobileParty gone in MobileParty.All.Where(p => !p.IsMainParty && !parties.Any(o => (string)o["Id"] == p.StringId)).ToList())
+            {
+                gone.RemoveParty();
+            }
+            foreach (JsonNode o in parties.Where(o => FindParty(o["Id"]) == null))
+            {
+                CreateParty(o);
+            }
+            foreach (JsonNode o in parties)
+            {
+                LoadParty(FindParty(o["Id"]), o);
+            }
+            MobileParty main = MobileParty.MainParty;
+            LoadContents(main, world["MainParty"]);
+            main.UneatenFood = (float)world["MainParty"]["Food"];
+            main.RecentEventsMorale = (float)world["MainParty"]["Morale"];
+            foreach (JsonNode o in world["Heroes"].AsArray())
+            {
+                Hero hero = Get<Hero>(o["Id"]);
+                hero.Gold = (int)o["Gold"];
+                hero.HitPoints = (int)o["HitPoints"];
+                hero.ChangeState(Enum.Parse<Hero.CharacterStates>((string)o["State"]));
+                foreach (KeyValuePair<string, JsonNode> relation in o["Relations"].AsObject())
+                {
+                    hero.SetRelation(Get<Hero>(relation.Key), (int)relation.Value);
+                }
+            }
+            foreach (JsonNode o in world["Clans"].AsArray())
+            {
+                Clan clan = Get<Clan>(o["Id"]);
+                clan.Kingdom = Get<Kingdom>(o["Kingdom"]);
+                clan.MainHeroCrimeRating = (float)o["Crime"];
+            }
+            foreach (JsonNode o in world["Kingdoms"].AsArray())
+            {
+                Get<Kingdom>(o["Id"]).MainHeroCrimeRating = (float)o["Crime"];
+            }
+            foreach (JsonNode link in world["Stances"].AsArray())
+            {
+                FactionManager.GetStance(FindFaction(link[0]), FindFaction(link[1])).StanceType = Enum.Parse<StanceType>((string)link[2]);
+            }
+            foreach (JsonNode o in world["Settlements"].AsArray())
+            {
+                LoadSettlement(Get<Settlement>(o["Id"]), o);
+            }
+        }
+
+        private static void CreateParty(JsonNode o)
+        {
+            string id = (string)o["Id"];
+            switch ((string)o["Kind"])
+            {
+                case nameof(BanditPartyComponent):
+                    BanditPartyComponent.CreateLooterParty(id, Get<Clan>(o["Clan"]), Get<Settlement>(o["Home"]), (bool)o["Boss"]);
+                    break;
+                case nameof(CaravanPartyComponent):
+                    CaravanPartyComponent.CreateCaravanParty(Get<Hero>(o["Owner"]), Get<Settlement>(o["Home"])).StringId = id;
+                    break;
+                default:
+                    MobileParty.CreateParty(id);
+                    break;
+            }
+        }
+
+        private static void LoadContents(MobileParty party, JsonNode o)
+        {
+            LoadTroops(party.MemberRoster, o["Members"]);
+            LoadTroops(party.PrisonRoster, o["Prisoners"]);
+            LoadItems(party.ItemRoster, o["Items"]);
+            party.PartyTradeGold = (int)o["Gold"];
+        }
+
+        private static void LoadParty(MobileParty party, JsonNode o)
+        {
+            LoadContents(party, o);
+            party.ActualClan = Get<Clan>(o["Clan"]);
+            Settlement home = Get<Settlement>(o["Home"]);
+            if (party.HomeSettlement != home)
+            {
+                party.SetCustomHomeSettlement(home);
+            }
+            party.SetCustomName(o["Name"] == null ? null : new TextObject((string)o["Name"]));
+            party.Position2D = LoadVec(o["Position"]);
+            party.CurrentSettlement = Get<Settlement>(o["Settlement"]);
+            party.IsVisible = (bool)o["Visible"];
+            party.SetPartyUsedByQuest((bool)o["Quest"]);
+            party.DefaultBehavior = Enum.Parse<AiBehavior>((string)o["Orders"]);
+            party.TargetParty = FindParty(o["TargetParty"]);
+            party.TargetSettlement = Get<Settlement>(o["TargetSettlement"]);
+            party.TargetPosition = LoadVec(o["TargetPosition"]);
+            party.Aggressiveness = (float)o["Aggressiveness"];
+            party.IgnoreByOtherPartiesTill(LoadTime(o["IgnoredUntil"]));
+            party.Ai.IsDisabled = (bool)o["AiDisabled"];
+            party.Ai.DisabledUntil = LoadTime(o["AiDisabledUntil"]);
+            party.Ai.SetDoNotMakeNewDecisions((bool)o["NoDecisions"]);
+            party.Ai.DoNotAttackMainPartyUntil = LoadTime(o["NoAttackUntil"]);
+        }
+
+        private static void LoadSettlement(Settlement s, JsonNode o)
+        {
+            s.Militia = (float)o["Militia"];
+            JsonArray walls = o["Walls"].AsArray();
+            for (int i = 0; i < walls.Count; i++)
+            {
+                s.SetWallSectionHitPointsRatioAtIndex(i, (float)walls[i]);
+            }
+            JsonArray alleys = o["Alleys"].AsArray();
+            for (int i = 0; i < alleys.Count; i++)
+            {
+                s.Alleys[i].SetOwner(Get<Hero>(alleys[i]));
+            }
+            LoadItems(s.ItemRoster, o["Market"]);
+            LoadTroops(s.Party.PrisonRoster, o["Prisoners"]);
+            if (s.Town != null)
+            {
+                s.Town.Security = (float)o["Security"];
+                s.Town.Prosperity = (float)o["Prosperity"];
+                s.Town.Loyalty = (float)o["Loyalty"];
+                s.Town.FoodStocks = (float)o["Food"];
+                JsonArray workshops = o["Workshops"].AsArray();
+                for (int i = 0; i < workshops.Count; i++)
+                {
+                    s.Town.Workshops[i].Owner = Get<Hero>(workshops[i]);
+                }
+            }
+        }
+
+        private static void LoadTroops(TroopRoster roster, JsonNode node)
+        {
+            roster.Clear();
+            foreach (JsonNode e in node.AsArray())
+            {
+                roster.AddToCounts(Get<CharacterObject>(e["Troop"]), (int)e["Number"], false, (int)e["Wounded"], (int)e["Xp"]);
+            }
+        }
+
+        private static void LoadItems(ItemRoster roster, JsonNode node)
+        {
+            roster.Clear();
+            roster.Add((ItemRoster)Decode(node, typeof(ItemRoster), null));
+        }
+
+        private static Vec2 LoadVec(JsonNode node)
+        {
+            return new Vec2((float)node[0], (float)node[1]);
+        }
+
+        private static CampaignTime LoadTime(JsonNode node)
+        {
+            return (CampaignTime)Decode(node, typeof(CampaignTime), null);
+        }
+
+        private static T Get<T>(JsonNode id) where T : MBObjectBase
+        {
+            return MBObjectManager.Instance.GetObject<T>((string)id);
+        }
+
+        private static MobileParty FindParty(JsonNode id)
+        {
+            return MobileParty.All.FirstOrDefault(p => p.StringId == (string)id);
+        }
+
+        private static IFaction FindFaction(JsonNode id)
+        {
+            return (IFaction)Get<Kingdom>(id) ?? Get<Clan>(id);
         }
 
         private static List<CampaignBehaviorBase> Behaviors()

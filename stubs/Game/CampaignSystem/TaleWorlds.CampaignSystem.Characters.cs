@@ -282,6 +282,8 @@ namespace TaleWorlds.CampaignSystem
             return _relations.TryGetValue(otherHero, out int value) ? value : 0;
         }
 
+        internal IReadOnlyDictionary<Hero, int> Relations => _relations;
+
         internal void SetRelation(Hero otherHero, int value)
         {
             _relations[otherHero] = value;

@@ -49,6 +49,12 @@ namespace TaleWorlds.CampaignSystem.MapEvents
         // The map events under way.
         public static IReadOnlyList<MapEvent> All => _all;
 
+        // A new start (the launcher's) has none.
+        internal static void ClearAll()
+        {
+            _all.Clear();
+        }
+
         public static MapEvent PlayerMapEvent => MobileParty.MainParty?.MapEvent;
 
         // Starts a map event: each party joins its side. A raid or a forcing gets its component,

@@ -107,6 +107,8 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public Settlement HomeSettlement => _customHomeSettlement ?? PartyComponent?.HomeSettlement;
 
+        internal TextObject CustomName => _customName;
+
         public Vec2 Position2D { get; set; }
 
         public Vec2 GetPosition2D => Position2D;
@@ -343,11 +345,11 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public bool DoNotMakeNewDecisions { get; private set; }
 
-        public bool IsDisabled { get; private set; }
+        public bool IsDisabled { get; internal set; }
 
-        public CampaignTime DisabledUntil { get; private set; }
+        public CampaignTime DisabledUntil { get; internal set; }
 
-        public CampaignTime DoNotAttackMainPartyUntil { get; private set; }
+        public CampaignTime DoNotAttackMainPartyUntil { get; internal set; }
 
         public void SetDoNotMakeNewDecisions(bool doNotMakeNewDecisions)
         {
