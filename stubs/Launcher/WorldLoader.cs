@@ -197,7 +197,7 @@ namespace Launcher
             culture.RuralNotableNotary = Ref<CharacterObject>(e, "rural_notable_notary");
         }
 
-        // Weapons (one-handed, thrown) get one weapon usage.
+        // Weapons (one-handed, thrown) get one weapon usage, of their class.
         private static void FillItem(ItemObject item, XElement e)
         {
             item.Name = Name(e);
@@ -208,7 +208,7 @@ namespace Launcher
             item.NotMerchandise = Bool(e, "not_merchandise");
             if (item.Type == ItemObject.ItemTypeEnum.OneHandedWeapon || item.Type == ItemObject.ItemTypeEnum.Thrown)
             {
-                item.Weapons.Add(new WeaponComponentData());
+                item.Weapons.Add(new WeaponComponentData { WeaponClass = Enum.Parse<WeaponClass>(Str(e, "class")) });
             }
         }
 

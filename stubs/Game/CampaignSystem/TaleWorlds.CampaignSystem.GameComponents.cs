@@ -555,10 +555,40 @@ namespace TaleWorlds.CampaignSystem.GameComponents
 
     public class DefaultCombatXpModel : CombatXpModel
     {
-        // The stand-in has no weapon skills: siege engines train engineering, other weapons athletics.
+        // Siege engines train engineering; a weapon trains the skill of its class (athletics
+        // for none).
         public override SkillObject GetSkillForWeapon(WeaponComponentData weapon, bool isSiegeEngineHit)
         {
-            return isSiegeEngineHit ? DefaultSkills.Engineering : DefaultSkills.Athletics;
+            if (isSiegeEngineHit)
+            {
+                return DefaultSkills.Engineering;
+            }
+            switch (weapon?.WeaponClass)
+            {
+                case WeaponClass.Dagger:
+                case WeaponClass.OneHandedSword:
+                case WeaponClass.OneHandedAxe:
+                case WeaponClass.Mace:
+                    return DefaultSkills.OneHanded;
+                case WeaponClass.TwoHandedSword:
+                case WeaponClass.TwoHandedAxe:
+                case WeaponClass.TwoHandedMace:
+                    return DefaultSkills.TwoHanded;
+                case WeaponClass.OneHandedPolearm:
+                case WeaponClass.TwoHandedPolearm:
+                    return DefaultSkills.Polearm;
+                case WeaponClass.Bow:
+                    return DefaultSkills.Bow;
+                case WeaponClass.Crossbow:
+                    return DefaultSkills.Crossbow;
+                case WeaponClass.Stone:
+                case WeaponClass.ThrowingAxe:
+                case WeaponClass.ThrowingKnife:
+                case WeaponClass.Javelin:
+                    return DefaultSkills.Throwing;
+                default:
+                    return DefaultSkills.Athletics;
+            }
         }
     }
 

@@ -83,6 +83,18 @@ namespace TaleWorlds.Core
 
     public static class DefaultSkills
     {
+        public static SkillObject OneHanded { get; } = new SkillObject("OneHanded") { Name = new TextObject("One Handed") };
+
+        public static SkillObject TwoHanded { get; } = new SkillObject("TwoHanded") { Name = new TextObject("Two Handed") };
+
+        public static SkillObject Polearm { get; } = new SkillObject("Polearm") { Name = new TextObject("Polearm") };
+
+        public static SkillObject Bow { get; } = new SkillObject("Bow") { Name = new TextObject("Bow") };
+
+        public static SkillObject Crossbow { get; } = new SkillObject("Crossbow") { Name = new TextObject("Crossbow") };
+
+        public static SkillObject Throwing { get; } = new SkillObject("Throwing") { Name = new TextObject("Throwing") };
+
         public static SkillObject Athletics { get; } = new SkillObject("Athletics") { Name = new TextObject("Athletics") };
 
         public static SkillObject Charm { get; } = new SkillObject("Charm") { Name = new TextObject("Charm") };

@@ -55,7 +55,22 @@ namespace TaleWorlds.Core
 
     public enum WeaponClass
     {
-        Undefined
+        Undefined,
+        Dagger,
+        OneHandedSword,
+        OneHandedAxe,
+        Mace,
+        TwoHandedSword,
+        TwoHandedAxe,
+        TwoHandedMace,
+        OneHandedPolearm,
+        TwoHandedPolearm,
+        Bow,
+        Crossbow,
+        Stone,
+        ThrowingAxe,
+        ThrowingKnife,
+        Javelin
     }
 
     public struct KillingBlow
