@@ -90,7 +90,7 @@ namespace Fourberie.Tests
         public void TacticsMenuRefusesPlainTerrainAndHidesInTheForest()
         {
             Host host = Host.Start();
-            Assert.Contains("is not appropriate for hiding", host.Execute("keys LeftControl+T"));
+            Assert.Contains("Current terrain type (Plain) is not appropriate for hiding", host.Execute("keys LeftControl+T"));
             host.Execute("enter hideout_forest");
             host.Execute("leave");
 
