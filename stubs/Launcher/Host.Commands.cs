@@ -334,9 +334,7 @@ namespace Launcher
         {
             CampaignTime now = CampaignTime.Now;
             int day = (int)now.ToDays - Campaign.StartYear * CampaignTime.SeasonsInYear * CampaignTime.DaysInSeason + 1;
-            int year = (int)(now.ToDays / (CampaignTime.SeasonsInYear * CampaignTime.DaysInSeason));
-            string date = GameTexts.FindText("str_season_" + now.GetSeasonOfYear) + " " + (now.GetDayOfSeason + 1) + ", year " + year;
-            return "Day " + day + " (" + date + "), " + now.GetHourOfDay.ToString("00") + ":00" + (now.IsDayTime ? "" : " (night)");
+            return "Day " + day + " (" + now + "), " + now.GetHourOfDay.ToString("00") + ":00" + (now.IsDayTime ? "" : " (night)");
         }
 
         private string Where(string[] args)

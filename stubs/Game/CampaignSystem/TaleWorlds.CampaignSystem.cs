@@ -315,7 +315,8 @@ namespace TaleWorlds.CampaignSystem
 
         public override int GetHashCode() => _hours.GetHashCode();
 
-        public override string ToString() => ToDays.ToString("0.00") + " days";
+        // The date: season, day and year.
+        public override string ToString() => GameTexts.FindText("str_season_" + GetSeasonOfYear) + " " + (GetDayOfSeason + 1) + ", year " + (int)(ToDays / (SeasonsInYear * DaysInSeason));
 
         public static bool operator ==(CampaignTime a, CampaignTime b) => a._hours == b._hours;
 
