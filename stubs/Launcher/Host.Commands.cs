@@ -349,6 +349,16 @@ namespace Launcher
             {
                 bool inside = MobileParty.MainParty.CurrentSettlement == settlement || PlayerEncounter.LocationEncounter?.IsInsideOfASettlement == true;
                 text.AppendLine((inside ? "You are in " : "You are outside ") + settlement.Name + " (" + settlement.StringId + ", " + Kind(settlement) + " of " + settlement.MapFaction?.Name + ").");
+                Town town = settlement.Town;
+                if (town != null)
+                {
+                    text.AppendLine("Prosperity " + town.Prosperity.ToString("0.#") + ", security " + town.Security.ToString("0.#") + ", loyalty " + town.Loyalty.ToString("0.#") + ", food " + town.FoodStocks.ToString("0.#") + ", militia " + settlement.Militia.ToString("0.#")
+                        + ", garrison " + (town.GarrisonParty?.MemberRoster.TotalManCount ?? 0) + " men, walls " + string.Join(" and ", settlement.SettlementWallSectionHitPointsRatioList.Select(r => (r * settlement.MaxWallHitPoints).ToString("0"))) + " hp.");
+                }
+                else if (settlement.IsVillage)
+                {
+                    text.AppendLine("Hearth " + settlement.Village.Hearth.ToString("0.#") + ", militia " + settlement.Militia.ToString("0.#") + ", " + settlement.Village.VillageState + ".");
+                }
                 text.AppendLine("Notables here: " + string.Join(", ", settlement.Notables.Select(h => h.StringId + " (" + h.Occupation + ")")));
                 text.AppendLine("Others here: " + string.Join(", ", settlement.HeroesWithoutParty.Where(h => !h.IsNotable).Select(h => h.StringId)
                     .Concat(settlement.Parties.Where(p => !p.IsMainParty).Select(p => p.StringId))));
@@ -402,6 +412,7 @@ namespace Launcher
             StringBuilder text = new StringBuilder();
             text.AppendLine(hero.Name + " (" + hero.StringId + ") of " + hero.Clan?.Name + " (tier " + hero.Clan?.Tier + "), " + hero.HitPoints + "/" + hero.MaxHitPoints + " hp. " + TimeText() + ".");
             text.AppendLine("Gold: " + hero.Gold + ".");
+            text.AppendLine("Skills: " + string.Join(", ", hero.Skills.Select(s => s.Name + " " + hero.GetSkillValue(s) + " (xp " + hero.GetSkillXp(s).ToString("0.#") + ")")) + ".");
             if (party != null)
             {
                 text.AppendLine("Party: " + party.MemberRoster.TotalManCount + " men (" + party.MemberRoster.TotalWounded + " wounded), " + party.PrisonRoster.TotalManCount + " prisoners, food " + party.ItemRoster.TotalFood + ", morale " + party.Morale.ToString("0") + ".");
@@ -415,7 +426,7 @@ namespace Launcher
 
         private static string RosterText(string title, TroopRoster roster)
         {
-            return title + ": " + (roster.Count == 0 ? "none" : string.Join(", ", roster.GetTroopRoster().Select(e => e.Character.StringId + " x" + e.Number + (e.WoundedNumber > 0 ? " (" + e.WoundedNumber + " wounded)" : ""))));
+            return title + ": " + (roster.Count == 0 ? "none" : string.Join(", ", roster.GetTroopRoster().Select(e => e.Character.StringId + " x" + e.Number + (e.WoundedNumber > 0 ? " (" + e.WoundedNumber + " wounded)" : "") + (e.Xp > 0 ? " (xp " + e.Xp + ")" : ""))));
         }
 
         private string ListObjects(string[] args)
@@ -432,7 +443,7 @@ namespace Launcher
                     lines = Settlement.All.Select(s => s.StringId + " " + Kind(s) + " '" + s.Name + "' of " + s.MapFaction?.StringId);
                     break;
                 case "heroes":
-                    lines = Hero.AllAliveHeroes.Select(h => h.StringId + " '" + h.Name + "' " + h.Occupation + " of " + h.Clan?.StringId + (h.CurrentSettlement != null ? " in " + h.CurrentSettlement.StringId : ""));
+                    lines = Hero.AllAliveHeroes.Select(h => h.StringId + " '" + h.Name + "' " + h.Occupation + " of " + h.Clan?.StringId + (h.CurrentSettlement != null ? " in " + h.CurrentSettlement.StringId : "") + ", relation " + h.GetRelationWithPlayer());
                     break;
                 case "parties":
                     lines = MobileParty.All.Select(p => p.StringId + " '" + p.Name + "' " + p.MemberRoster.TotalManCount + " men" + (p.CurrentSettlement != null ? " in " + p.CurrentSettlement.StringId : " at " + p.Position2D));

@@ -73,8 +73,8 @@ namespace Launcher
         }
 
         // The clock; the parties (kind, rosters, items, gold, owner, home, name, place and orders;
-        // the main party its rosters, items, food and morale); heroes' gold, health, state and
-        // relations; clans' kingdoms, crime ratings and stances; settlements' values, owners,
+        // the main party its rosters, items, food and morale); heroes' gold, health, state,
+        // relations and skills; clans' kingdoms, crime ratings and stances; settlements' values, owners,
         // market and prisoners.
         private static JsonObject SaveWorld()
         {
@@ -94,7 +94,8 @@ namespace Launcher
                     ["Gold"] = h.Gold,
                     ["HitPoints"] = h.HitPoints,
                     ["State"] = h.HeroState.ToString(),
-                    ["Relations"] = new JsonObject(h.Relations.Select(r => KeyValuePair.Create(r.Key.StringId, (JsonNode)r.Value)))
+                    ["Relations"] = new JsonObject(h.Relations.Select(r => KeyValuePair.Create(r.Key.StringId, (JsonNode)r.Value))),
+                    ["Skills"] = new JsonObject(h.Skills.Select(k => KeyValuePair.Create(k.StringId, (JsonNode)new JsonArray(h.GetSkillValue(k), h.GetSkillXp(k)))))
                 }),
                 ["Clans"] = Array(Clan.All, c => new JsonObject { ["Id"] = c.StringId, ["Kingdom"] = c.Kingdom?.StringId, ["Crime"] = c.MainHeroCrimeRating }),
                 ["Kingdoms"] = Array(Kingdom.All, k => new JsonObject { ["Id"] = k.StringId, ["Crime"] = k.MainHeroCrimeRating }),
@@ -202,6 +203,12 @@ namespace Launcher
                 foreach (KeyValuePair<string, JsonNode> relation in o["Relations"].AsObject())
                 {
                     hero.SetRelation(Get<Hero>(relation.Key), (int)relation.Value);
+                }
+                foreach (KeyValuePair<string, JsonNode> skill in o["Skills"].AsObject())
+                {
+                    SkillObject skillObject = (SkillObject)typeof(DefaultSkills).GetProperty(skill.Key).GetValue(null);
+                    hero.SetSkillValue(skillObject, (int)skill.Value[0]);
+                    hero.SetSkillXp(skillObject, (float)skill.Value[1]);
                 }
             }
             foreach (JsonNode o in world["Clans"].AsArray())

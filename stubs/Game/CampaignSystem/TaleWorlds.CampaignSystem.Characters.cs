@@ -250,6 +250,19 @@ namespace TaleWorlds.CampaignSystem
             _skills[skill] = value;
         }
 
+        // The skills the hero has points or xp in, and the xp toward each one's next point.
+        internal IEnumerable<SkillObject> Skills => _skills.Keys.Union(_skillXp.Keys);
+
+        internal float GetSkillXp(SkillObject skill)
+        {
+            return _skillXp.TryGetValue(skill, out float xp) ? xp : 0f;
+        }
+
+        internal void SetSkillXp(SkillObject skill, float xp)
+        {
+            _skillXp[skill] = xp;
+        }
+
         // Every SkillXpPerPoint xp raises the skill by one point.
         public void AddSkillXp(SkillObject skill, float xpAmount)
         {
