@@ -74,8 +74,8 @@ namespace Launcher
 
         // The clock; the parties (kind, rosters, items, gold, owner, home, name, place and orders;
         // the main party its rosters, items, food and morale); heroes' gold, health, state,
-        // relations and skills; clans' kingdoms, crime ratings and stances; settlements' values, owners,
-        // market and prisoners.
+        // relations and skills; clans' kingdoms, crime ratings and stances; settlements' values
+        // (a village's state), owners, market and prisoners.
         private static JsonObject SaveWorld()
         {
             MobileParty main = MobileParty.MainParty;
@@ -154,6 +154,10 @@ namespace Launcher
                 o["Loyalty"] = s.Town.Loyalty;
                 o["Food"] = s.Town.FoodStocks;
                 o["Workshops"] = Array(s.Town.Workshops, w => w.Owner?.StringId);
+            }
+            if (s.Village != null)
+            {
+                o["VillageState"] = s.Village.VillageState.ToString();
             }
             return o;
         }
@@ -294,6 +298,10 @@ namespace Launcher
             for (int i = 0; i < alleys.Count; i++)
             {
                 s.Alleys[i].SetOwner(Get<Hero>(alleys[i]));
+            }
+            if (s.Village != null)
+            {
+                s.Village.VillageState = Enum.Parse<Village.VillageStates>((string)o["VillageState"]);
             }
             LoadItems(s.ItemRoster, o["Market"]);
             LoadTroops(s.Party.PrisonRoster, o["Prisoners"]);
