@@ -47,6 +47,20 @@ namespace Fourberie.Tests
         }
 
         [Fact]
+        public void RankedDuelLostByFallingCountsAsALoss()
+        {
+            Host host = JoinRufiosStable();
+            Run(host, "wait 46", "pick town_pit", "pick pit_fight", "select 2", "tick", "answer yes", "tick");
+
+            Assert.Contains("You are down.", host.Execute("hit " + Agent.Main.Index + " 300 " + AgentStartingWith("fb_fighter1_").Index));
+            Run(host, "tick 1 5", "answer yes");
+
+            Assert.Null(Mission.Current);
+            Assert.Equal(1, FourberieBehavior._crimeValue[9502]);
+            Assert.Equal("town_fightclub", Campaign.Current.CurrentMenuContext.GameMenu.StringId);
+        }
+
+        [Fact]
         public void TrainingSpawnsATierOneOpponentAndPaysLess()
         {
             Host host = JoinRufiosStable();

@@ -8,7 +8,7 @@ namespace TaleWorlds.Localization
 {
     // A text with an optional "{=id}" prefix and {VARIABLES}. There are no language files:
     // ToString gives the fallback text with the variables filled in, from this object's
-    // attributes first and then from MBTextManager's global variables.
+    // attributes first and then from MBTextManager's global variables; an unset one prints as nothing.
     public class TextObject
     {
         private static readonly Regex IdPrefix = new Regex(@"^\{=[^}]*\}");
@@ -78,7 +78,7 @@ namespace TaleWorlds.Localization
                 {
                     return Format(value);
                 }
-                return m.Groups[1].Value == "newline" ? "\n" : m.Value;
+                return m.Groups[1].Value == "newline" ? "\n" : "";
             });
         }
 

@@ -65,6 +65,9 @@ namespace TaleWorlds.MountAndBlade
         // Seconds of mission time, advanced by Tick.
         public float CurrentTime { get; private set; }
 
+        // Seconds of mission time over every mission so far; it stands still between missions.
+        internal static float TotalTime { get; private set; }
+
         // The damage model that hits go through (the host's default unless a module registers its own).
         public SandboxAgentApplyDamageModel DamageModel { get; set; } = new SandboxAgentApplyDamageModel();
 
@@ -172,6 +175,7 @@ namespace TaleWorlds.MountAndBlade
             InFrame(() =>
             {
                 CurrentTime += dt;
+                TotalTime += dt;
                 // The camera looks out of the main agent's eyes: its frame's -u is the view.
                 if (MainAgent != null)
                 {
@@ -254,23 +258,27 @@ namespace TaleWorlds.MountAndBlade
             InFrame(() =>
             {
                 victim.Health = 0f;
-                RemoveAgent(victim, state);
-                if (attacker != null && state == AgentState.Killed)
+                RemoveAgent(victim, state, () =>
                 {
-                    attacker.KillCount++;
-                }
-                KillingBlow killingBlow = default(KillingBlow);
-                ForEachBehavior(behavior => behavior.OnEarlyAgentRemoved(victim, attacker, state, killingBlow));
-                ForEachBehavior(behavior => behavior.OnAgentRemoved(victim, attacker, state, killingBlow));
+                    if (attacker != null && state == AgentState.Killed)
+                    {
+                        attacker.KillCount++;
+                    }
+                    KillingBlow killingBlow = default(KillingBlow);
+                    ForEachBehavior(behavior => behavior.OnEarlyAgentRemoved(victim, attacker, state, killingBlow));
+                    ForEachBehavior(behavior => behavior.OnAgentRemoved(victim, attacker, state, killingBlow));
+                });
             });
         }
 
-        internal void RemoveAgent(Agent agent, AgentState state)
+        // The player's agent stays the main agent while its removal is reported.
+        internal void RemoveAgent(Agent agent, AgentState state, Action report = null)
         {
             agent.State = state;
             agent.StopUsingGameObject(false);
             _agents.Remove(agent);
             agent.Team?.ActiveAgents.Remove(agent);
+            report?.Invoke();
             if (MainAgent == agent)
             {
                 MainAgent = null;
@@ -463,11 +471,11 @@ namespace TaleWorlds.MountAndBlade
             Reset();
         }
 
-        public float ElapsedTime => (Mission.Current != null ? Mission.Current.CurrentTime : 0f) - _startTime;
+        public float ElapsedTime => Mission.TotalTime - _startTime;
 
         public void Reset()
         {
-            _startTime = Mission.Current != null ? Mission.Current.CurrentTime : 0f;
+            _startTime = Mission.TotalTime;
         }
     }
 
