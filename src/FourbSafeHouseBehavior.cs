@@ -218,14 +218,14 @@ namespace Fourberie
                     FourberieBehavior._crimeValue.Remove(561);
                     FourberieBehavior._crimeValue.Add(561, 0);
 
-                    // First base: the base party and the slave counter are created. Both branches
+                    // First base: the base party (once) and the slave counter are created. Both branches
                     // run in turn, because the second check also sees the base just set.
                     if (FourberieBehavior._crimebase == null)
                     {
                         FourberieBehavior._crimebase = currentSettlement;
                         FourberieBehavior._crimeValue.Remove(500);
                         FourberieBehavior._crimeValue.Add(500, 1);
-                        FourberieBehavior._crimebprty =
+                        FourberieBehavior._crimebprty ??=
                             FourberieBehavior.CreateVirtualParty("fb_crimebase_party",
                                 new TextObject("{=FoSafHou23}Your lads"));
                         FourberieBehavior._crimeValue.Remove(1500);

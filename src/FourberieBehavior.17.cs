@@ -151,7 +151,7 @@ namespace Fourberie
 			// there, relation and power rewards are skipped silently.
 			if ((sidekick != null))
 			{
-				if ((rel > 0))
+				if ((rel != 0))
 				{
 					ChangeRelationAction.ApplyPlayerRelation(sidekick, rel, true, true);
 				}

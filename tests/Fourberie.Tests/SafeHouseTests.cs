@@ -42,9 +42,16 @@ namespace Fourberie.Tests
 
             host.Execute("pick hide_visitsafe");
             host.Execute("pick hide_managesafe");
+            Run(host, "click FOpenparty", "move empire_recruit 5 left", "done", "click FOpenStash", "transfer grain 10 left", "done");
             host.Execute("click AbandonSafeClick");
             Assert.Contains("1. Build a safe house.  [safe_fourberie]", host.Execute("answer yes"));
             Assert.Null(FourberieBehavior._crimebase);
+
+            // Built again, the safe house keeps the lads and the stash.
+            Run(host, "pick safe_fourberie", "say safe_player_FRec1", "say safe_player_FRec2");
+            Assert.Contains("Left members: empire_recruit x5", host.Execute("click FOpenparty"));
+            host.Execute("cancel");
+            Assert.Contains("Left: grain x10", host.Execute("click FOpenStash"));
         }
 
         // By day, with lads and slaves left in it: the looters' emissary (the forest bandits are

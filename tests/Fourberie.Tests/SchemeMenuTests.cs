@@ -181,7 +181,7 @@ namespace Fourberie.Tests
         public void ExtortingAVillageNotableByTalkEndsTheJob()
         {
             Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 10);
+            OpenVeteraCrimeMenu(host, 45);
             Assert.Contains("nearby village of Pratum", host.Execute("pick town_visitexto"));
             host.Execute("answer yes");
             host.Execute("leave");
@@ -193,6 +193,8 @@ namespace Fourberie.Tests
             int gold = Hero.MainHero.Gold;
             Assert.Contains("Notable extortion completed.", host.Execute("say 1"));
             Assert.True(Hero.MainHero.Gold > gold);
+            Assert.Equal(43f, Find("gl_vetera_rufio").GetRelationWithPlayer());
+            Assert.Equal(2f, Find("headman_pratum_gaius").GetRelationWithPlayer());
             Assert.Null(FourberieBehavior._extovillage);
         }
 
