@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Encounters;
 using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Party.PartyComponents;
 using TaleWorlds.CampaignSystem.Roster;
@@ -70,11 +71,20 @@ namespace Launcher
                 behavior.SyncData(new DataStore(behavior, section, false));
             }
             CampaignEventDispatcher.Instance.OnGameLoaded(Campaign.Current.CampaignGameStarter);
+            // As in the game, it loads where it was saved: inside a settlement at its menu (the host
+            // opens it), else on the map.
+            PlayerEncounter.Finish(false);
+            MobileParty main = MobileParty.MainParty;
+            if (main.CurrentSettlement != null)
+            {
+                EncounterManager.StartSettlementEncounter(main, main.CurrentSettlement);
+            }
         }
 
         // The clock; the parties (kind, rosters, items, gold, owner, home, name, place and orders;
-        // the main party its rosters, items, food and morale); heroes' gold, health, state,
-        // relations and skills; clans' kingdoms, crime ratings and stances; settlements' values
+        // the main party its rosters, items, food, morale, position and settlement); heroes' gold,
+        // health, state, relations, skills and the settlement they stay in (the party a hero is in
+        // is its roster's); clans' kingdoms, crime ratings and stances; settlements' values
         // (a village's state), owners, market and prisoners.
         private static JsonObject SaveWorld()
         {
@@ -82,6 +92,8 @@ namespace Launcher
             JsonObject mainParty = SaveContents(main);
             mainParty["Food"] = main.UneatenFood;
             mainParty["Morale"] = main.RecentEventsMorale;
+            mainParty["Position"] = SaveVec(main.Position2D);
+            mainParty["Settlement"] = main.CurrentSettlement?.StringId;
             List<IFaction> factions = Kingdom.All.Cast<IFaction>().Concat(Clan.All.Where(c => c.Kingdom == null)).ToList();
             return new JsonObject
             {
@@ -94,6 +106,7 @@ namespace Launcher
                     ["Gold"] = h.Gold,
                     ["HitPoints"] = h.HitPoints,
                     ["State"] = h.HeroState.ToString(),
+                    ["Settlement"] = h.StayingInSettlement?.StringId,
                     ["Relations"] = new JsonObject(h.Relations.Select(r => KeyValuePair.Create(r.Key.StringId, (JsonNode)r.Value))),
                     ["Skills"] = new JsonObject(h.Skills.Select(k => KeyValuePair.Create(k.StringId, (JsonNode)new JsonArray(h.GetSkillValue(k), h.GetSkillXp(k)))))
                 }),
@@ -198,12 +211,15 @@ namespace Launcher
             LoadContents(main, world["MainParty"]);
             main.UneatenFood = (float)world["MainParty"]["Food"];
             main.RecentEventsMorale = (float)world["MainParty"]["Morale"];
+            main.Position2D = LoadVec(world["MainParty"]["Position"]);
+            main.CurrentSettlement = Get<Settlement>(world["MainParty"]["Settlement"]);
             foreach (JsonNode o in world["Heroes"].AsArray())
             {
                 Hero hero = Get<Hero>(o["Id"]);
                 hero.Gold = (int)o["Gold"];
                 hero.HitPoints = (int)o["HitPoints"];
                 hero.ChangeState(Enum.Parse<Hero.CharacterStates>((string)o["State"]));
+                hero.StayingInSettlement = Get<Settlement>(o["Settlement"]);
                 foreach (KeyValuePair<string, JsonNode> relation in o["Relations"].AsObject())
                 {
                     hero.SetRelation(Get<Hero>(relation.Key), (int)relation.Value);

@@ -1,5 +1,7 @@
 using Launcher;
+using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Library;
+using TaleWorlds.Localization;
 using Xunit;
 using static Fourberie.Tests.Play;
 
@@ -31,6 +33,26 @@ namespace Fourberie.Tests
             Assert.DoesNotContain("FOURBERIE update", loaded);
             Assert.Empty(InformationManager.Inquiries);
             Assert.Contains("You must wait 1.0 day(s)", host.Execute("enter town_vetera") + host.Execute("pick town_visitfourberie"));
+        }
+
+        // Saved in the base town with a paymaster: the load in a new start is there, at its menu,
+        // and the paymaster staying in the town still runs the enterprise.
+        [Fact]
+        public void SavedInTheBaseTownTheGameLoadsThereWithItsPaymaster()
+        {
+            Host host = Host.Start();
+            FourberieBehavior._territoryList.Add("town_vetera");
+            FourberieBehavior._crimebase = Settlement.Find("town_vetera");
+            FourberieBehavior._crimeValue[500] = 1;
+            FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
+            Run(host, "enter town_vetera", "keys LeftControl+B", "click ButAssign1", "select 1");
+            string screen = host.Execute("screen");
+            host.Execute("save t1_base");
+
+            host = Host.Start();
+            Assert.Contains("[town]", host.Execute("load t1_base"));
+            host.Execute("keys LeftControl+B");
+            Assert.Equal(screen, host.Execute("screen"));
         }
 
         [Fact]
