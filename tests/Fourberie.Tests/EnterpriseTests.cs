@@ -1,8 +1,7 @@
 using Launcher;
 using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.Settlements;
-using TaleWorlds.Localization;
 using Xunit;
+using static Fourberie.Tests.Play;
 
 namespace Fourberie.Tests
 {
@@ -12,13 +11,7 @@ namespace Fourberie.Tests
         public void EnterpriseRunsItsBusinessLadsAndWarehouseThenIsAbandoned()
         {
             Host host = Host.Start();
-            // The base a won gang trial gives (weeks of play away), as MovInChk sets it, six days
-            // ago: its hangout and warehouse are ready.
-            FourberieBehavior._territoryList.Add("town_vetera");
-            FourberieBehavior._crimebase = Settlement.Find("town_vetera");
-            FourberieBehavior._crimeValue[500] = 1;
-            FourberieBehavior._campaignTimeDictio[500] = CampaignTime.DaysFromNow(-6);
-            FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
+            MakeVeteraTheBase();
             host.Execute("enter town_vetera");
             host.Execute("keys LeftControl+B");
             host.Execute("click ButAssign1");

@@ -1,6 +1,8 @@
 using System.Linq;
 using Launcher;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 
 namespace Fourberie.Tests
@@ -14,6 +16,17 @@ namespace Fourberie.Tests
             {
                 host.Execute(command);
             }
+        }
+
+        // The base a won gang trial gives (weeks of play away), as MovInChk sets it, six days
+        // ago: its hangout and warehouse are ready.
+        public static void MakeVeteraTheBase()
+        {
+            FourberieBehavior._territoryList.Add("town_vetera");
+            FourberieBehavior._crimebase = Settlement.Find("town_vetera");
+            FourberieBehavior._crimeValue[500] = 1;
+            FourberieBehavior._campaignTimeDictio[500] = CampaignTime.DaysFromNow(-6);
+            FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
         }
 
         public static Hero Find(string heroId) => Hero.AllAliveHeroes.First(h => h.StringId == heroId);

@@ -1,7 +1,5 @@
 using Launcher;
-using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Library;
-using TaleWorlds.Localization;
 using Xunit;
 using static Fourberie.Tests.Play;
 
@@ -41,10 +39,7 @@ namespace Fourberie.Tests
         public void SavedInTheBaseTownTheGameLoadsThereWithItsPaymaster()
         {
             Host host = Host.Start();
-            FourberieBehavior._territoryList.Add("town_vetera");
-            FourberieBehavior._crimebase = Settlement.Find("town_vetera");
-            FourberieBehavior._crimeValue[500] = 1;
-            FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
+            MakeVeteraTheBase();
             Run(host, "enter town_vetera", "keys LeftControl+B", "click ButAssign1", "select 1");
             string screen = host.Execute("screen");
             host.Execute("save t1_base");
