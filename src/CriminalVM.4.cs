@@ -558,9 +558,9 @@ namespace Fourberie
                     {
                         // Icons mark the clan leader and the kingdom ruler. The party-leader icon
                         // needs a network strictly above 20, so at exactly 20 it is not shown even
-                        // though the fog is lifted. The expression reads item.Clan.Kingdom.Leader
-                        // without checking whether the kingdom is null.
-                        list.Add(new InquiryElement(item, item.Name.ToString() + ((item.Clan.Leader == item) ? (" " + dagmil) : "") + ((item.Clan.Kingdom.Leader == item) ? (" " + crowmil) : "") + ((karma > 20 && item.IsPartyLeader) ? (" " + swordmil) : ""), new ImageIdentifier(FogOFwarThumb(item.CharacterObject, true, invalid))));
+                        // though the fog is lifted. The ruler icon is not shown when the clan has
+                        // no kingdom.
+                        list.Add(new InquiryElement(item, item.Name.ToString() + ((item.Clan.Leader == item) ? (" " + dagmil) : "") + ((item.Clan.Kingdom?.Leader == item) ? (" " + crowmil) : "") + ((karma > 20 && item.IsPartyLeader) ? (" " + swordmil) : ""), new ImageIdentifier(FogOFwarThumb(item.CharacterObject, true, invalid))));
                     }
                 }
             }
@@ -632,7 +632,7 @@ namespace Fourberie
 
                     if (!item.IsChild && item.Clan == _clanval2 && item != saveditem)
                     {
-                        list.Add(new InquiryElement(item, item.Name.ToString() + ((item.Clan.Leader == item) ? (" " + dagmil) : "") + ((item.Clan.Kingdom.Leader == item) ? (" " + crowmil) : "") + ((karma > 20 && item.IsPartyLeader) ? (" " + swordmil) : ""), new ImageIdentifier(FogOFwarThumb(item.CharacterObject, true, invalid))));
+                        list.Add(new InquiryElement(item, item.Name.ToString() + ((item.Clan.Leader == item) ? (" " + dagmil) : "") + ((item.Clan.Kingdom?.Leader == item) ? (" " + crowmil) : "") + ((karma > 20 && item.IsPartyLeader) ? (" " + swordmil) : ""), new ImageIdentifier(FogOFwarThumb(item.CharacterObject, true, invalid))));
                     }
                 }
             }
