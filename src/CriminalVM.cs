@@ -333,9 +333,8 @@ namespace Fourberie
 
         private Tuple<bool, TextObject> RecruitDoneButtonCondition(TroopRoster leftMemberRoster, TroopRoster leftPrisonRoster, TroopRoster rightMemberRoster, TroopRoster rightPrisonRoster, int leftLimitNum, int rightLimitNum)
         {
-            // The capacity limit blocks Done only for a hideout base. For a town the limit is
-            // passed to the screen, but this check does not enforce it.
-            if (FourberieBehavior._crimebase.IsHideout)
+            // The capacity limit blocks Done for a hideout base and for a town base.
+            if (FourberieBehavior._crimebase.IsHideout || FourberieBehavior._crimebase.IsTown)
             {
                 if (leftMemberRoster.TotalManCount > leftLimitNum)
                 {
@@ -392,11 +391,17 @@ namespace Fourberie
                     if (FourberieBehavior._crimebprty != null)
                     {
                         // Dismissing the lads removes the whole party, then replaces it with a
-                        // fresh empty virtual party under the same id, so later code that reads
-                        // _crimebprty still finds a party.
+                        // fresh virtual party under the same id, so later code that reads
+                        // _crimebprty still finds a party. Warehouse goods move to the new party.
+                        ItemRoster stash = new ItemRoster(FourberieBehavior._crimebprty.ItemRoster);
                         FourberieBehavior._crimebprty.RemoveParty();
                         FourberieBehavior._crimebprty = null;
                         FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
+                        for (int s = 0; s < stash.Count; s++)
+                        {
+                            ItemRosterElement element = stash.GetElementCopyAtIndex(s);
+                            FourberieBehavior._crimebprty.ItemRoster.AddToCounts(element.EquipmentElement, element.Amount);
+                        }
 
                     }
                     ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();

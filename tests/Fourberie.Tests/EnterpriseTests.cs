@@ -40,6 +40,12 @@ namespace Fourberie.Tests
             Assert.Equal(1, FourberieBehavior._crimeValue[5]);
             Assert.True(Hero.MainHero.Gold < gold - 300);
 
+            int stash = FourberieBehavior._crimebprty.ItemRoster.TotalFood;
+            host.Execute("click FRefrparty");
+            host.Execute("answer yes");
+            Assert.Equal(0, FourberieBehavior._crimebprty.MemberRoster.TotalManCount);
+            Assert.Equal(stash, FourberieBehavior._crimebprty.ItemRoster.TotalFood);
+
             host.Execute("click ListTributeF");
             host.Execute("select 1");
             host.Execute("answer yes");

@@ -316,6 +316,15 @@ namespace TaleWorlds.CampaignSystem.Roster
     {
         private readonly List<ItemRosterElement> _elements = new List<ItemRosterElement>();
 
+        public ItemRoster()
+        {
+        }
+
+        public ItemRoster(ItemRoster other)
+        {
+            Add(other);
+        }
+
         public int Count => _elements.Count;
 
         public ItemRosterElement this[int index] => _elements[index];
