@@ -54,8 +54,8 @@ namespace Fourberie
                     }
                     else if (attackInformation.IsVictimPlayer)
                     {
-                        // On the easier settings this raises fist damage taken by the player
-                        // instead of lowering it, from 1.5x up to 1.75x.
+                        // On the easier settings this lowers fist damage taken by the player,
+                        // dividing it by 1.5 up to 1.75.
                         baseDamage *= GetDamageToPlayerMultiplier();
                     }
                 }
@@ -86,10 +86,10 @@ namespace Fourberie
             switch (CampaignOptions.PlayerReceivedDamage)
             {
                 case CampaignOptions.Difficulty.VeryEasy:
-                    return 1.75f;
+                    return 1f / 1.75f;
 
                 case CampaignOptions.Difficulty.Easy:
-                    return 1.5f;
+                    return 1f / 1.5f;
 
                 case CampaignOptions.Difficulty.Realistic:
                     return 1;
