@@ -480,12 +480,12 @@ namespace Fourberie
                     // the default target.
                     CultureObject target = Settlement.CurrentSettlement.Culture;
                     string targetString = target.StringId;
-                    // When key 550 is present and _asstarget is set, the shown name comes from the
-                    // _asstarget culture. The strength still goes to the hideout culture, because
-                    // targetString was read before target changed.
+                    // When key 550 is present and _asstarget is set, both the shown name and the
+                    // strength go to the _asstarget culture.
                     if (FourberieBehavior._crimeValue.TryGetValue(550, out int key) && FourberieBehavior._asstarget != null)
                     {
                         target = FourberieBehavior._asstarget.Character.Culture;
+                        targetString = target.StringId;
                     }                    
                     // Donations always change relation. With isGiveAway true the relation gain is
                     // strength / 50 with no minimum, so 100 gives +2 and 49 gives 0.
@@ -735,7 +735,8 @@ namespace Fourberie
                     // Picks random town items worth more than 100 and less than max(10000, S ×
                     // 10), one at a time. Since the test is <=, the count is 6 + min(15, S/500).
                     // For example, S = 4000 gives 14 items.
-                    while (added <= 5 + Math.Min(15, banditSize / 500))
+                    bool anyInBand = set.ItemRoster.Any(x => x.EquipmentElement.ItemValue > 100 && x.EquipmentElement.ItemValue < Math.Max(10000, banditSize * 10));
+                    while (anyInBand && added <= 5 + Math.Min(15, banditSize / 500))
                     {
                         ItemRosterElement hideoutItem = set.ItemRoster.GetRandomElement();
                         if (hideoutItem.EquipmentElement.ItemValue > 100 && hideoutItem.EquipmentElement.ItemValue < Math.Max(10000, banditSize * 10))
