@@ -359,7 +359,7 @@ namespace Fourberie
 				else if (FourberieBehavior._crimeValue.ContainsKey(910))
 				{
 					Hero hero;
-					if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out hero) && hero.CharacterObject == oneToOneConversationCharacter)
+					if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out hero) && hero != null && hero.CharacterObject == oneToOneConversationCharacter)
 					{
 						MBTextManager.SetTextVariable("HERO_PITCONV", new TextObject("{=Fov123x103}I'm here for the show. My stable is sure to put on a good performance tonight!", null), false);
 						MBTextManager.SetTextVariable("PLAY_PITCONV", new TextObject("{=Fov123x104}I see...", null), false);
@@ -2030,7 +2030,7 @@ namespace Fourberie
 								ChangeRelationAction.ApplyPlayerRelation(hero, 2, true, true);
 							}
 							Hero hero3;
-							if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out hero3) && hero3 != hero2 && !hero3.IsEnemy(Hero.MainHero))
+							if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out hero3) && hero3 != null && hero3 != hero2 && !hero3.IsEnemy(Hero.MainHero))
 							{
 								ChangeRelationAction.ApplyPlayerRelation(hero3, 2, true, true);
 							}
