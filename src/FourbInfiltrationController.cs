@@ -105,7 +105,7 @@ namespace Fourberie
             // timestamp is written even if kills happened.
             if (Agent.Main != null)
             {
-                if (Agent.Main.KillCount >= 1) //if crime was succesful or if alert was launched
+                if (Agent.Main.KillCount >= 1 && Settlement.CurrentSettlement != null) //if crime was succesful or if alert was launched
                 {
                     // Remove then Add overwrites the entry and avoids the duplicate-key exception
                     // Add would throw. The same pattern is used for every timestamp and crime key
