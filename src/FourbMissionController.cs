@@ -189,7 +189,7 @@ namespace Fourberie
                                         FourberieBehavior._crimeValue.Add(1140, 0);
                                         Campaign.Current.IsMainHeroDisguised = false;
                                     }
-                                    if (!Campaign.Current.IsMainHeroDisguised)
+                                    else
                                     {
                                         FourberieBehavior._crimeValue.Remove(1140);
                                         FourberieBehavior._crimeValue.Add(1140, 1);
@@ -482,8 +482,11 @@ namespace Fourberie
                                                             // civilian weapon slot, not the weapon the agent is
                                                             // holding.
                                                             EquipmentElement actualItemWeaponSlot0 = targetCharacter.FirstCivilianEquipment.GetEquipmentFromSlot(EquipmentIndex.WeaponItemBeginSlot);
-                                                            MobileParty.MainParty.ItemRoster.AddToCounts(actualItemWeaponSlot0, 1);
-                                                            InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoDiagm32}You grabbed {GRAB}.").SetTextVariable("GRAB", targetCharacter.FirstCivilianEquipment.GetEquipmentFromSlot(EquipmentIndex.WeaponItemBeginSlot).Item.Name).ToString(), Colors.Green));
+                                                            if (!actualItemWeaponSlot0.IsEmpty)
+                                                            {
+                                                                MobileParty.MainParty.ItemRoster.AddToCounts(actualItemWeaponSlot0, 1);
+                                                                InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoDiagm32}You grabbed {GRAB}.").SetTextVariable("GRAB", targetCharacter.FirstCivilianEquipment.GetEquipmentFromSlot(EquipmentIndex.WeaponItemBeginSlot).Item.Name).ToString(), Colors.Green));
+                                                            }
                                                         }
                                                         if (identifier == 5) //keys
                                                         {
