@@ -102,17 +102,16 @@ namespace Fourberie
             }
             FourberieBehavior._crimeValue.TryGetValue(1000, out int silent);
             int liberate = noobs * (100 - silent)/100;
-            // The loop stops once the count reaches 10, so the last 10 are never moved. If the
-            // list empties while the count is still above 10, it never ends, because the count is
-            // lowered only when the list has entries.
-            while (liberate > 10)
+            // The loop stops once the count reaches 0. If the list empties while the count is
+            // still above 0, it never ends, because the count is lowered only when a troop moves.
+            while (liberate > 0)
             {
                 if (m.Count > 0)
                 {
                     var (sujet, index) = MBRandom.ChooseWeighted(m, out int randomindex);
                     CharacterObject _charsl = sujet;
-                    // The last unit of an entry is dropped from the pool without being
-                    // transferred; only the decrement branch moves a troop.
+                    // The last unit of an entry is removed from the pool and still transferred;
+                    // an entry with no healthy unit is only removed.
                     if (index <= 1)
                     {
                         m.RemoveAt(randomindex);
@@ -120,10 +119,13 @@ namespace Fourberie
                     else
                     {
                         m[randomindex] = ((_charsl, index - 1), (float)_charsl.Level);
+                    }
+                    if (index >= 1)
+                    {
                         FourberieBehavior._crimebprty.MemberRoster.AddToCounts(_charsl, -1, false, 0, 0, true, -1);
                         MobileParty.MainParty.MemberRoster.AddToCounts(_charsl, 1, false, 0, 0, true, -1);
+                        liberate--;
                     }
-                    liberate--;
                 }
             }
 
