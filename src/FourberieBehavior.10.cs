@@ -319,7 +319,7 @@ namespace Fourberie
                         }
                         else
                         {
-                            for (int j = 0; j < party.PrisonRoster.Count; j++)
+                            for (int j = party.PrisonRoster.Count - 1; j >= 0; j--)
                             {
                                 if (party.PrisonRoster.GetCharacterAtIndex(j).IsHero)
                                 {
