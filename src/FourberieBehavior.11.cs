@@ -242,10 +242,9 @@ namespace Fourberie
 				_stash = new ItemRoster();
 				List<InquiryElement> list = new List<InquiryElement>();
 				int num3 = 1;
-				// Up to 10 choices are listed, but only while gold is above one attempt's cost.
-				// With gold at or below cost the list is empty. The check does not compare gold
-				// with num3 times cost.
-				while (num3 <= 10 && Hero.MainHero.Gold > cost)
+				// Up to 10 choices are listed, but only while gold is above num3 times the cost.
+				// With gold at or below cost the list is empty.
+				while (num3 <= 10 && Hero.MainHero.Gold > num3 * cost)
 				{
 					string text5 = new TextObject("{=FoCom83} attempt(s) for ", null).ToString();
 					string str = "<img src=\"General\\Icons\\Coin@2x\" extend=\"8\">";
@@ -271,7 +270,8 @@ namespace Fourberie
 						// parsing it gives 1 to 10.
 						int num4 = int.Parse(text9);
 
-						// The loop ends only when num passes the chosen count. Each pass where num
+						// The loop ends when num passes the chosen count, or when the market has no
+						// item left that the next draw could accept. Each pass where num
 						// is a multiple of 3 takes one draw under 100000 value, and num advances
 						// even if that draw is rejected. The other draw advances num only when the
 						// item is under 10000, so rejected draws are simply retried.
@@ -282,6 +282,10 @@ namespace Fourberie
 							// cheap item again.
 							if (FourberieBehavior.IsDivisible(num,3))
 							{
+								if (!Settlement.CurrentSettlement.ItemRoster.Any<ItemRosterElement>())
+								{
+									break;
+								}
 								ItemRosterElement randomElement = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
 								if (randomElement.EquipmentElement.ItemValue < 100000)
 								{
@@ -294,6 +298,10 @@ namespace Fourberie
 							}
 							if (num <= num4)
 							{
+								if (!Settlement.CurrentSettlement.ItemRoster.Any((ItemRosterElement e) => e.EquipmentElement.ItemValue < num2))
+								{
+									break;
+								}
 								ItemRosterElement randomElement = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
 								if (randomElement.EquipmentElement.ItemValue < num2) //10000
 								{
