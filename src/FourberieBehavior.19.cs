@@ -47,6 +47,10 @@ namespace Fourberie
 					_robcastle = null;
 					_targetsab = settlement;
 				}
+				if (_targetsab == null)
+				{
+					return;
+				}
 				InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoRob04}Rob your way to the top").ToString(), new TextObject("{=FoRob05}Local gang leader {GANGLEAD} has a friend in {ROBCAST} that needs some support. Go there and check in the tavern district to meet your contact.").SetTextVariable("GANGLEAD", _gangLeader.Name.ToString()).SetTextVariable("ROBCAST", _targetsab.ToString()).ToString(), true, true, new TextObject("{=FoCom01}Okay").ToString(), new TextObject("{=FoCom25}Not now").ToString(), delegate
 				{
 					// Accepting is what starts the mission: _robcastle set to the target is the
