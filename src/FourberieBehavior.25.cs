@@ -235,7 +235,7 @@ namespace Fourberie
                 MainHero.AddSkillXp(DefaultSkills.Tactics, MBRandom.RandomInt(250, 500));
             }
             string schVictim7 = schr == 7 ? "victim7" : "victim8";
-            if (_stringHeroDico.TryGetValue(schVictim7, out var schVictim) && schVictim.IsAlive)
+            if (_stringHeroDico.TryGetValue(schVictim7, out var schVictim) && schVictim.IsAlive && schVictim.Clan != null)
             {
                 // The player gets a tenth of the clan gold. For clan gold 20000 that is 2000.
                 var schGainFou = schVictim.Clan.Gold / 10;
@@ -441,7 +441,7 @@ namespace Fourberie
                 MainHero.AddSkillXp(DefaultSkills.Tactics, MBRandom.RandomInt(250, 500));
             }
             string schVictim7 = schr == 7 ? "victim7" : "victim8";
-            if (_stringHeroDico.TryGetValue(schVictim7, out var schVictim) && schVictim.IsAlive)
+            if (_stringHeroDico.TryGetValue(schVictim7, out var schVictim) && schVictim.IsAlive && schVictim.Clan != null)
             {
                 int gold = schVictim.Clan.Gold;
                 // Price tiers by the victim clan's gold. 10000 gives 25000 + 0 + 10000 base =
