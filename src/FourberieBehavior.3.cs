@@ -322,9 +322,10 @@ namespace Fourberie
                             }
                         }
                     }
-                    // Losing the bandit party here ends the job without reward; the key and the
+                    // Losing the bandit party here ends the job without reward, unless the player
+                    // beat them while the caravan is still active; the key and the
                     // stored merchant are both dropped so no later event settles it again.
-                    if (defeatedEvSide.Parties.Any(t => _insubandF != null && t.Party == _insubandF.Party))
+                    if (defeatedEvSide.Parties.Any(t => _insubandF != null && t.Party == _insubandF.Party) && !(winningEvSide.IsMainPartyAmongParties() && _insucaraF != null && _insucaraF.IsActive))
                     {
                         _crimeValue.Remove(91);
                         _stringHeroDico.Remove("insuScamMerchant");

@@ -110,6 +110,30 @@ namespace Fourberie.Tests
         }
 
         [Fact]
+        public void InsuranceBanditsBeatenBeforeTheRaidLeaveTheCaravanToDestroy()
+        {
+            Host host = Host.Start();
+            OpenVeteraCrimeMenu(host, 18);
+            host.Execute("pick town_visitinsu");
+            host.Execute("answer yes");
+            host.Execute("answer yes");
+            host.Execute("meet " + FourberieBehavior._insubandF.StringId);
+            host.Execute("leave");
+            host.Execute("pick attack");
+            KillEnemies(host);
+            host.Execute("leavemission");
+            Assert.Contains("Now destroy the caravan", host.Execute("leave"));
+            host.Execute("answer yes");
+
+            host.Execute("meet " + FourberieBehavior._insucaraF.StringId);
+            host.Execute("leave");
+            host.Execute("pick attack");
+            KillEnemies(host);
+            host.Execute("leavemission");
+            Assert.Contains("Insurance scam completed!", host.Execute("leave"));
+        }
+
+        [Fact]
         public void GangTrialDuelWonAtNightLetsThePlayerTakeOverTheTown()
         {
             Host host = Host.Start();
