@@ -237,8 +237,7 @@ namespace Fourberie
                         }
                     }
                     // The alert check runs last, so its text replaces the relation text, and once
-                    // the alert has passed it re-enables the option even when no gang leader is
-                    // friendly.
+                    // the alert has passed the relation result is kept.
                     if (_InfiltrationAlertTiming.TryGetValue(_currentSettlement.StringId, out var _InfiltrationAlertTime))
                     {
                         int InfiltJail = 10;
@@ -250,7 +249,7 @@ namespace Fourberie
                             enabledSettleDisgu = false;
                             settleDisguused = new TextObject("{=FoDiagm85}The local authorities have intensified the town's watch level, and they are not allowing normal citizens in or out. Things should go back to normal in {WAITCHCK} day(s).").SetTextVariable("WAITCHCK", realTinfear.ToString("0.0"));
                         }
-                        else
+                        else if (!disabledSettleDisgu)
                         {
                             disabledSettleDisgu = false;
                             enabledSettleDisgu = true;
