@@ -294,9 +294,9 @@ namespace Fourberie
             {
 
                 case Occupation.Weaponsmith:
-                    // Each loop draws random stock until one item qualifies; if the settlement
-                    // holds no match the loop never ends.
-                    while (i < 1)
+                    // Each loop draws random stock until one item qualifies; the weapon and armour
+                    // loops are skipped when the settlement holds no match.
+                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(e => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown)))
                     {
                         ItemRosterElement i_jewry = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
                         // Only items worth more than 300 and less than 10000 qualify.
@@ -312,7 +312,7 @@ namespace Fourberie
                     }
                     break;
                 case Occupation.Blacksmith:
-                    while (i < 1)
+                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(e => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown)))
                     {
                         ItemRosterElement i_checker = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
                         if (i_checker.EquipmentElement.ItemValue > 300 && i_checker.EquipmentElement.ItemValue < 10000 && (i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown))
@@ -325,7 +325,7 @@ namespace Fourberie
                     }
                     break;
                 case Occupation.Armorer:
-                    while (i < 1)
+                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(e => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HandArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.LegArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HeadArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Cape || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.BodyArmor)))
                     {
                         ItemRosterElement i_checker = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
 
