@@ -270,7 +270,7 @@ namespace Fourberie
             foreach (Agent coAgent in nearbyagents)
             {
                 CharacterObject charcollabo = (CharacterObject)coAgent.Character;
-                AgentNavigator agentnavigator = coAgent.GetComponent<CampaignAgentComponent>().AgentNavigator;
+                AgentNavigator agentnavigator = coAgent.GetComponent<CampaignAgentComponent>()?.AgentNavigator;
                 if (coAgent != null && charcollabo != null && coAgent.IsHuman && agentnavigator != null)
                 {
                     // Non-hero agents belonging to the same alley as the opponent form the
