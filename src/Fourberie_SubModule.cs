@@ -188,7 +188,7 @@ public class FourbRecruitableBehavior : CampaignBehaviorBase {
     public static bool RecruitIsTransferable(CharacterObject character, PartyScreenLogic.TroopType type, PartyScreenLogic.PartyRosterSide side, PartyBase LeftOwnerParty) {
         // Bandit and Mercenary occupations are never transferable, even if listed. Only troops in
         // the current offer snapshot can move.
-        return !(character.Occupation == Occupation.Bandit || character.Occupation == Occupation.Mercenary) && _dummyTroopRooster.Contains(character);
+        return side == PartyScreenLogic.PartyRosterSide.Left && !(character.Occupation == Occupation.Bandit || character.Occupation == Occupation.Mercenary) && _dummyTroopRooster.Contains(character);
     }
 
     private void SetConditions(){
