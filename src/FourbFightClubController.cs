@@ -268,7 +268,7 @@ namespace Fourberie
                         friendCulture = heroProtector.HomeSettlement.Culture.StringId;
                     }
 
-                    if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out Hero heroGuest))
+                    if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out Hero heroGuest) && heroGuest != null)
                     {
 
                         oppoCulture = heroGuest.HomeSettlement.Culture.StringId;
@@ -1087,7 +1087,7 @@ namespace Fourberie
                             {
                                 if (setCur.Culture == heroProtector.HomeSettlement.Culture)
                                 {
-                                    if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out Hero heroGuest))
+                                    if (FourberieBehavior._stringHeroDico.TryGetValue("pitGuest", out Hero heroGuest) && heroGuest != null)
                                     {
                                         oppoCulture = heroGuest.HomeSettlement.Culture;
                                     }

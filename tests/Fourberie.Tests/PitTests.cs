@@ -1,6 +1,7 @@
 using System.Linq;
 using Launcher;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.MountAndBlade;
 using Xunit;
@@ -44,6 +45,19 @@ namespace Fourberie.Tests
             Assert.Equal(fame + 30, FourberieBehavior._crimeValue[950]);
             Assert.Equal(1, FourberieBehavior._crimeValue[9501]);
             Assert.Equal("town_fightclub", Campaign.Current.CurrentMenuContext.GameMenu.StringId);
+        }
+
+        [Fact]
+        public void ANightWithNoGuestStillHoldsTheRankedDuel()
+        {
+            Host host = JoinRufiosStable();
+            KillCharacterAction.ApplyByMurder(Find("gl_ostrel_grimald"));
+            KillCharacterAction.ApplyByMurder(Find("gl_ostrel_hugues"));
+            Run(host, "wait 46", "pick town_pit");
+            Assert.Null(FourberieBehavior._stringHeroDico["pitGuest"]);
+
+            Run(host, "pick pit_fight", "select 2", "tick", "answer yes", "tick");
+            Assert.True(AgentStartingWith("fb_fighter1_").IsEnemyOf(Agent.Main));
         }
 
         [Fact]
