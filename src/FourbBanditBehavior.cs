@@ -1174,11 +1174,12 @@ namespace Fourberie
         }
 
         /// <summary>
-        /// Only characters from the offer can move, and lords and bandit occupations are excluded.
+        /// Only characters from the offer can move, and only from the offer's side; lords and bandit
+        /// occupations are excluded.
         /// </summary>
         public static bool RecruitIsTransferable(CharacterObject character, PartyScreenLogic.TroopType type, PartyScreenLogic.PartyRosterSide side, PartyBase LeftOwnerParty)
         {
-            return character.Occupation != Occupation.Lord && character.Occupation != Occupation.Bandit && _dummyTroopRooster.Contains(character);
+            return side == PartyScreenLogic.PartyRosterSide.Left && character.Occupation != Occupation.Lord && character.Occupation != Occupation.Bandit && _dummyTroopRooster.Contains(character);
         }
 
         /// <summary>
