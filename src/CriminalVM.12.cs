@@ -1,9 +1,0 @@
-using TaleWorlds.Library;
-
-namespace Fourberie
-{
-
-public partial class CriminalVM : ViewModel
-{
-	}
-}
