@@ -240,7 +240,7 @@ namespace Fourberie
                     // here; they only pick up the new value when they are read again after
                     // UpdateLayout.
                     OnPropertyChangedWithValue(value, "LadsDutySlideBar");
-                    ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+                    FourberieBehavior.layer.UpdateLayout();
                 }
             }
         }
@@ -258,7 +258,7 @@ namespace Fourberie
                 {
                     FourberieBehavior._crimeValue[1001] = value;
                     OnPropertyChangedWithValue(value, "SlavesDutySlideBar");
-                    ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+                    FourberieBehavior.layer.UpdateLayout();
                 }
             }
         }

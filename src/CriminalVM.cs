@@ -213,7 +213,7 @@ namespace Fourberie
                     FourberieBehavior._crimeValue.Remove(61);
                     FourberieBehavior._crimeValue.Add(61, int.Parse(value));
 
-                    ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+                    FourberieBehavior.layer.UpdateLayout();
                 }
             }, null, "", false), false, false);
         }
@@ -243,7 +243,7 @@ namespace Fourberie
                     FourberieBehavior._crimeValue.Add(1, 0);
                     FourberieBehavior._crimeValue.Add(11, 1);
 
-                    ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+                    FourberieBehavior.layer.UpdateLayout();
                 },
                 delegate { }, "", 0f, null, null, null), true, false);
             }
@@ -302,7 +302,7 @@ namespace Fourberie
                         FourberieBehavior._crimeValue.Add(2, 0);
                         FourberieBehavior._crimeValue.Add(21, 1);
 
-                        ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+                        FourberieBehavior.layer.UpdateLayout();
                     }
                 },
                 delegate { }, "", 0f, null, null, null), true, false);
@@ -348,7 +348,7 @@ namespace Fourberie
 
         private bool YourLadsManagedDone(TroopRoster leftMemberRoster, TroopRoster leftPrisonRoster, TroopRoster rightMemberRoster, TroopRoster rightPrisonRoster, FlattenedTroopRoster takenPrisonerRoster, FlattenedTroopRoster releasedPrisonerRoster, bool isForced, PartyBase leftParty, PartyBase rightParty)
         {
-            ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+            FourberieBehavior.layer.UpdateLayout();
             return true;
         }
 
@@ -404,7 +404,7 @@ namespace Fourberie
                         }
 
                     }
-                    ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+                    FourberieBehavior.layer.UpdateLayout();
 
                 },
                 delegate{}, "", 0f, null, null, null), true, false);
@@ -434,7 +434,7 @@ namespace Fourberie
 
         private void DoneInventory()
         {
-            ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+            FourberieBehavior.layer.UpdateLayout();
         }
 
         public void DownWorkers()
@@ -482,7 +482,7 @@ namespace Fourberie
                         FourberieBehavior._crimeValue.Add(3, 0);
                         FourberieBehavior._crimeValue.Add(31, 1);
 
-                        ((ScreenLayer)FourberieBehavior.layer).UpdateLayout();
+                        FourberieBehavior.layer.UpdateLayout();
                     }
                 },
                 delegate { }, "", 0f, null, null, null), true, false);

@@ -153,9 +153,9 @@ namespace Fourberie
                     // underneath gets no input while this screen is open.
                     FourberieBehavior.layer.InputRestrictions.SetInputRestrictions(true, TaleWorlds.Library.InputUsageMask.All);
                     
-                    ScreenManager.TopScreen.AddLayer((ScreenLayer)FourberieBehavior.layer);
-                    ((ScreenLayer)FourberieBehavior.layer).IsFocusLayer = true;
-                    ScreenManager.TrySetFocus((ScreenLayer)FourberieBehavior.layer);
+                    ScreenManager.TopScreen.AddLayer(FourberieBehavior.layer);
+                    FourberieBehavior.layer.IsFocusLayer = true;
+                    ScreenManager.TrySetFocus(FourberieBehavior.layer);
                 }              
             }
             catch (Exception ex)
@@ -195,9 +195,9 @@ namespace Fourberie
                     FourberieBehavior.gauntletMovie = (GauntletMovie)FourberieBehavior.layer.LoadMovie("SchemeRoom", (ViewModel)FourberieBehavior._criminalVM);
                     FourberieBehavior.layer.InputRestrictions.SetInputRestrictions(true, TaleWorlds.Library.InputUsageMask.All);
 
-                    ScreenManager.TopScreen.AddLayer((ScreenLayer)FourberieBehavior.layer);
-                    ((ScreenLayer)FourberieBehavior.layer).IsFocusLayer = true;
-                    ScreenManager.TrySetFocus((ScreenLayer)FourberieBehavior.layer);
+                    ScreenManager.TopScreen.AddLayer(FourberieBehavior.layer);
+                    FourberieBehavior.layer.IsFocusLayer = true;
+                    ScreenManager.TrySetFocus(FourberieBehavior.layer);
                 }
             }
             catch (Exception ex)
@@ -243,9 +243,9 @@ namespace Fourberie
                     FourberieBehavior.gauntletMovie = (GauntletMovie)FourberieBehavior.layer.LoadMovie("SafeHouse", (ViewModel)FourberieBehavior._criminalVM);
                     FourberieBehavior.layer.InputRestrictions.SetInputRestrictions(true, TaleWorlds.Library.InputUsageMask.All);
 
-                    ScreenManager.TopScreen.AddLayer((ScreenLayer)FourberieBehavior.layer);
-                    ((ScreenLayer)FourberieBehavior.layer).IsFocusLayer = true;
-                    ScreenManager.TrySetFocus((ScreenLayer)FourberieBehavior.layer);
+                    ScreenManager.TopScreen.AddLayer(FourberieBehavior.layer);
+                    FourberieBehavior.layer.IsFocusLayer = true;
+                    ScreenManager.TrySetFocus(FourberieBehavior.layer);
                 }
             }
             catch (Exception ex)
@@ -266,13 +266,13 @@ namespace Fourberie
             // fresh layer and view model.
             if (topScreen != null && FourberieBehavior.layer != null)
             {
-                ((ScreenLayer)FourberieBehavior.layer).InputRestrictions.ResetInputRestrictions();
-                ((ScreenLayer)FourberieBehavior.layer).IsFocusLayer = false;
+                FourberieBehavior.layer.InputRestrictions.ResetInputRestrictions();
+                FourberieBehavior.layer.IsFocusLayer = false;
                 if (FourberieBehavior.gauntletMovie != null)
                 {
                     FourberieBehavior.layer.ReleaseMovie((IGauntletMovie)FourberieBehavior.gauntletMovie);
                 }
-                topScreen.RemoveLayer((ScreenLayer)FourberieBehavior.layer);
+                topScreen.RemoveLayer(FourberieBehavior.layer);
             }
             FourberieBehavior.layer = null;
             FourberieBehavior.gauntletMovie = null;
