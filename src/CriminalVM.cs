@@ -311,10 +311,9 @@ namespace Fourberie
 
         private void OpenLadsParty()
         {
-            // The dummy roster is replaced right away; the screen works on the base party's own
-            // MemberRoster, so transfers change that party directly.
-            TroopRoster troopRosterHeroes = TroopRoster.CreateDummyTroopRoster();
-            troopRosterHeroes = FourberieBehavior._crimebprty.MemberRoster;
+            // The screen works on the base party's own MemberRoster, so transfers change that
+            // party directly.
+            TroopRoster troopRosterHeroes = FourberieBehavior._crimebprty.MemberRoster;
             TextObject textObject = new TextObject("{=FoSafHou23}Your lads");
             int num = 2000;
 
