@@ -1093,9 +1093,9 @@ namespace Fourberie
         {
             
             TroopRoster vlis = TroopRoster.CreateDummyTroopRoster();
-            // _dummyTroopRooster is a copy of the offer. The done handlers compare it with what is
+            // _dummyTroopRoster is a copy of the offer. The done handlers compare it with what is
             // left, to count how many were taken.
-            _dummyTroopRooster = TroopRoster.CreateDummyTroopRoster();
+            _dummyTroopRoster = TroopRoster.CreateDummyTroopRoster();
             
             Settlement setRec = Settlement.CurrentSettlement;
             string troopCult = setRec.Culture.StringId;
@@ -1105,7 +1105,7 @@ namespace Fourberie
                 if (charac != null)
                 {
                     vlis.AddToCounts(charac, maxCount, false, 0, 0, true, -1);
-                    _dummyTroopRooster.AddToCounts(charac, maxCount, false, 0, 0, true, -1);
+                    _dummyTroopRoster.AddToCounts(charac, maxCount, false, 0, 0, true, -1);
                 }
             }
             foreach (Tuple<string, string> mas in ListHelper._troopList)
@@ -1120,7 +1120,7 @@ namespace Fourberie
                         // would double their counts.
                         if (!vlis.Contains(cap)) {
                             vlis.AddToCounts(cap, maxCount, false, 0, 0, true, -1);
-                            _dummyTroopRooster.AddToCounts(cap, maxCount, false, 0, 0, true, -1);
+                            _dummyTroopRoster.AddToCounts(cap, maxCount, false, 0, 0, true, -1);
                         }
                     }
                 }
@@ -1146,7 +1146,7 @@ namespace Fourberie
         {   
         
             // Offer size minus what remains on the left is the number the player took.
-            int recruits = _dummyTroopRooster.TotalManCount - leftMemberRoster.TotalManCount;
+            int recruits = _dummyTroopRoster.TotalManCount - leftMemberRoster.TotalManCount;
             Settlement set = Settlement.CurrentSettlement;
             CultureObject culture = set.Culture;
             FourberieBehavior._stringIntDico.TryGetValue(set.StringId, out int num);
@@ -1165,7 +1165,7 @@ namespace Fourberie
         /// </summary>
         public static Tuple<bool, TextObject> RecruitDoneButtonCondition(TroopRoster leftMemberRoster, TroopRoster leftPrisonRoster, TroopRoster rightMemberRoster, TroopRoster rightPrisonRoster, int leftLimitNum, int rightLimitNum)
         {
-            if (_dummyTroopRooster.TotalManCount - leftMemberRoster.TotalManCount > leftLimitNum)
+            if (_dummyTroopRoster.TotalManCount - leftMemberRoster.TotalManCount > leftLimitNum)
             {
                 TextObject textObject = new TextObject("{=FoMa11}You took too many recruits! The deal is limited to {LIMITREC} units only.").SetTextVariable("LIMITREC", leftLimitNum);
                 return new Tuple<bool, TextObject>(false, textObject);
@@ -1179,7 +1179,7 @@ namespace Fourberie
         /// </summary>
         public static bool RecruitIsTransferable(CharacterObject character, PartyScreenLogic.TroopType type, PartyScreenLogic.PartyRosterSide side, PartyBase LeftOwnerParty)
         {
-            return side == PartyScreenLogic.PartyRosterSide.Left && character.Occupation != Occupation.Lord && character.Occupation != Occupation.Bandit && _dummyTroopRooster.Contains(character);
+            return side == PartyScreenLogic.PartyRosterSide.Left && character.Occupation != Occupation.Lord && character.Occupation != Occupation.Bandit && _dummyTroopRoster.Contains(character);
         }
 
         /// <summary>
@@ -2829,7 +2829,7 @@ namespace Fourberie
 
         public static bool _isStashing = false;
 
-        public static TroopRoster _dummyTroopRooster;
+        public static TroopRoster _dummyTroopRoster;
         public static MobileParty _partyTemp = null;
 
         public static string _mapAction = null;

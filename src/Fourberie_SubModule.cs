@@ -30,7 +30,7 @@ using TaleWorlds.MountAndBlade.View.Screens;
 
 namespace Fourberie {
 public class FourbRecruitableBehavior : CampaignBehaviorBase {
-    public static TroopRoster _dummyTroopRooster;
+    public static TroopRoster _dummyTroopRoster;
     public static int _recruitCost;
     public static int _maxCoef;
 
@@ -118,7 +118,7 @@ public class FourbRecruitableBehavior : CampaignBehaviorBase {
         var memberRoster = TroopRoster.CreateDummyTroopRoster();
         // Snapshot of what was offered. RecruitOnDoneClicked and RecruitDoneButtonCondition count
         // recruits as offered minus what is left on the left side.
-        _dummyTroopRooster = TroopRoster.CreateDummyTroopRoster();
+        _dummyTroopRoster = TroopRoster.CreateDummyTroopRoster();
 
         TaleWorlds.CampaignSystem.Settlements.Settlement settlement = Settlement.CurrentSettlement;
         var curCultureId = settlement.Culture.StringId;
@@ -137,7 +137,7 @@ public class FourbRecruitableBehavior : CampaignBehaviorBase {
                     // check enforces the cap.
                     if (!memberRoster.Contains(character)){
                         memberRoster.AddToCounts(character, maxCount);
-                        _dummyTroopRooster.AddToCounts(character, maxCount);
+                        _dummyTroopRoster.AddToCounts(character, maxCount);
                     }
                 }
             }
@@ -161,7 +161,7 @@ public class FourbRecruitableBehavior : CampaignBehaviorBase {
     private static bool RecruitOnDoneClicked(TroopRoster leftMemberRoster, TroopRoster leftPrisonRoster, TroopRoster rightMemberRoster, TroopRoster rightPrisonRoster, FlattenedTroopRoster takenPrisonerRoster, FlattenedTroopRoster releasedPrisonerRoster, bool isForced, PartyBase leftParty, PartyBase rightParty) {
         // Charges per head actually taken. For example, 3 of 10 offered taken at cost 100 charges
         // 300.
-        var recruited = _dummyTroopRooster.TotalManCount - leftMemberRoster.TotalManCount;
+        var recruited = _dummyTroopRoster.TotalManCount - leftMemberRoster.TotalManCount;
         GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, recruited * _recruitCost);
 
         TaleWorlds.CampaignSystem.Settlements.Settlement settlement = Settlement.CurrentSettlement;
@@ -176,7 +176,7 @@ public class FourbRecruitableBehavior : CampaignBehaviorBase {
     public static Tuple<bool, TextObject> RecruitDoneButtonCondition(TroopRoster leftMemberRoster, TroopRoster leftPrisonRoster, TroopRoster rightMemberRoster, TroopRoster rightPrisonRoster, int leftLimitNum, int rightLimitNum) {
         // leftLimitNum is the maxCount passed to the party screen. Taking more than that blocks
         // the done button.
-        if (_dummyTroopRooster.TotalManCount - leftMemberRoster.TotalManCount > leftLimitNum ){
+        if (_dummyTroopRoster.TotalManCount - leftMemberRoster.TotalManCount > leftLimitNum ){
 
             TextObject out_string = new TextObject("{=Fov128x026}You can take a maximum of {VAL} unit(s).").SetTextVariable("VAL", leftLimitNum);
             return new Tuple<bool, TextObject>(false, out_string);
@@ -188,15 +188,15 @@ public class FourbRecruitableBehavior : CampaignBehaviorBase {
     public static bool RecruitIsTransferable(CharacterObject character, PartyScreenLogic.TroopType type, PartyScreenLogic.PartyRosterSide side, PartyBase LeftOwnerParty) {
         // Bandit and Mercenary occupations are never transferable, even if listed. Only troops in
         // the current offer snapshot can move.
-        return side == PartyScreenLogic.PartyRosterSide.Left && !(character.Occupation == Occupation.Bandit || character.Occupation == Occupation.Mercenary) && _dummyTroopRooster.Contains(character);
+        return side == PartyScreenLogic.PartyRosterSide.Left && !(character.Occupation == Occupation.Bandit || character.Occupation == Occupation.Mercenary) && _dummyTroopRoster.Contains(character);
     }
 
     private void SetConditions(){
         int price = 0;
-        var linuien = CharacterObject.All.FirstOrDefault((CharacterObject t) => t.Occupation == Occupation.Soldier && t.Level == 21);
+        var levelTwentyOneSoldier = CharacterObject.All.FirstOrDefault((CharacterObject t) => t.Occupation == Occupation.Soldier && t.Level == 21);
         // Price is the wage-model recruitment cost of the first level-21 Soldier plus
         // Prosperity/111 (integer division). For example, prosperity 5550 adds 50.
-        price = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(linuien, Hero.MainHero, false) + (int)Settlement.CurrentSettlement.Town.Prosperity/111;
+        price = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(levelTwentyOneSoldier, Hero.MainHero, false) + (int)Settlement.CurrentSettlement.Town.Prosperity/111;
         _recruitCost = price;
         _maxCoef = 5;
     }
