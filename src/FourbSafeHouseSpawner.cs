@@ -89,41 +89,40 @@ namespace Fourberie
         /// </summary>
         public static void TakeLadsFromTroopRoster()
         {
-            int noobs = 0;
-            List<((CharacterObject, int), float)> m = new List<((CharacterObject, int), float)>();
+            int healthyTotal = 0;
+            List<((CharacterObject, int), float)> pool = new List<((CharacterObject, int), float)>();
 
             foreach (TroopRosterElement troop in FourberieBehavior._crimebprty.MemberRoster.GetTroopRoster())
             {
-                CharacterObject backgAssassin = troop.Character;
+                CharacterObject troopCharacter = troop.Character;
 
-                int crimeroster = troop.Number - troop.WoundedNumber;
-                m.Add(((backgAssassin, crimeroster), (float)backgAssassin.Level));
-                noobs += crimeroster;
+                int healthy = troop.Number - troop.WoundedNumber;
+                pool.Add(((troopCharacter, healthy), (float)troopCharacter.Level));
+                healthyTotal += healthy;
             }
-            FourberieBehavior._crimeValue.TryGetValue(1000, out int silent);
-            int liberate = noobs * (100 - silent)/100;
+            FourberieBehavior._crimeValue.TryGetValue(1000, out int heldBackPercent);
+            int liberate = healthyTotal * (100 - heldBackPercent)/100;
             // The loop stops once the count reaches 0. If the list empties while the count is
             // still above 0, it never ends, because the count is lowered only when a troop moves.
             while (liberate > 0)
             {
-                if (m.Count > 0)
+                if (pool.Count > 0)
                 {
-                    var (sujet, index) = MBRandom.ChooseWeighted(m, out int randomindex);
-                    CharacterObject _charsl = sujet;
+                    var (drawnTroop, healthyLeft) = MBRandom.ChooseWeighted(pool, out int randomindex);
                     // The last unit of an entry is removed from the pool and still transferred;
                     // an entry with no healthy unit is only removed.
-                    if (index <= 1)
+                    if (healthyLeft <= 1)
                     {
-                        m.RemoveAt(randomindex);
+                        pool.RemoveAt(randomindex);
                     }
                     else
                     {
-                        m[randomindex] = ((_charsl, index - 1), (float)_charsl.Level);
+                        pool[randomindex] = ((drawnTroop, healthyLeft - 1), (float)drawnTroop.Level);
                     }
-                    if (index >= 1)
+                    if (healthyLeft >= 1)
                     {
-                        FourberieBehavior._crimebprty.MemberRoster.AddToCounts(_charsl, -1, false, 0, 0, true, -1);
-                        MobileParty.MainParty.MemberRoster.AddToCounts(_charsl, 1, false, 0, 0, true, -1);
+                        FourberieBehavior._crimebprty.MemberRoster.AddToCounts(drawnTroop, -1, false, 0, 0, true, -1);
+                        MobileParty.MainParty.MemberRoster.AddToCounts(drawnTroop, 1, false, 0, 0, true, -1);
                         liberate--;
                     }
                 }
