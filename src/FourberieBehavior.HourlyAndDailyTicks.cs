@@ -23,7 +23,7 @@ namespace Fourberie
         
         private void HourlyTickF()
         {
-            int sfi;
+            int insuranceMode;
             if (_crimeValue.ContainsKey(9))
             {
                 if (Settlement.CurrentSettlement != null && (Settlement.CurrentSettlement.IsHideout || Settlement.CurrentSettlement.IsTown))
@@ -97,11 +97,11 @@ namespace Fourberie
                     }
                 }
             }
-            if (_crimeValue.TryGetValue(91, out sfi))
+            if (_crimeValue.TryGetValue(91, out insuranceMode))
             {
                 // An encounter only starts when key 91 is set to 2, both parties are active, and
                 // _insucaraF is not already in a map event.
-                if (sfi == 2 && _insucaraF != null && _insucaraF.IsActive && _insucaraF.MapEvent == null && _insubandF != null && _insubandF.IsActive)
+                if (insuranceMode == 2 && _insucaraF != null && _insucaraF.IsActive && _insucaraF.MapEvent == null && _insubandF != null && _insubandF.IsActive)
                 {
                     // This compares squared distance, so the encounter starts within a distance of
                     // about 3.87, the square root of 15.
@@ -115,24 +115,24 @@ namespace Fourberie
             // a day, not hourly.
             if (CampaignTime.Now.GetHourOfDay % 5 == 0)
             {
-                int gui, gtu;
-                Hero hihiima;
-                // The second TryGetValue overwrites gui, and neither value is read. The only
+                int ignored, offerCountdown;
+                Hero enforcer;
+                // The second TryGetValue overwrites ignored, and neither value is read. The only
                 // effect is the condition: key 203 must be present and key 200 absent, so a new
                 // offer is never made while one is held.
-                if (_crimeValue.TryGetValue(203, out gui) && !_crimeValue.TryGetValue(200, out gui))
+                if (_crimeValue.TryGetValue(203, out ignored) && !_crimeValue.TryGetValue(200, out ignored))
                 {
-                    // If key 204 is missing, gtu stays 0 and an offer can be made on this same
-                    // check.
-                    _crimeValue.TryGetValue(204, out gtu);
-                    if (gtu > 0)
+                    // If key 204 is missing, offerCountdown stays 0 and an offer can be made on this
+                    // same check.
+                    _crimeValue.TryGetValue(204, out offerCountdown);
+                    if (offerCountdown > 0)
                     {
-                        // The local gtu keeps its old value. When the stored countdown goes from 1
-                        // to 0, no offer is made on this check, and the first offer comes five
-                        // hours later.
-                        _crimeValue[204] = gtu - 1;
+                        // The local offerCountdown keeps its old value. When the stored countdown
+                        // goes from 1 to 0, no offer is made on this check, and the first offer
+                        // comes five hours later.
+                        _crimeValue[204] = offerCountdown - 1;
                     }
-                    if (gtu == 0 && _stringHeroDico.TryGetValue("enforcer", out hihiima))
+                    if (offerCountdown == 0 && _stringHeroDico.TryGetValue("enforcer", out enforcer))
                     {
                         if (!PlayerCaptivity.IsCaptive && MapEvent.PlayerMapEvent == null && Settlement.CurrentSettlement == null)
                         {
@@ -147,12 +147,12 @@ namespace Fourberie
                                     Hero victim = Hero.AllAliveHeroes.GetRandomElementWithPredicate((Hero h) => h.IsLord && h.IsEnemy(giver) && h.Clan != null && !h.Clan.IsMinorFaction && !h.Clan.IsRebelClan && h.MapFaction != giver.MapFaction && h.MapFaction.Settlements.Any((Settlement s) => s.IsTown));
                                     if (victim != null)
                                     {
-                                        TextObject tgot = new TextObject("{=FoSafHou50}A messenger from {KING} has arrived. His realm is seeking some discreet services...").SetTextVariable("KING", giver.MapFaction.Name);
+                                        TextObject messengerText = new TextObject("{=FoSafHou50}A messenger from {KING} has arrived. His realm is seeking some discreet services...").SetTextVariable("KING", giver.MapFaction.Name);
                                         if (Hero.MainHero.MapFaction == giver.MapFaction)
                                         {
-                                            tgot = new TextObject("{=FoSafHou64}{KING} sent a messenger... Your services are needed.").SetTextVariable("KING", giver.Name);
+                                            messengerText = new TextObject("{=FoSafHou64}{KING} sent a messenger... Your services are needed.").SetTextVariable("KING", giver.Name);
                                         }
-                                        InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoSafHou49}Dirty business").ToString(), tgot.ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", delegate
+                                        InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoSafHou49}Dirty business").ToString(), messengerText.ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", delegate
                                         {
                                             // Each key is removed before it is added, because
                                             // Dictionary.Add throws on a key that is already
