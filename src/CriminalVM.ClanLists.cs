@@ -140,7 +140,7 @@ namespace Fourberie
             // This is checked in the same call right after the first inquiry is queued. Because
             // opting in happens later in a callback, a fresh player sees only the opt-in prompt
             // this time.
-            if (FourberieBehavior._crimeValue.TryGetValue(203, out uux) && !FourberieBehavior._stringHeroDico.TryGetValue("contractGiver", out var as9))
+            if (FourberieBehavior._crimeValue.TryGetValue(203, out uux) && !FourberieBehavior._stringHeroDico.TryGetValue("contractGiver", out _))
             {
                 InformationManager.ShowInquiry(
                     new InquiryData(new TextObject("{=FoSafHou56}No contract").ToString(),
@@ -160,7 +160,7 @@ namespace Fourberie
 
             // running contract
             
-            if (FourberieBehavior._crimeValue.TryGetValue(203, out uux) && FourberieBehavior._stringHeroDico.TryGetValue("contractGiver", out var as8))
+            if (FourberieBehavior._crimeValue.TryGetValue(203, out uux) && FourberieBehavior._stringHeroDico.TryGetValue("contractGiver", out _))
             {
                 // Key 200 selects the contract type: 1 means destabilize, anything else (including
                 // missing, which gives 0) means kill. Key 201 holds the payout.

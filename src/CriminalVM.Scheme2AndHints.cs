@@ -402,12 +402,12 @@ namespace Fourberie
         {
             var ladscountmax = _territoryList.Count();
 
-            if (_crimeValue.TryGetValue(21, out int valname))
+            if (_crimeValue.TryGetValue(21, out _))
             {
                 ladscountmax = ladscountmax + _crimeValue[21] / 10;
             }
 
-            if (_crimeValue.TryGetValue(31, out int valbrot))
+            if (_crimeValue.TryGetValue(31, out _))
             {
                 ladscountmax = ladscountmax + _crimeValue[31] / 10;
             }

@@ -450,7 +450,7 @@ namespace Fourberie
         {
             // Without the key this handler does nothing, so ordinary trading never empties the
             // stash.
-            if (FourberieBehavior._crimeValue.TryGetValue(554, out int st))
+            if (FourberieBehavior._crimeValue.TryGetValue(554, out _))
             {
                 int incrBandits = 0;                
                 for (int i = 0; i < FourberieBehavior._stash.Count; i++)
@@ -1217,7 +1217,7 @@ namespace Fourberie
             CultureObject target = Settlement.CurrentSettlement.Culture;
             // Key 550 with _asstarget set sends the donation to the _asstarget culture instead of
             // the hideout's.
-            if (FourberieBehavior._crimeValue.TryGetValue(550, out int qpSt) && FourberieBehavior._asstarget != null)
+            if (FourberieBehavior._crimeValue.TryGetValue(550, out _) && FourberieBehavior._asstarget != null)
             {
                 target = FourberieBehavior._asstarget.Character.Culture;
             }

@@ -930,7 +930,7 @@ namespace Fourberie
                         }
                     }
                 }
-                else if (FourberieBehavior._crimeValue.TryGetValue(112, out var value3))
+                else if (FourberieBehavior._crimeValue.TryGetValue(112, out _))
                 {
                     int _counterAlarmedAgent = 0;
                     foreach (Agent _agent in FourbMissionController._missionGuardAgents.Where(x => x.IsActive()))

@@ -255,7 +255,7 @@ namespace Fourberie
                 {
                     // While key 511 is present in a town, this branch ends the tick with the
                     // return below, so pickpocketing is skipped.
-                    if (FourberieBehavior._crimeValue.TryGetValue(511, out var mayorsearch) && Settlement.CurrentSettlement.IsTown)
+                    if (FourberieBehavior._crimeValue.TryGetValue(511, out _) && Settlement.CurrentSettlement.IsTown)
                     {
                         var location = CampaignMission.Current.Location;
                         if (location != null && location.StringId == "center")
@@ -565,14 +565,14 @@ namespace Fourberie
                             EndFight();
                         }
                     }
-                    else if (FourberieBehavior._crimeValue.TryGetValue(102, out var fightpit))
+                    else if (FourberieBehavior._crimeValue.TryGetValue(102, out _))
                     {
                         if ((Agent.Main.Position - FourberieBehavior._fightPosition).Length >= 90)
                         {
                             EndFight();
                         }
                     }
-                    else if (FourberieBehavior._crimeValue.TryGetValue(103, out var bloodyshow))
+                    else if (FourberieBehavior._crimeValue.TryGetValue(103, out _))
                     {
                         // Under key 103 the fight ends when any opponent is unarmed while the
                         // player holds a weapon.

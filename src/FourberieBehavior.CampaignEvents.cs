@@ -223,7 +223,7 @@ namespace Fourberie
 
                         // Key 511 takes precedence over the messenger job, so the job spawns are
                         // skipped while it exists.
-                        if (_crimeValue.TryGetValue(511, out int midlvl))
+                        if (_crimeValue.TryGetValue(511, out _))
                         {
                             {
                                 if (location.StringId == "center")
@@ -529,7 +529,7 @@ namespace Fourberie
 
                         // This branch has no return, so a later match for 113, 116 or 1150 can
                         // still replace the next menu.
-                        if (_crimeValue.TryGetValue(114, out int gardIndex))
+                        if (_crimeValue.TryGetValue(114, out _))
                         {
                             Campaign.Current.GameMenuManager.SetNextMenu("town_backstreet");
                             _crimeValue.Remove(114);
@@ -537,7 +537,7 @@ namespace Fourberie
 
                         // Prison outcome: with vicIndex at 2 the player is taken prisoner,
                         // otherwise the prison break succeeds. Key 113 is consumed either way.
-                        if (_crimeValue.TryGetValue(113, out int prisIndex))
+                        if (_crimeValue.TryGetValue(113, out _))
                         {
                             if (vicIndex == 2)
                             {
@@ -617,7 +617,7 @@ namespace Fourberie
                     // Leaving the keep after key 114 is set sends the player to the assassination
                     // result if key 1150 exists, and to the backstreet otherwise. Key 114 is
                     // consumed.
-                    if (_crimeValue.TryGetValue(114, out int keepIndex) && args.MenuContext.GameMenu.StringId == "town_keep")
+                    if (_crimeValue.TryGetValue(114, out _) && args.MenuContext.GameMenu.StringId == "town_keep")
                     {
                         if (_crimeValue.TryGetValue(1150, out int scanIndex))
                         {

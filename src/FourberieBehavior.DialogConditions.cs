@@ -287,7 +287,7 @@ namespace Fourberie
 		{
 			// Prison talk needs either key 114 with any value or key 400 equal to 3. It is also
 			// limited to a town's "prison" location and to a hero.
-			if ((_crimeValue.TryGetValue(114, out int value1) || (_crimeValue.TryGetValue(400, out int value2) && (value2 == 3)))
+			if ((_crimeValue.TryGetValue(114, out _) || (_crimeValue.TryGetValue(400, out int value2) && (value2 == 3)))
 						&& Settlement.CurrentSettlement != null && Settlement.CurrentSettlement.IsTown
 						&& CampaignMission.Current != null)
 			{

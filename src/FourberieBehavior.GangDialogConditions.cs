@@ -46,7 +46,7 @@ namespace Fourberie
                         GiveGoldAction.ApplyBetweenCharacters(null, Hero.MainHero, bonus);
                     }
                 }
-                if (_crimeValue.TryGetValue(100, out int kg))
+                if (_crimeValue.TryGetValue(100, out _))
                 {
                     // Loot stays 0 when the settlement is neither a town nor a village, so the
                     // gold action then transfers nothing.
@@ -64,7 +64,7 @@ namespace Fourberie
                     Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 75);
                     _crimeValue.Remove(100);
                 }
-                if (_crimeValue.TryGetValue(101, out int guards))
+                if (_crimeValue.TryGetValue(101, out _))
                 {
                     if (currentSett.IsTown)
                     {
@@ -76,7 +76,7 @@ namespace Fourberie
                         {
                             currentSett.Town.GarrisonParty.MemberRoster.KillNumberOfNonHeroTroopsRandomly(1);
                         }
-                        if (_stringHeroDico.TryGetValue("jobKillGuard", out Hero guardJob))
+                        if (_stringHeroDico.TryGetValue("jobKillGuard", out _))
                         {
                             AfterMathKillGuard(1);
                         }
@@ -220,7 +220,7 @@ namespace Fourberie
                     }
                 }
                 // This job grants a large fixed amount of experience and nothing else.
-                if(_crimeValue.TryGetValue(114, out int dick))
+                if(_crimeValue.TryGetValue(114, out _))
                 {
                     Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 1000);
                     Hero.MainHero.AddSkillXp(DefaultSkills.Athletics, 1000);
@@ -271,7 +271,7 @@ namespace Fourberie
                 {
                     
                     //Man at arms
-                    if (_crimeValue.TryGetValue(99, out int sucky))
+                    if (_crimeValue.TryGetValue(99, out _))
                     {
                         Settlement currentSettlemen = Settlement.CurrentSettlement;
 
@@ -292,7 +292,7 @@ namespace Fourberie
                         _crimeValue.Remove(99);
                     }
                     //kill guard
-                    if (_crimeValue.TryGetValue(100, out int bish) || _crimeValue.TryGetValue(101, out int bash))
+                    if (_crimeValue.TryGetValue(100, out _) || _crimeValue.TryGetValue(101, out _))
                     {
                         Settlement currentSettlement = Settlement.CurrentSettlement;
 
@@ -335,7 +335,7 @@ namespace Fourberie
                         _stringHeroDico.Remove("jobGrabRun");
                     }
                     //brawl
-                    if (_crimeValue.TryGetValue(103, out int ss))
+                    if (_crimeValue.TryGetValue(103, out _))
                     {
                         Settlement currentSettlement = Settlement.CurrentSettlement;
 
@@ -405,7 +405,7 @@ namespace Fourberie
                 else
                 {
                     //get away
-                    if (_crimeValue.TryGetValue(102, out int bsh))
+                    if (_crimeValue.TryGetValue(102, out _))
                     {
                         Settlement currentSettlement = Settlement.CurrentSettlement;
 
@@ -444,7 +444,7 @@ namespace Fourberie
 
                     }
                     //assas
-                    if (_crimeValue.TryGetValue(1150, out int hbv))
+                    if (_crimeValue.TryGetValue(1150, out _))
                     {
                         Hero.MainHero.AddSkillXp(DefaultSkills.Athletics, 1000);
                         Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 1000);
@@ -457,7 +457,7 @@ namespace Fourberie
                         _crimeValue.Remove(1150);
                     }
                     //brawl
-                    if (_crimeValue.TryGetValue(103, out int ri))
+                    if (_crimeValue.TryGetValue(103, out _))
                     {
                         Mission.Current.EndMission();
                         if (Settlement.CurrentSettlement.IsTown)
@@ -511,7 +511,7 @@ namespace Fourberie
             Hero gang_leader = Hero.OneToOneConversationHero;
             // The gang war can start only inside a mission, with an active conversation agent, and
             // only when talking to the stored stronger gang leader.
-            if (_stringHeroDico.TryGetValue("lowPowerGl", out Hero giallLowPow) && Mission.Current != null && Campaign.Current.ConversationManager.OneToOneConversationAgent != null && gang_leader != null && _stringHeroDico.TryGetValue("highPowerGl", out Hero giallHighPow) && gang_leader == giallHighPow)
+            if (_stringHeroDico.TryGetValue("lowPowerGl", out _) && Mission.Current != null && Campaign.Current.ConversationManager.OneToOneConversationAgent != null && gang_leader != null && _stringHeroDico.TryGetValue("highPowerGl", out Hero giallHighPow) && gang_leader == giallHighPow)
             {
                 return true;
             }
@@ -608,7 +608,7 @@ namespace Fourberie
         {
             // The job type is rolled only once and kept until it is settled, so repeated dialogue
             // checks show the same request.
-            if (!_crimeValue.TryGetValue(105, out int yah))
+            if (!_crimeValue.TryGetValue(105, out _))
             {
                 // RandomInt with an upper bound of 4 gives 0 to 3, which matches the four texts
                 // below.

@@ -619,7 +619,7 @@ namespace Fourberie
             var fortuneCost = 1000 + (int)Settlement.CurrentSettlement.Town.Prosperity / 25 + (int)Settlement.CurrentSettlement.Town.Security * 3;
             // The cost is halved only at the crime base when the paymaster condition holds and key
             // 2 exists; integer division rounds down.
-            if (PaymasterCond() && Settlement.CurrentSettlement == _crimebase && _crimeValue.TryGetValue(2, out var payM))
+            if (PaymasterCond() && Settlement.CurrentSettlement == _crimebase && _crimeValue.TryGetValue(2, out _))
             {
                 fortuneCost /= 2;
             }

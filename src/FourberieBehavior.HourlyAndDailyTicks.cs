@@ -473,7 +473,7 @@ namespace Fourberie
                 InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoSchRm08}{ICON}Check your scheme results!").SetTextVariable("ICON", tex).ToString()));
             }
             // Key 95 never lasts beyond one daily tick.
-            if (_crimeValue.TryGetValue(95, out int ae))
+            if (_crimeValue.TryGetValue(95, out _))
             {
                 _crimeValue.Remove(95);
             }

@@ -202,7 +202,7 @@ namespace Fourberie
                         // Each of the three branches below compares against _insubandF.Party or
                         // _insucaraF.Party without a null check, so both fields must be set
                         // whenever key 91 exists.
-                        if (_crimeValue.TryGetValue(91, out int targiv84))
+                        if (_crimeValue.TryGetValue(91, out _))
                         {
                             // Caravan already gone and the player beat the bandits: the job counts
                             // as done, with 4 relation to the settlement's strongest gang leader
@@ -278,7 +278,7 @@ namespace Fourberie
                     }
                     // Key 96 is the bandit-catching job. A player loss to _catchbandF gives that
                     // party back its own AI and ends the job.
-                    if (_crimeValue.TryGetValue(96, out int targiv96))
+                    if (_crimeValue.TryGetValue(96, out _))
                     {
                         if (defeatedEvSide.Parties.Any(t => t.Party == PartyBase.MainParty))
                         {
@@ -295,7 +295,7 @@ namespace Fourberie
             // Runs for every map event, not only the player's, so the insurance job also settles
             // when the bandit and caravan fight with no player involvement. Key 91 being present
             // means the job is live.
-            if (_crimeValue.TryGetValue(91, out int targiv2))
+            if (_crimeValue.TryGetValue(91, out _))
             {
                 if (mapEvent.WinningSide != BattleSideEnum.None && mapEvent.DefeatedSide != BattleSideEnum.None)
                 {
@@ -397,12 +397,12 @@ namespace Fourberie
                     // Key 105 and the messenger hero are cleared together when either one is
                     // missing, so a half-set messenger job does not survive leaving the town. When
                     // both are present the job continues.
-                    if (!_stringHeroDico.TryGetValue("jobMessenger", out Hero m9tHero))
+                    if (!_stringHeroDico.TryGetValue("jobMessenger", out _))
                     {
                         _crimeValue.Remove(105);
                         _stringHeroDico.Remove("jobMessenger");
                     }
-                    if (_stringHeroDico.TryGetValue("jobMessenger", out Hero m9dHero) && !_crimeValue.TryGetValue(105, out int targivbw3))
+                    if (_stringHeroDico.TryGetValue("jobMessenger", out _) && !_crimeValue.TryGetValue(105, out _))
                     {
                         _crimeValue.Remove(105);
                         _stringHeroDico.Remove("jobMessenger");
@@ -532,7 +532,7 @@ namespace Fourberie
                             {
                                 // Key 3 at the player's own base town tops morale up to 100; for
                                 // example, at morale 62 a boost of 38 is added.
-                                if (_crimeValue.TryGetValue(3, out int targiv97))
+                                if (_crimeValue.TryGetValue(3, out _))
                                 {
                                     float moraleBoost = 100.0f - MobileParty.MainParty.Morale;
                                     MobileParty.MainParty.RecentEventsMorale += moraleBoost;

@@ -96,7 +96,7 @@ namespace Fourberie
 
             // Only the presence of an assigned gang leader for this town matters; the stored id is
             // not used. It switches to the shorter text without the handover to the gang leader.
-            if (_assignedGl.TryGetValue(Settlement.CurrentSettlement.StringId, out string lordStringId))
+            if (_assignedGl.TryGetValue(Settlement.CurrentSettlement.StringId, out _))
             {
                 soun = new TextObject("{=Fov12xx21}You looted the mercenaries and found the promised funds.");
             }
@@ -220,12 +220,12 @@ namespace Fourberie
                     unlockLevel = 1;
                 }
 
-                if (!_crimeValue.TryGetValue(1000, out int crimeValue2))
+                if (!_crimeValue.TryGetValue(1000, out _))
                 {
                     _crimeValue.Add(1000, 0);
                 }
 
-                if (!_crimeValue.TryGetValue(1001, out int crimeValue3))
+                if (!_crimeValue.TryGetValue(1001, out _))
                 {
                     _crimeValue.Add(1001, 0);
                 }
@@ -281,7 +281,7 @@ namespace Fourberie
 
         public static void RemoveCompa(string role)
         {
-            if (_stringHeroDico.TryGetValue(role, out Hero value1))
+            if (_stringHeroDico.TryGetValue(role, out _))
             {
                 _stringHeroDico.Remove(role);
             }

@@ -121,11 +121,11 @@ namespace Fourberie
                     {
                         mission.AddMissionBehavior(new FourbPitCivilcontroller());
                     }
-                    else if (FourberieBehavior._crimeValue.TryGetValue(400, out int num3))
+                    else if (FourberieBehavior._crimeValue.TryGetValue(400, out _))
                     {
                         mission.AddMissionBehavior(new FourbEscapeController());
                     }
-                    else if (FourberieBehavior._crimeValue.TryGetValue(110, out int num4))
+                    else if (FourberieBehavior._crimeValue.TryGetValue(110, out _))
                     {
                         mission.AddMissionBehavior(new FourbInfiltrationController());
                     }
@@ -554,7 +554,7 @@ namespace Fourberie
                         }
                     }
                 }
-                else if (FourberieBehavior._crimeValue.TryGetValue(1100, out int num5) && MobileParty.MainParty.IsMoving)
+                else if (FourberieBehavior._crimeValue.TryGetValue(1100, out _) && MobileParty.MainParty.IsMoving)
                 {
                     FourberieBehavior._crimeValue.Remove(1100);
                     MobileParty.MainParty.IsVisible = true;
