@@ -211,12 +211,11 @@ namespace Fourberie
                             {
                                 if (defeatedEvSide.Parties.Any(t => t.Party == _insubandF.Party))
                                 {
-                                    if (_stringHeroDico.TryGetValue("insuScamMerchant", out Hero insurerHero77))
+                                    if (_stringHeroDico.TryGetValue("insuScamMerchant", out Hero insurer))
                                     {
-                                        if (insurerHero77.CurrentSettlement != null)
+                                        if (insurer.CurrentSettlement != null)
                                         {
-                                            int settrelpp = 4;
-                                            ChangeRelationAction.ApplyPlayerRelation(GangLeaderPowerInSettlement(insurerHero77.CurrentSettlement), settrelpp, true, true);
+                                            ChangeRelationAction.ApplyPlayerRelation(GangLeaderPowerInSettlement(insurer.CurrentSettlement), 4, true, true);
                                             XpFornoMercyNoHonorinParty(500, MobileParty.MainParty.MemberRoster);
                                             _crimeValue.Remove(91);
                                             _stringHeroDico.Remove("insuScamMerchant");
@@ -232,12 +231,11 @@ namespace Fourberie
                             {
                                 if (defeatedEvSide.Parties.Any(t => t.Party == _insubandF.Party))
                                 {
-                                    if (_stringHeroDico.TryGetValue("insuScamMerchant", out Hero insurerHero78))
+                                    if (_stringHeroDico.TryGetValue("insuScamMerchant", out Hero insurer))
                                     {
-                                        if (insurerHero78.CurrentSettlement != null)
+                                        if (insurer.CurrentSettlement != null)
                                         {
-                                            int settrelpp2 = 5;
-                                            ChangeRelationAction.ApplyPlayerRelation(insurerHero78, settrelpp2, true, true);
+                                            ChangeRelationAction.ApplyPlayerRelation(insurer, 5, true, true);
                                             InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoInsu01}Insurance Scam").ToString(), new TextObject("{=FoInsu03}This is not what you were supposed to do! Now destroy the caravan before it reaches its destination!").ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null), false, false);
                                         }
                                     }
@@ -248,12 +246,11 @@ namespace Fourberie
                             // from quest control.
                             if (defeatedEvSide.Parties.Any(t => t.Party == _insucaraF.Party))//caravanist defeated. quest over. 500xp bonus
                             {
-                                if (_stringHeroDico.TryGetValue("insuScamMerchant", out Hero insurerHero79))
+                                if (_stringHeroDico.TryGetValue("insuScamMerchant", out Hero insurer))
                                 {
-                                    if (insurerHero79.CurrentSettlement != null)
+                                    if (insurer.CurrentSettlement != null)
                                     {
-                                        int settrelpp3 = 6;
-                                        ChangeRelationAction.ApplyPlayerRelation(GangLeaderPowerInSettlement(insurerHero79.CurrentSettlement), settrelpp3, true, true);
+                                        ChangeRelationAction.ApplyPlayerRelation(GangLeaderPowerInSettlement(insurer.CurrentSettlement), 6, true, true);
                                         XpFornoMercyNoHonorinParty(500, MobileParty.MainParty.MemberRoster);
                                         _crimeValue.Remove(91);
                                         _stringHeroDico.Remove("insuScamMerchant");
