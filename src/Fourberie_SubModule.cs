@@ -187,7 +187,7 @@ public class FourbRecruitableBehavior : CampaignBehaviorBase {
 
     public static bool RecruitIsTransferable(CharacterObject character, PartyScreenLogic.TroopType type, PartyScreenLogic.PartyRosterSide side, PartyBase LeftOwnerParty) {
         // Bandit and Mercenary occupations are never transferable, even if listed. Only troops in
-        // the current offer snapshot can move.
+        // the current offer snapshot can move, and only from the offer's side.
         return side == PartyScreenLogic.PartyRosterSide.Left && !(character.Occupation == Occupation.Bandit || character.Occupation == Occupation.Mercenary) && _dummyTroopRoster.Contains(character);
     }
 
