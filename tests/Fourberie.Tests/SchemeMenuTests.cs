@@ -29,6 +29,23 @@ namespace Fourberie.Tests
             }
         }
 
+        // Meets the party on the map, beats it and leaves the encounter, whose text is returned.
+        private static string AttackOnTheMap(Host host, MobileParty party)
+        {
+            Run(host, "meet " + party.StringId, "leave", "pick attack");
+            KillEnemies(host);
+            host.Execute("leavemission");
+            return host.Execute("leave");
+        }
+
+        private static Host TakeTheInsuranceScam()
+        {
+            Host host = Host.Start();
+            OpenVeteraCrimeMenu(host, 18);
+            Run(host, "pick town_visitinsu", "answer yes", "answer yes");
+            return host;
+        }
+
         [Fact]
         public void RobberyContactLeadsToTheLordsHallWhereTheGuardsAreBeatenAndTheChestLooted()
         {
@@ -88,22 +105,13 @@ namespace Fourberie.Tests
         [Fact]
         public void InsuranceScamCaravanIsRaidedOnTheRoadAndTheBanditsCutDown()
         {
-            Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 18);
-            host.Execute("pick town_visitinsu");
-            host.Execute("answer yes");
-            host.Execute("answer yes");
+            Host host = TakeTheInsuranceScam();
             Assert.Equal(2, FourberieBehavior._crimeValue[91]);
 
             Assert.Contains("Go now and cut down the remaining bandits", host.Execute("wait 24"));
             Assert.False(FourberieBehavior._insucaraF.IsActive);
             host.Execute("answer yes");
-            host.Execute("meet " + FourberieBehavior._insubandF.StringId);
-            host.Execute("leave");
-            host.Execute("pick attack");
-            KillEnemies(host);
-            host.Execute("leavemission");
-            Assert.Contains("Insurance scam completed!", host.Execute("leave"));
+            Assert.Contains("Insurance scam completed!", AttackOnTheMap(host, FourberieBehavior._insubandF));
             Assert.False(FourberieBehavior._crimeValue.ContainsKey(91));
             Assert.False(FourberieBehavior._insubandF.IsActive);
             Assert.Equal(22f, Find("gl_vetera_rufio").GetRelationWithPlayer());
@@ -112,25 +120,11 @@ namespace Fourberie.Tests
         [Fact]
         public void InsuranceBanditsBeatenBeforeTheRaidLeaveTheCaravanToDestroy()
         {
-            Host host = Host.Start();
-            OpenVeteraCrimeMenu(host, 18);
-            host.Execute("pick town_visitinsu");
-            host.Execute("answer yes");
-            host.Execute("answer yes");
-            host.Execute("meet " + FourberieBehavior._insubandF.StringId);
-            host.Execute("leave");
-            host.Execute("pick attack");
-            KillEnemies(host);
-            host.Execute("leavemission");
-            Assert.Contains("Now destroy the caravan", host.Execute("leave"));
+            Host host = TakeTheInsuranceScam();
+            Assert.Contains("Now destroy the caravan", AttackOnTheMap(host, FourberieBehavior._insubandF));
             host.Execute("answer yes");
 
-            host.Execute("meet " + FourberieBehavior._insucaraF.StringId);
-            host.Execute("leave");
-            host.Execute("pick attack");
-            KillEnemies(host);
-            host.Execute("leavemission");
-            Assert.Contains("Insurance scam completed!", host.Execute("leave"));
+            Assert.Contains("Insurance scam completed!", AttackOnTheMap(host, FourberieBehavior._insucaraF));
         }
 
         [Fact]
