@@ -396,11 +396,7 @@ namespace Fourberie
                         FourberieBehavior._crimebprty.RemoveParty();
                         FourberieBehavior._crimebprty = null;
                         FourberieBehavior._crimebprty = FourberieBehavior.CreateVirtualParty("fb_crimebase_party", new TextObject("{=FoSafHou23}Your lads"));
-                        for (int s = 0; s < stash.Count; s++)
-                        {
-                            ItemRosterElement element = stash.GetElementCopyAtIndex(s);
-                            FourberieBehavior._crimebprty.ItemRoster.AddToCounts(element.EquipmentElement, element.Amount);
-                        }
+                        FourberieBehavior._crimebprty.ItemRoster.Add(stash);
 
                     }
                     FourberieBehavior.layer.UpdateLayout();
