@@ -251,8 +251,6 @@ namespace Fourberie
                         }
                         else if (!disabledSettleDisgu)
                         {
-                            disabledSettleDisgu = false;
-                            enabledSettleDisgu = true;
                             settleDisguused = null;
                         }
                     }
