@@ -290,17 +290,19 @@ namespace Fourberie
             _larcenyDailyTiming.Add(Settlement.CurrentSettlement.StringId, CampaignTime.Now);
             Settlement.CurrentSettlement.Town.Security -= 1;
             int i = 0;
+            // Only items worth more than 300 and less than 10000 qualify.
+            static bool IsStealableWeapon(ItemRosterElement e) => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown);
+            static bool IsStealableArmour(ItemRosterElement e) => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HandArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.LegArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HeadArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Cape || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.BodyArmor);
             switch (CharacterObject.OneToOneConversationCharacter.Occupation)
             {
 
                 case Occupation.Weaponsmith:
                     // Each loop draws random stock until one item qualifies; the weapon and armour
                     // loops are skipped when the settlement holds no match.
-                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(e => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown)))
+                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(IsStealableWeapon))
                     {
                         ItemRosterElement i_jewry = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
-                        // Only items worth more than 300 and less than 10000 qualify.
-                        if (i_jewry.EquipmentElement.ItemValue > 300 && i_jewry.EquipmentElement.ItemValue < 10000 && (i_jewry.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || i_jewry.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown))
+                        if (IsStealableWeapon(i_jewry))
                         {
                             MobileParty.MainParty.ItemRoster.AddToCounts(i_jewry.EquipmentElement.Item, 1);
                             InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoDiagm32}You grabbed {GRAB}.").SetTextVariable("GRAB", i_jewry.EquipmentElement.Item.Name).ToString(), Colors.Green));
@@ -312,10 +314,10 @@ namespace Fourberie
                     }
                     break;
                 case Occupation.Blacksmith:
-                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(e => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown)))
+                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(IsStealableWeapon))
                     {
                         ItemRosterElement i_checker = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
-                        if (i_checker.EquipmentElement.ItemValue > 300 && i_checker.EquipmentElement.ItemValue < 10000 && (i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.OneHandedWeapon || i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Thrown))
+                        if (IsStealableWeapon(i_checker))
                         {
                             MobileParty.MainParty.ItemRoster.AddToCounts(i_checker.EquipmentElement.Item, 1);
                             InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoDiagm32}You grabbed {GRAB}.").SetTextVariable("GRAB", i_checker.EquipmentElement.Item.Name).ToString(), Colors.Green));
@@ -325,11 +327,11 @@ namespace Fourberie
                     }
                     break;
                 case Occupation.Armorer:
-                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(e => e.EquipmentElement.ItemValue > 300 && e.EquipmentElement.ItemValue < 10000 && (e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HandArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.LegArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HeadArmor || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Cape || e.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.BodyArmor)))
+                    while (i < 1 && Settlement.CurrentSettlement.ItemRoster.Any(IsStealableArmour))
                     {
                         ItemRosterElement i_checker = Settlement.CurrentSettlement.ItemRoster.GetRandomElement();
 
-                        if (i_checker.EquipmentElement.ItemValue > 300 && i_checker.EquipmentElement.ItemValue < 10000 && (i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HandArmor || i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.LegArmor || i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.HeadArmor || i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.Cape || i_checker.EquipmentElement.Item.ItemType == ItemObject.ItemTypeEnum.BodyArmor))
+                        if (IsStealableArmour(i_checker))
                         {
                             MobileParty.MainParty.ItemRoster.AddToCounts(i_checker.EquipmentElement.Item, 1);
                             InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoDiagm32}You grabbed {GRAB}.").SetTextVariable("GRAB", i_checker.EquipmentElement.Item.Name).ToString(), Colors.Green));
