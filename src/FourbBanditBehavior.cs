@@ -735,11 +735,12 @@ namespace Fourberie
                     // Picks random town items worth more than 100 and less than max(10000, S ×
                     // 10), one at a time. Since the test is <=, the count is 6 + min(15, S/500).
                     // For example, S = 4000 gives 14 items.
-                    bool anyInBand = set.ItemRoster.Any(x => x.EquipmentElement.ItemValue > 100 && x.EquipmentElement.ItemValue < Math.Max(10000, banditSize * 10));
+                    bool InBand(ItemRosterElement x) => x.EquipmentElement.ItemValue > 100 && x.EquipmentElement.ItemValue < Math.Max(10000, banditSize * 10);
+                    bool anyInBand = set.ItemRoster.Any(InBand);
                     while (anyInBand && added <= 5 + Math.Min(15, banditSize / 500))
                     {
                         ItemRosterElement hideoutItem = set.ItemRoster.GetRandomElement();
-                        if (hideoutItem.EquipmentElement.ItemValue > 100 && hideoutItem.EquipmentElement.ItemValue < Math.Max(10000, banditSize * 10))
+                        if (InBand(hideoutItem))
                         {
                             Settlement.CurrentSettlement.ItemRoster.AddToCounts(hideoutItem.EquipmentElement.Item, 1);
                             added++;
