@@ -53,6 +53,11 @@ namespace Fourberie
         /// different object for the same hero will miss.
         /// </summary>
         public static Dictionary<Hero, Equipment> _equipSwitch = new Dictionary<Hero, Equipment>();
+        /// <summary>
+        /// The riot's guard and townsfolk templates' battle gear as it was before the fight, keyed
+        /// by the template's own equipment set.
+        /// </summary>
+        public static Dictionary<Equipment, Equipment> _riotTemplateGear = new Dictionary<Equipment, Equipment>();
         public static Dictionary<string, string> _assignedGl = new Dictionary<string, string>();
 
         //??Lists<Type>

@@ -301,6 +301,12 @@ namespace Fourberie
                 // Restores the hero's equipment changed for the fight before the result is
                 // applied.
                 SwitchGears(false, Hero.MainHero);
+                // The guard and townsfolk templates get back the gear they had before the riot.
+                foreach (var gear in _riotTemplateGear)
+                {
+                    gear.Key.FillFrom(gear.Value);
+                }
+                _riotTemplateGear.Clear();
 
 
                 RiotPlayerEncounterResult(survivors);

@@ -44,7 +44,12 @@ namespace Fourberie
                     {
                         // Each battle equipment set of the roster's first character gets the
                         // culture sword in both the WeaponItemBeginSlot and Weapon1 slots, so
-                        // every set carries it.
+                        // every set carries it. The set is the culture's shared template, so its
+                        // gear is kept for riot_after_fight_init to put back.
+                        if (!_riotTemplateGear.ContainsKey(o))
+                        {
+                            _riotTemplateGear.Add(o, o.Clone());
+                        }
                         o.AddEquipmentToSlotWithoutAgent(EquipmentIndex.WeaponItemBeginSlot, new EquipmentElement(xiphos, null, null, false));
                         o.AddEquipmentToSlotWithoutAgent(EquipmentIndex.Weapon1, new EquipmentElement(xiphos, null, null, false));
                     }
@@ -70,12 +75,21 @@ namespace Fourberie
                     // weapons of the same two characters.
                     foreach (var item in troopRoster.GetElementCopyAtIndex(0).Character.BattleEquipments)
                     {
-                        // RandomInt(0, 3) picks one of the three entries in listLow.
+                        // RandomInt(0, 3) picks one of the three entries in listLow. Only the
+                        // first pass keeps the shared template's own gear.
+                        if (!_riotTemplateGear.ContainsKey(item))
+                        {
+                            _riotTemplateGear.Add(item, item.Clone());
+                        }
                         var mace = MBObjectManager.Instance.GetObject<ItemObject>(listLow[MBRandom.RandomInt(0, 3)]);
                         item.AddEquipmentToSlotWithoutAgent(EquipmentIndex.WeaponItemBeginSlot, new EquipmentElement(mace, null, null, false));
                     }
                     foreach (var item in troopRoster.GetElementCopyAtIndex(1).Character.BattleEquipments)
                     {
+                        if (!_riotTemplateGear.ContainsKey(item))
+                        {
+                            _riotTemplateGear.Add(item, item.Clone());
+                        }
                         var mace2 = MBObjectManager.Instance.GetObject<ItemObject>(listLow[MBRandom.RandomInt(0, 3)]);
                         item.AddEquipmentToSlotWithoutAgent(EquipmentIndex.WeaponItemBeginSlot, new EquipmentElement(mace2, null, null, false));
                     }

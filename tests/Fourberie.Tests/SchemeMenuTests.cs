@@ -6,6 +6,7 @@ using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
 using Xunit;
 using static Fourberie.Tests.Play;
 
@@ -168,6 +169,9 @@ namespace Fourberie.Tests
             Assert.Equal(0f, Settlement.Find("town_vetera").Town.Loyalty);
             Assert.Equal(50000 - 44200 + 21 * 217, Hero.MainHero.Gold);
             Assert.Equal("town_TimeToLeave", Campaign.Current.CurrentMenuContext.GameMenu.StringId);
+            // The riot's gear stays with the riot: the culture's guards and townsmen get theirs back.
+            Assert.True(MBObjectManager.Instance.GetObject<CharacterObject>("guard_empire").FirstBattleEquipment.GetEquipmentFromSlot(EquipmentIndex.Weapon1).IsEmpty);
+            Assert.True(MBObjectManager.Instance.GetObject<CharacterObject>("townsman_empire").FirstBattleEquipment.GetEquipmentFromSlot(EquipmentIndex.WeaponItemBeginSlot).IsEmpty);
         }
 
         [Fact]
